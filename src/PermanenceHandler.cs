@@ -1,0 +1,1 @@
+using System;using System.Collections.Generic;using System.Linq;using System.Text;using UnityEngine;public class PermanenceHandler : MonoBehaviour {public bool permanent = true;public PermanenceHandler (){}public void Awake (){DontDestroyOnLoad(this.gameObject);}}

@@ -1,0 +1,1 @@
+using UnityEngine;using System.Collections;using System.Collections.Generic;public class PlantSeedItem : BaseItem {public List<PlantGrowthStage> growthStages;public PlantSeedItem (){}public class PlantGrowthStage {public BaseItem harvestItem;public GameObject modelPrefab;public float age;public int harvestCount=1;public PlantGrowthStage (){}}}

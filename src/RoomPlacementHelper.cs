@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour.
+/// </summary>
+[ExecuteInEditMode]
+public class RoomPlacementHelper : MonoBehaviour
+{
+
+}
