@@ -238,7 +238,8 @@ public class BaseCharacter : ArmedEntity
 		None,
 		Blocked,
 		Partial,
-		Penetrated
+		Penetrated,
+		NoDefense = None
 	}
 
 	public AIDirectionMode directionMode = AIDirectionMode.None;
@@ -1733,7 +1734,7 @@ public class BaseCharacter : ArmedEntity
 	//source: The entity that is performing the action
 	//returns: The amount of health that was actually committed to the character
 	[MoonSharpHidden]
-	public override int ModifyHealth(float amount, ArmedEntity source, ContextTagQuery tags = null, ContextTagQuery damage_tags = null, CharacterLimb limb = null, Vector3? hit_point = null, WeaponClass damage_weapon_class = null, IKillSource kill_source = null, VariableDefinitions vars = null)
+	public override int ModifyHealth(float amount, ArmedEntity source = null, ContextTagQuery tags = null, ContextTagQuery damage_tags = null, CharacterLimb limb = null, Vector3? hit_point = null, WeaponClass damage_weapon_class = null, IKillSource kill_source = null, VariableDefinitions vars = null)
 	{
 		lastDamageArmorState = DamageArmorState.None;
 		List<BuffAttribute> damage_temporary_attributes = new List<BuffAttribute>();
@@ -4471,7 +4472,7 @@ public class BaseCharacter : ArmedEntity
 	}
 
 	[MoonSharpHidden]
-	public override float GetSymbolValue(int symbol_index, ContextTagQuery tags, ParamEvalMode mode, List<BuffAttribute> temporary_buffs = null)
+	public override float GetSymbolValue(int symbol_index, ContextTagQuery tags, ParamEvalMode mode = ParamEvalMode.Normal, List<BuffAttribute> temporary_buffs = null)
 	{
 		//Check if our buffs cache needs to be updated
 		if (_buffCalculation == null)
@@ -5079,7 +5080,7 @@ public class BaseCharacter : ArmedEntity
 	//granter: The character that granted this condition
 	//returns: The condition created on this character
 	[MoonSharpHidden]
-	public Condition AddCondition(Condition condition, BaseCharacter granter, List<BuffAttribute> variables = null)
+	public Condition AddCondition(Condition condition, BaseCharacter granter = null, List<BuffAttribute> variables = null)
 	{
 		if (condition == null)
 		{
@@ -5223,7 +5224,7 @@ public class BaseCharacter : ArmedEntity
 	//calculation: The buff calculation of all of the currently applied buffs to this character
 	//returns: The character's total value after all buffs have been applied
 	[MoonSharpHidden]
-	public override float GetAttributeValue(int attribute_index, ContextTagQuery tags, ParamEvalMode mode, float default_value = 0, List<BuffAttribute> temporary_buffs = null, BuffCalculation calculation = null)
+	public override float GetAttributeValue(int attribute_index, ContextTagQuery tags, ParamEvalMode mode = ParamEvalMode.Normal, float default_value = 0, List<BuffAttribute> temporary_buffs = null, BuffCalculation calculation = null)
 	{
 		if(calculation == null)
 		{

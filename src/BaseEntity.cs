@@ -16,7 +16,7 @@ public class BaseEntity : MonoBehaviour, IEvaluateable
   /// Parses the expression string anew on every call, so callers evaluating the same string often
   /// pay the parse each time.
   /// </summary>
-  public static float EvaluateParam( string param_string, IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null )
+  public static float EvaluateParam( string param_string, IEvaluateable entity, ContextTagQuery tags = null, ParamEvalMode mode = ParamEvalMode.Normal, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null )
   {
     Expression expression = new Expression( param_string );
     float val = expression.Evaluate( entity, tags, mode, vars, temporary_buffs );
@@ -133,7 +133,7 @@ public class BaseEntity : MonoBehaviour, IEvaluateable
     }
   }
 
-  public static void MakeNoise( Vector3 origin, float radius, ArmedEntity source_character, SoundClass sound_class = SoundClass.Default )
+  public static void MakeNoise( Vector3 origin, float radius, ArmedEntity source_character = null, SoundClass sound_class = SoundClass.Default )
   {
     // Outdoor levels have 50% propagation level for footsteps.
     if ( Globals.GetInstance().GetDungeon() != null && Globals.GetInstance().GetDungeon() is OutdoorDungeon && sound_class == SoundClass.Footstep )

@@ -72,7 +72,7 @@ public class BaseItem : MonoBehaviour, IWeightedItem, ITaggable {
     [HideInInspector]
     public int itemLossIdentifier = -1;
 
-    protected Coroutine _cleanupCoroutine = null;
+    protected UnityEngine.Coroutine _cleanupCoroutine = null;
 
     public BaseItem() {
     }
@@ -666,6 +666,7 @@ public class BaseItem : MonoBehaviour, IWeightedItem, ITaggable {
         Ammo,
         Consumable,
         Mod,
-        Misc
+        Misc,
+        NONE = Auto
     }
 }

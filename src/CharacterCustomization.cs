@@ -27,7 +27,8 @@ public class CharacterCustomization
 	{
 		None,
 		Unlockable,
-		Quest
+		Quest,
+		Unlocked = None
 	}
 
 	// The name of this customization, which is shown in the character creation menu, among other places.

@@ -2110,14 +2110,14 @@ public class Enemy : BaseCharacter, IWeightedItem
     {
         var target_scores = new Dictionary<BaseCharacter, float>();
 
-        foreach (var target in _aggroValues.Keys)
+        foreach (var aggro_target in _aggroValues.Keys)
         {
-            if (target == null || !target.IsConscious())
+            if (aggro_target == null || !aggro_target.IsConscious())
             {
                 continue;
 
             }
-            target_scores[target] = Mathf.Clamp(GetAggroValue(target), 0f, 1f);
+            target_scores[aggro_target] = Mathf.Clamp(GetAggroValue(aggro_target), 0f, 1f);
         }
         
         for (var i = 0; i < nearbyCharacters.Count; i++)

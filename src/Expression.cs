@@ -194,7 +194,7 @@ public class Expression
     /// Runs the postfix on a value stack. Values are only resolved inside operators or at the end,
     /// so dice and variables are read when combined.
     /// </summary>
-    public float Evaluate(IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null) {
+    public float Evaluate(IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode = ParamEvalMode.Normal, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null) {
         List<ValueToken> value_stack = new List<ValueToken>();
         for (int i = 0; i < _outputStack.Count; i++) {
             ExpressionToken token = _outputStack[i];

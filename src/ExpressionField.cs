@@ -57,7 +57,7 @@ public class ExpressionField : IEvaluateable
         return _expression;
     }
 
-    public float Evaluate(IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode, float value = 0.0f, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null)
+    public float Evaluate(IEvaluateable entity, ContextTagQuery tags = null, ParamEvalMode mode = ParamEvalMode.Normal, float value = 0.0f, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null)
     {
         float result = 0.0f;
         _value = value;

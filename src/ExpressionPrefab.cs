@@ -56,7 +56,7 @@ public class ExpressionPrefab : MonoBehaviour, IEvaluateable
         return _expression;
     }
 
-    public float Evaluate(IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode, float value = 0.0f, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null)
+    public float Evaluate(IEvaluateable entity, ContextTagQuery tags, ParamEvalMode mode = ParamEvalMode.Normal, float value = 0.0f, VariableDefinitions vars = null, List<BuffAttribute> temporary_buffs = null)
     {
         float result = 0.0f;
         // The value and entity are only set for the duration of one evaluation, then reset so

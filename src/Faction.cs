@@ -8,7 +8,8 @@ public class Faction : MonoBehaviour
 	{
 		Both = 0,
 		Male,
-		Female
+		Female,
+		Any = Both
 	}
 	[Serializable]
 	public class VoiceReplacement

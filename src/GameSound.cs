@@ -105,7 +105,7 @@ public class GameSound : MonoBehaviour
 		_source.priority = priority;
 	}
 
-	public void RandomizePitch(float range)
+	public void RandomizePitch(float range = 0.3f)
 	{
 		_source.pitch = 1.0f + UnityEngine.Random.Range (-range / 2.0f, range / 2.0f);
 	}

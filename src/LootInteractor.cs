@@ -24,7 +24,7 @@ public class LootInteractor : MonoBehaviour, Interactable {
 		return retVal;
 	}
 	
-	public void OnInteract(Player player)
+	public virtual void OnInteract(Player player)
 	{
 		_player = player;
 		Dungeon dungeon = Globals.GetInstance().GetDungeon();

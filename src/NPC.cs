@@ -480,7 +480,7 @@ public class NPC : Enemy, TopicActor {
 	/// </summary>
 	public override void OnHear(Vector3 position, ArmedEntity sound_source, SoundClass sound_class) {
 		if(this.onHear == null && sound_source is Player) {
-			if((sound_source as Player).GetSneakLevel() < Player.SneakMode.SNEAK) {
+			if((sound_source as Player).GetSneakLevel() < Player.SneakLevel.Sneaking) {
 				return;
 			}
 		} else if(sound_source is BaseCharacter && !this.IsEnemy(sound_source as BaseCharacter)) {

@@ -1338,7 +1338,7 @@ public class Player : BaseCharacter, ICameraController
 
 	}
 
-	public override int ModifyHealth( float amount, ArmedEntity source, ContextTagQuery tags = null, ContextTagQuery damage_tags = null, CharacterLimb limb = null, Vector3? hit_point = null, WeaponClass damage_weapon_class = null, IKillSource kill_source = null, VariableDefinitions vars = null )
+	public override int ModifyHealth( float amount, ArmedEntity source = null, ContextTagQuery tags = null, ContextTagQuery damage_tags = null, CharacterLimb limb = null, Vector3? hit_point = null, WeaponClass damage_weapon_class = null, IKillSource kill_source = null, VariableDefinitions vars = null )
 	{
 		// Damage is ignored in a controlled scene. Healing still goes through.
 		if ( amount < 0 && Dungeon.isInControlledScene ) {

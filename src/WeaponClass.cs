@@ -44,7 +44,10 @@ public class WeaponClass : MonoBehaviour
     {
         Normal,
         PreDamageHealResolution,
+        PreArmor,
     }
+
+    public const WeaponClass NONE = null;
 
     /// <summary>
     /// Loads clips ahead of use to avoid a hitch on first play; bulletWhizzes and

@@ -1,0 +1,208 @@
+// Stand-in for the Unity engine (not Unity): float math helpers.
+using System;
+
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		internal const float PI = (float)Math.PI;
+		public const float Deg2Rad = PI / 180f;
+		public const float Rad2Deg = 180f / PI;
+
+		public static float Sin(float f)
+		{
+			return (float)Math.Sin(f);
+		}
+
+		public static float Cos(float f)
+		{
+			return (float)Math.Cos(f);
+		}
+
+		public static float Tan(float f)
+		{
+			return (float)Math.Tan(f);
+		}
+
+		public static float Atan(float f)
+		{
+			return (float)Math.Atan(f);
+		}
+
+		public static float Sqrt(float f)
+		{
+			return (float)Math.Sqrt(f);
+		}
+
+		public static float Pow(float f, float p)
+		{
+			return (float)Math.Pow(f, p);
+		}
+
+		public static float Abs(float f)
+		{
+			return Math.Abs(f);
+		}
+
+		public static int Abs(int value)
+		{
+			return Math.Abs(value);
+		}
+
+		public static float Min(float a, float b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static int Min(int a, int b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static float Min(params float[] values)
+		{
+			if (values.Length == 0)
+			{
+				return 0f;
+			}
+			float m = values[0];
+			for (int i = 1; i < values.Length; i++)
+			{
+				if (values[i] < m)
+				{
+					m = values[i];
+				}
+			}
+			return m;
+		}
+
+		public static float Max(float a, float b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static int Max(int a, int b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static int Max(params int[] values)
+		{
+			if (values.Length == 0)
+			{
+				return 0;
+			}
+			int m = values[0];
+			for (int i = 1; i < values.Length; i++)
+			{
+				if (values[i] > m)
+				{
+					m = values[i];
+				}
+			}
+			return m;
+		}
+
+		// 1 for zero and positive numbers, -1 for negative ones.
+		public static float Sign(float f)
+		{
+			return f >= 0f ? 1f : -1f;
+		}
+
+		public static float Clamp(float value, float min, float max)
+		{
+			if (value < min)
+			{
+				return min;
+			}
+			if (value > max)
+			{
+				return max;
+			}
+			return value;
+		}
+
+		public static int Clamp(int value, int min, int max)
+		{
+			if (value < min)
+			{
+				return min;
+			}
+			if (value > max)
+			{
+				return max;
+			}
+			return value;
+		}
+
+		public static float Clamp01(float value)
+		{
+			return Clamp(value, 0f, 1f);
+		}
+
+		// Rounds halves to the even number, as Unity does.
+		public static float Round(float f)
+		{
+			return (float)Math.Round(f);
+		}
+
+		public static float Floor(float f)
+		{
+			return (float)Math.Floor(f);
+		}
+
+		public static float Ceil(float f)
+		{
+			return (float)Math.Ceiling(f);
+		}
+
+		public static int RoundToInt(float f)
+		{
+			return (int)Math.Round(f);
+		}
+
+		public static int FloorToInt(float f)
+		{
+			return (int)Math.Floor(f);
+		}
+
+		public static int CeilToInt(float f)
+		{
+			return (int)Math.Ceiling(f);
+		}
+
+		public static float Lerp(float a, float b, float t)
+		{
+			return a + (b - a) * Clamp01(t);
+		}
+
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Math.Abs(target - current) <= maxDelta)
+			{
+				return target;
+			}
+			return current + Sign(target - current) * maxDelta;
+		}
+
+		public static bool Approximately(float a, float b)
+		{
+			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
+		}
+
+		// Shortest difference from one angle to another in degrees, from -180 to 180.
+		public static float DeltaAngle(float current, float target)
+		{
+			float d = (target - current) % 360f;
+			if (d < 0f)
+			{
+				d += 360f;
+			}
+			if (d > 180f)
+			{
+				d -= 360f;
+			}
+			return d;
+		}
+	}
+}
