@@ -87,6 +87,9 @@ public class Dungeon : MonoBehaviour
 	protected string _space = string.Empty;
 	protected Enemy _hunterInstance;
 	protected Bounds _levelBounds;
+	protected bool _spawnFound = false;
+	protected Vector3 _spawnPosition;
+	protected Quaternion _spawnRotation;
 
 	protected List<Saveable> _saveables = new List<Saveable>();
 	protected List<BaseCullable> _cullables = new List<BaseCullable>();
@@ -135,8 +138,11 @@ public class Dungeon : MonoBehaviour
 		_levelBounds = _CalculateLevelBounds();
 
 		// The player exists before the rooms are populated, because enemy upgrades read its
-		// attributes.
+		// attributes; Globals makes one when there is none.
 		Player player = globals.GetPlayer();
+
+		_FindSpawn(out _spawnPosition, out _spawnRotation);
+		_spawnFound = true;
 
 		List<LayoutRandomizer> randomizers = new List<LayoutRandomizer>(FindObjectsOfType<LayoutRandomizer>());
 		foreach (LayoutRandomizer randomizer in randomizers)
@@ -191,7 +197,11 @@ public class Dungeon : MonoBehaviour
 		Globals globals = Globals.GetInstance();
 		LevelType level_type = GetLevelType();
 
-		_music = level_type.GetMusic();
+		// Music set while loading (a cutscene, an animation) is kept.
+		if (_music == null)
+		{
+			_music = level_type.GetMusic();
+		}
 
 		if (!level_type.useSceneEnvironmentalLighting)
 		{
@@ -232,6 +242,12 @@ public class Dungeon : MonoBehaviour
 		if (onLevelStart != null)
 		{
 			onLevelStart();
+		}
+
+		// The door the player came through was only for this arrival.
+		if (globals.GetPlayer() != null)
+		{
+			globals.GetPlayer().exitIdentifier = string.Empty;
 		}
 
 		// Journal entries queued while loading are shown now.
@@ -371,18 +387,22 @@ public class Dungeon : MonoBehaviour
 			return;
 		}
 
-		Vector3 position;
-		Quaternion rotation;
-		_FindSpawn(out position, out rotation);
-
-		player.transform.position = position;
-		player.lookDirection = rotation;
-		player.lastPosition = position;
+		player.transform.position = _spawnPosition;
+		player.lookDirection = _spawnRotation;
+		player.lastPosition = _spawnPosition;
 		player.SnapToFloor();
 	}
 
+	/// <summary>
+	/// Found once the layout is done and kept for the whole level.
+	/// </summary>
 	public Vector3 GetSpawnPosition()
 	{
+		if (_spawnFound)
+		{
+			return _spawnPosition;
+		}
+
 		Vector3 position;
 		Quaternion rotation;
 		_FindSpawn(out position, out rotation);
@@ -404,7 +424,9 @@ public class Dungeon : MonoBehaviour
 				{
 					position = door.GetSpawnPosition();
 					// The spawn spot is in front of the door, so the player faces away from it.
-					rotation = Quaternion.LookRotation(position - door.transform.position);
+					Vector3 direction = position - door.transform.position;
+					direction.y = 0.0f;
+					rotation = direction != Vector3.zero ? Quaternion.LookRotation(direction) : door.transform.rotation;
 					return;
 				}
 			}

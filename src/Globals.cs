@@ -619,16 +619,24 @@ public class Globals : MonoBehaviour
 
 	protected void _CreatePlayer()
 	{
-		Player player = Player.CreateNewPlayer();
-		SetPlayer(player);
-		if (_loadedPlayerData != null)
+		SetPlayer(Player.CreateNewPlayer());
+		_ApplyLoadedPlayerData();
+	}
+
+	/// <summary>
+	/// The player's part of a save read from file is applied once, to the first player there is.
+	/// </summary>
+	protected void _ApplyLoadedPlayerData()
+	{
+		if (_player == null || _loadedPlayerData == null)
 		{
-			BaseCharacter.CharacterSaveData player_data = _loadedPlayerData;
-			_loadedPlayerData = null;
-			isDeserializing = true;
-			player_data.DeserializeData(player);
-			isDeserializing = false;
+			return;
 		}
+		BaseCharacter.CharacterSaveData player_data = _loadedPlayerData;
+		_loadedPlayerData = null;
+		isDeserializing = true;
+		player_data.DeserializeData(_player);
+		isDeserializing = false;
 	}
 
 	protected void _OnDungeonLevelStarted()
@@ -1732,27 +1740,17 @@ public class Globals : MonoBehaviour
 		learnedRecipes.Clear();
 		_loadedRecipeNames = new List<string>(data.learnedRecipes);
 		_ResolveLearnedRecipes();
-		saveData = data.saveData ?? new Dictionary<string, SaveableData>();
-		areaSaveData = data.areaSaveData ?? new Dictionary<string, AreaSaveData>();
+		saveData = data.saveData;
+		areaSaveData = data.areaSaveData;
 		data.globalContainer.DeserializeData(globalContainer);
 		data.courierBox.DeserializeData(courierBox);
 		data.courierRunBox.DeserializeData(courierRunBox);
 		data.lostItems.DeserializeData(lostItems);
-		if (data.quests != null)
-		{
-			QuestManager.GetInstance().DeserializeData(data.quests);
-		}
+		QuestManager.GetInstance().DeserializeData(data.quests);
 		isDeserializing = false;
 
 		_loadedPlayerData = data.player;
-		if (_player != null && _loadedPlayerData != null)
-		{
-			BaseCharacter.CharacterSaveData player_data = _loadedPlayerData;
-			_loadedPlayerData = null;
-			isDeserializing = true;
-			player_data.DeserializeData(_player);
-			isDeserializing = false;
-		}
+		_ApplyLoadedPlayerData();
 
 		if (onKeysChanged != null)
 		{

@@ -67,6 +67,7 @@ namespace UnityEngine
 			if (Time.timeScale > 0f)
 			{
 				RunBehaviours("FixedUpdate");
+				Triggers.Run();
 				Coroutines.Resume(typeof(WaitForFixedUpdate));
 			}
 			RunBehaviours("Update");
@@ -101,6 +102,7 @@ namespace UnityEngine
 			_pendingDestroys.Clear();
 			_invokes.Clear();
 			Coroutines._running.Clear();
+			Triggers.Clear();
 			_pendingLevel = null;
 			Time.deltaTime = 0f;
 			Time.time = 0f;

@@ -12,10 +12,10 @@ namespace UnityEngine
 
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		// Pairs of colliders (by instance id) that don't collide; only CharacterController.Move looks at them.
+		// Pairs of colliders (by instance id) that don't collide; CharacterController.Move and the trigger pass look at them.
 		static readonly HashSet<long> _ignoredPairs = new HashSet<long>();
 
-		static long PairKey(Collider collider1, Collider collider2)
+		internal static long PairKey(Collider collider1, Collider collider2)
 		{
 			return ((long)collider1._instanceID << 32) | (uint)collider2._instanceID;
 		}
