@@ -1762,22 +1762,25 @@ public class Globals : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Data files sit in the game's working folder, where ModManager reads disabled_mods.cfg and
+	/// load_order.cfg back.
+	/// </summary>
 	protected static string _GetDataPath(string file_name, string extension)
 	{
-		return Path.Combine(Application.persistentDataPath, file_name + "." + extension);
+		return file_name + "." + extension;
 	}
 
 	/// <summary>
-	/// Writes a text file under the persistent data folder.
+	/// Writes a text file in the working folder.
 	/// </summary>
 	public void SaveData(string file_name, string data, string extension)
 	{
-		Directory.CreateDirectory(Application.persistentDataPath);
 		File.WriteAllText(_GetDataPath(file_name, extension), data);
 	}
 
 	/// <summary>
-	/// Reads a text file from the persistent data folder; a missing file reads as empty.
+	/// Reads a text file from the working folder; a missing file reads as empty.
 	/// </summary>
 	public string LoadData(string file_name, string extension)
 	{

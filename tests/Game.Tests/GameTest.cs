@@ -15,6 +15,8 @@ public abstract class GameTest : IDisposable
 		_dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(_dataPath);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _dataPath);
+		// The game keeps its data files (config, saves, mod lists) in its working folder.
+		Directory.SetCurrentDirectory(_dataPath);
 		EngineHost.Reset();
 		EngineHost.levelExists = name => true;
 		EngineHost.onSceneLoad = Program.OnSceneLoad;
@@ -27,6 +29,7 @@ public abstract class GameTest : IDisposable
 	public void Dispose()
 	{
 		EngineHost.Reset();
+		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 		Directory.Delete(_dataPath, true);
 	}
 }
