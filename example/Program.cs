@@ -11,17 +11,7 @@ public static class Program
 	{
 		// The game reads Mods/, disabled_mods.cfg and load_order.cfg from its working folder.
 		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-		EngineHost.levelExists = name => true;
-		EngineHost.onSceneLoad = OnSceneLoad;
-
-		// The title scene holds one object with the TitleScreen; its clips queue, then it loads
-		// the main menu.
-		new GameObject("Title Screen").AddComponent<TitleScreen>();
-		for(int i = 0; i < 600 && Application.loadedLevelName != "Main Menu"; ++i)
-		{
-			EngineHost.RunFrame();
-		}
-		EngineHost.RunFrames(10);
+		Start();
 
 		string line;
 		while((line = System.Console.ReadLine()) != null)
@@ -36,10 +26,35 @@ public static class Program
 				continue;
 			}
 			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			System.Console.WriteLine(Wenzil.Console.Console.ExecuteCommand(words[0], words[1..]));
+			try
+			{
+				System.Console.WriteLine(Wenzil.Console.Console.ExecuteCommand(words[0], words[1..]));
+			}
+			catch(Exception e)
+			{
+				// As in Unity, a command that throws is logged and the game goes on.
+				Debug.LogException(e);
+			}
 			// A command may load a level; the frames let it load and start.
 			EngineHost.RunFrames(30);
 		}
+	}
+
+	/// <summary>
+	/// Opens the title scene, which holds one object with the TitleScreen, and runs frames until
+	/// it has loaded the main menu.
+	/// </summary>
+	public static void Start()
+	{
+		EngineHost.levelExists = name => true;
+		EngineHost.onSceneLoad = OnSceneLoad;
+
+		new GameObject("Title Screen").AddComponent<TitleScreen>();
+		for(int i = 0; i < 600 && Application.loadedLevelName != "Main Menu"; ++i)
+		{
+			EngineHost.RunFrame();
+		}
+		EngineHost.RunFrames(10);
 	}
 
 	/// <summary>

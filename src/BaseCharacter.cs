@@ -5809,6 +5809,7 @@ public class BaseCharacter : ArmedEntity
 				_scriptedAnimationState = anim["scripted_" + _scriptedAnimation.name];
 				_scriptedAnimationState.layer = 20;
 			}
+			_scriptedAnimationState = anim["scripted_" + _scriptedAnimation.name];
 			anim.Rewind ("scripted_" + clip.name);
 			//Make sure we aren't rewinding in the intro cutscene where the intro animations are all at 0, this causes them to play INSTANTLY when the cutscene wants them to play slowly, so we need to just play the animation in that case instead of cross fading
 			if(_dungeon != null && _dungeon.IsLevelInitialized() == false)

@@ -176,6 +176,10 @@ public class Dungeon : MonoBehaviour
 		}
 
 		_PlacePlayer(player);
+		if (hud != null)
+		{
+			hud.SetPlayer(player);
+		}
 
 		_levelInitialized = true;
 		if (onLevelInitialize != null)

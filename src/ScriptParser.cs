@@ -73,6 +73,7 @@ public class ScriptParser : MonoBehaviour
 		_lua.Globals["GetResource"] = (Func<String, DynValue>)GetResource;
 		_lua.Globals["GetAllResources"] = (Func<String, DynValue>)GetAllResources;
 		_lua.Globals["GetGlobals"] = (Func<DynValue>)GetGlobals;
+		_lua.Globals["RegisterItem"] = (Action<BaseItem>)RegisterItem;
 
 		UserData.RegisterType<Texture2D>();
 		UserData.RegisterType<Color>();

@@ -1,0 +1,30 @@
+using UnityEngine;
+using Xunit;
+
+public class AttributeCapTests : GameTest
+{
+	[Fact]
+	public void ExpressionsSeeAttributesWithinTheirGlobalCaps()
+	{
+		Globals globals = Globals.GetInstance();
+		globals.attributeCaps.Add(new AttributeCap { attributeName = "TINKER", min = 0f, max = 3f });
+		globals.attributeCaps.Add(new AttributeCap { attributeName = "SNEAK", min = 0f, max = 5f });
+		Player player = Player.CreateNewPlayer();
+		SetAttribute(player, "TINKER", 10f);
+		SetAttribute(player, "SNEAK", -4f);
+		SetAttribute(player, "HIT", 7f);
+
+		// A lockpick's strength: 5 * (1 + TINKER), with TINKER held at its cap of 3.
+		Assert.Equal(20f, BaseEntity.EvaluateParam("5 * (1 + [TINKER])", player), 3);
+		Assert.Equal(0f, BaseEntity.EvaluateParam("[SNEAK]", player), 3);
+		Assert.Equal(7f, BaseEntity.EvaluateParam("[HIT]", player), 3);
+	}
+
+	static void SetAttribute(BaseCharacter character, string name, float value)
+	{
+		CharacterAttribute attribute = new CharacterAttribute();
+		attribute.attributeName = name;
+		attribute.currentValue = value;
+		character.attributes.Add(attribute);
+	}
+}

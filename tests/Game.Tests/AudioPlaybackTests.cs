@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class AudioPlaybackTests : GameTest
+{
+	private static AudioClip Clip(string name, float length)
+	{
+		AudioClip clip = new AudioClip();
+		clip.name = name;
+		clip.length = length;
+		return clip;
+	}
+
+	[Fact]
+	public void RadioMovesToTheNextSongWhenOneEnds()
+	{
+		Radio radio = Globals.GetInstance().radio;
+		EngineHost.RunFrame();
+		AudioClip first = Clip("First", 1f);
+		AudioClip second = Clip("Second", 2f);
+		radio.songList.songs = new List<AudioClip> { first, second };
+		radio.playNews = false;
+		radio.NextSong();
+		AudioSource source = radio.GetComponent<AudioSource>();
+		AudioClip playing = source.clip;
+		AudioClip other = playing == first ? second : first;
+		Assert.True(source.isPlaying);
+
+		EngineHost.RunFrames((int)(playing.length * 60) - 6);
+		Assert.Same(playing, source.clip);
+		EngineHost.RunFrames(12);
+		Assert.Same(other, source.clip);
+		Assert.Same(other, radio.clip);
+		Assert.True(source.isPlaying);
+	}
+
+	[Fact]
+	public void WorldSoundsHoldThroughAPauseWhileGlobalSoundsPlayOn()
+	{
+		Globals globals = Globals.GetInstance();
+		EngineHost.RunFrame();
+		AudioSource world = new GameObject("World Sound").AddComponent<AudioSource>();
+		world.clip = Clip("Footstep", 1f);
+		world.Play();
+		EngineHost.RunFrames(30);
+
+		globals.AddTimeScale("photo_mode", 0);
+		AudioSource notice = globals.PlayGlobalSound(Clip("Notice", 1f), "notification");
+		EngineHost.RunFrames(72);
+		Assert.False(notice.isPlaying);
+		Assert.InRange(world.time, 0.49f, 0.52f);
+
+		globals.RemoveTimeScale("photo_mode");
+		EngineHost.RunFrames(2);
+		Assert.True(world.isPlaying);
+		Assert.InRange(world.time, 0.52f, 0.55f);
+		EngineHost.RunFrames(40);
+		Assert.False(world.isPlaying);
+		Assert.Equal(0f, world.time);
+	}
+}

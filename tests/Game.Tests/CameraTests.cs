@@ -1,0 +1,44 @@
+using UnityEngine;
+using Xunit;
+
+public class CameraTests : GameTest
+{
+	[Fact]
+	public void PhotoModeTakesTheCameraFromThePlayerAndGivesItBack()
+	{
+		Globals globals = Globals.GetInstance();
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrames(5);
+		Player player = globals.GetPlayer();
+		MainCamera mainCamera = globals.GetMainCamera();
+		HUD hud = globals.GetDungeon().hud;
+
+		// Handed to the player as a cutscene's end does (the level start does not hand it over).
+		mainCamera.transform.parent = player.transform;
+		mainCamera.CheckParentChange();
+		// The player holds the camera: it was told so and listens through its eyes.
+		Assert.True(player.IsControllingCamera());
+		Assert.Same(player.eyes, globals.listenerTarget);
+
+		PhotoMode.EnterPhotoMode();
+		EngineHost.RunFrame();
+		Assert.True(PhotoMode.IsActive());
+		Assert.False(player.IsControllingCamera());
+		Assert.Null(globals.listenerTarget);
+		Assert.False(hud.gameObject.activeSelf);
+		Assert.Equal(0f, Time.timeScale);
+
+		// The free camera moves by real time while the game is stopped.
+		Vector3 start = mainCamera.transform.position;
+		EngineHost.SetKey(KeyCode.W, true);
+		EngineHost.RunFrames(30);
+		EngineHost.SetKey(KeyCode.W, false);
+		Assert.True((mainCamera.transform.position - start).magnitude > 1f);
+
+		EngineHost.SetKey(KeyCode.Escape, true);
+		EngineHost.RunFrames(2);
+		Assert.False(PhotoMode.IsActive());
+		Assert.True(player.IsControllingCamera());
+		Assert.Same(player.eyes, globals.listenerTarget);
+	}
+}

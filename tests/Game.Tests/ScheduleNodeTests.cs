@@ -1,0 +1,37 @@
+using UnityEngine;
+using Xunit;
+
+public class ScheduleNodeTests : GameTest
+{
+	private static NPC_MoveNode Node(GameObject schedule, float hour)
+	{
+		GameObject go = new GameObject(hour + "h");
+		go.transform.parent = schedule.transform;
+		go.transform.position = new Vector3(hour, 0f, 0f);
+		NPC_MoveNode node = go.AddComponent<NPC_MoveNode>();
+		node.timeOfDay = hour * 3600f;
+		return node;
+	}
+
+	[Fact]
+	public void TheNodeOfTheHourIsTheLastOneWhoseTimeHasPassed()
+	{
+		GameObject go = new GameObject("Schedule");
+		go.SetActive(false);
+		NPC_MoveNode evening = Node(go, 20f);
+		NPC_MoveNode morning = Node(go, 8f);
+		NPC_MoveNode noon = Node(go, 12f);
+		NPCSchedule schedule = go.AddComponent<NPCSchedule>();
+		go.SetActive(true);
+
+		double now = Globals.GetInstance().worldTime;
+		Assert.Same(morning, schedule.GetCurrentScheduleNode(now));
+		Assert.Same(evening, schedule.GetPreviousScheduleNode(now));
+		Assert.Same(noon, schedule.GetNextScheduleNode((float)now));
+		Assert.Equal(new Vector3(8f, 0f, 0f), schedule.GetCurrentScheduleNode(now).GetPosition());
+		// Before the first node of the day, last night's node still holds; past midnight wraps.
+		Assert.Same(evening, schedule.GetCurrentScheduleNode(3 * 3600));
+		Assert.Same(noon, schedule.GetCurrentScheduleNode(86400 + 13 * 3600));
+		Assert.Equal(12f * 3600f, schedule.GetTimeUntil(evening, morning));
+	}
+}

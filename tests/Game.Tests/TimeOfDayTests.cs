@@ -1,0 +1,213 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The world clock: sleeping in the bed, the cutscene actions that move the clock, the HUD's date
+/// and the weather that follows the clock.
+/// </summary>
+public class TimeOfDayTests : GameTest
+{
+	[Fact]
+	public void SleepingForTheChosenHoursPassesOutAtHomeRested()
+	{
+		Player player = StartLevel("Home Interior");
+		Globals globals = Globals.GetInstance();
+		globals.worldTime = 8 * 3600;
+		BaseBuff rested = MakeBuff("Well Rested");
+		BedInteractor bed = new GameObject("Bed").AddComponent<BedInteractor>();
+		bed.restedBuff = rested;
+
+		// Zero hours of sleep does nothing.
+		bed.OnInteract(player);
+		Press("Sleep");
+		Assert.False(globals.popup.IsActive());
+		Assert.Equal(8 * 3600, globals.worldTime, 0);
+		Assert.False(player.HasKey("passed_out"));
+
+		bed.OnInteract(player);
+		PopupSlider hours = Widget<PopupSlider>(0);
+		hours.slider.value = 8;
+		Assert.Equal("8 hours", Widget<PopupLabel>(1).label.text);
+		Press("Sleep");
+		Assert.True(File.Exists("savegame.json"));
+		Assert.True(player.HasKey("passed_out"));
+		Assert.Equal(16 * 3600, globals.worldTime, 0);
+		Assert.Equal(1, player.GetBuffLevel(rested));
+		EngineHost.RunFrames(10);
+		Assert.Equal("Home", Application.loadedLevelName);
+
+		// Rested, the player can't sleep again.
+		bed = new GameObject("Bed").AddComponent<BedInteractor>();
+		bed.restedBuff = rested;
+		bed.OnInteract(player);
+		Assert.False(globals.popup.IsActive());
+		Assert.Equal("You are are too rested to sleep!", LastCombatMessage());
+	}
+
+	[Fact]
+	public void CutsceneActionsSetTheClockAndTheHudShowsTheDate()
+	{
+		StartLevel("Home");
+		Globals globals = Globals.GetInstance();
+		globals.worldTime = 8 * 3600;
+		GameObject display_object = new GameObject("Date");
+		Text date = display_object.AddComponent<Text>();
+		display_object.AddComponent<HUDDateDisplay>();
+
+		GameObject cutscene = new GameObject("Afternoon");
+		cutscene.SetActive(false);
+		CA_SetTime afternoon = AddAction<CA_SetTime>(cutscene);
+		afternoon.hour = 3;
+		afternoon.minute = 30;
+		afternoon.period = CA_SetTime.Period.PM;
+		AddAction<CA_AdvanceTime>(cutscene).amount = 600f;
+		PlayCutscene(cutscene);
+		Assert.Equal("Day 1, 3:40 PM", globals.GetWorldDateString());
+		Assert.Equal("Day 1, 3:40 PM", date.text);
+		Assert.Equal(TextAnchor.UpperLeft, date.alignment);
+
+		// Twelve o'clock AM is the next midnight.
+		cutscene = new GameObject("Midnight");
+		cutscene.SetActive(false);
+		AddAction<CA_SetTime>(cutscene).hour = 12;
+		PlayCutscene(cutscene);
+		Assert.Equal("Day 2, 12:00 AM", date.text);
+
+		// In an Infinite Cooler run the display shows the score instead.
+		globals.StartInfiniteCooler(false);
+		EngineHost.RunFrames(10);
+		globals.score = 120;
+		date = new GameObject("Date").AddComponent<Text>();
+		date.gameObject.AddComponent<HUDDateDisplay>();
+		EngineHost.RunFrame();
+		Assert.Equal("120", date.text);
+		Assert.Equal(TextAnchor.UpperRight, date.alignment);
+	}
+
+	[Fact]
+	public void WeatherFadesInWithItsSpellAndIsOffOtherwise()
+	{
+		Globals globals = Globals.GetInstance();
+		GameObject weather_object = new GameObject("Rain");
+		ParticleSystem drops = new GameObject("Drops").AddComponent<ParticleSystem>();
+		drops.emissionRate = 40f;
+		drops.transform.SetParent(weather_object.transform, false);
+		AudioSource sound = new GameObject("Sound").AddComponent<AudioSource>();
+		sound.transform.SetParent(weather_object.transform, false);
+		WeatherSystem rain = weather_object.AddComponent<WeatherSystem>();
+		rain.weatherType = Globals.WeatherType.WEATHER_RAIN;
+		int rain_spell = FindSpell(Globals.WeatherType.WEATHER_RAIN);
+		int clear_spell = FindSpell(Globals.WeatherType.WEATHER_CLEAR);
+
+		// A quarter of an hour into the rain it is half strength.
+		globals.worldTime = rain_spell * globals.weatherDuration + 900.0;
+		EngineHost.RunFrame();
+		Assert.Equal(0.5f, rain.strength, 3);
+		Assert.Equal(20f, drops.emissionRate, 2);
+		Assert.Equal(0.5f, sound.volume, 3);
+		Assert.True(drops.gameObject.activeSelf);
+
+		globals.worldTime = rain_spell * globals.weatherDuration + 7200.0;
+		EngineHost.RunFrame();
+		Assert.Equal(40f, drops.emissionRate, 2);
+
+		globals.worldTime = clear_spell * globals.weatherDuration + 7200.0;
+		EngineHost.RunFrame();
+		Assert.Equal(0f, rain.strength);
+		Assert.False(drops.gameObject.activeSelf);
+		Assert.False(sound.gameObject.activeSelf);
+	}
+
+	private int FindSpell(Globals.WeatherType weather_type)
+	{
+		Globals globals = Globals.GetInstance();
+		for (int spell = 0; spell < 100; ++spell)
+		{
+			globals.worldTime = spell * globals.weatherDuration;
+			if (globals.GetCurrentWeatherType() == weather_type)
+			{
+				return spell;
+			}
+		}
+		Assert.Fail("No spell of " + weather_type);
+		return -1;
+	}
+
+	private Player StartLevel(string level_name)
+	{
+		Globals.GetInstance().LoadLevel(level_name);
+		EngineHost.RunFrames(10);
+		return Globals.GetInstance().GetPlayer();
+	}
+
+	private BaseBuff MakeBuff(string buff_name)
+	{
+		BaseBuff buff = new GameObject(buff_name).AddComponent<BaseBuff>();
+		buff.buffName = buff_name;
+		buff.requiredTags = string.Empty;
+		buff.attributeEffects = new List<BuffAttribute>();
+		buff.conditionEffects = new List<ConditionEffect>();
+		return buff;
+	}
+
+	private T AddAction<T>(GameObject cutscene) where T : CutsceneAction
+	{
+		GameObject action = new GameObject(typeof(T).Name);
+		action.transform.SetParent(cutscene.transform, false);
+		return action.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// The cutscene on the inactive object that holds its actions, as a scene holds it, played by
+	/// the cutscene manager to the end.
+	/// </summary>
+	private void PlayCutscene(GameObject cutscene_object)
+	{
+		Cutscene cutscene = cutscene_object.AddComponent<Cutscene>();
+		cutscene.cutsceneActionContainers = new List<GameObject>();
+		cutscene_object.SetActive(true);
+		Globals.GetInstance().cutscene.LoadCutscene(cutscene);
+		Globals.GetInstance().cutscene.Play();
+		EngineHost.RunFrames(3);
+		Assert.False(Globals.GetInstance().cutscene.IsActive());
+	}
+
+	/// <summary>
+	/// The popup's index-th widget of that type.
+	/// </summary>
+	private T Widget<T>(int index) where T : PopupWidget
+	{
+		List<T> found = new List<T>();
+		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
+		{
+			if (widget is T)
+			{
+				found.Add((T)widget);
+			}
+		}
+		return found[index];
+	}
+
+	private void Press(string label)
+	{
+		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
+		{
+			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
+			{
+				((PopupButton)widget).OnPointerClick(new PointerEventData());
+				return;
+			}
+		}
+		Assert.Fail("No button " + label);
+	}
+
+	private string LastCombatMessage()
+	{
+		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
+		return messages[messages.Length - 1].text;
+	}
+}
