@@ -493,7 +493,7 @@ public class Globals : MonoBehaviour
 
 		if (pauseMenu != null && !pauseMenu.IsActive() && GameInput.GetInstance().GetButtonDown("Pause") && pauseMenu.CanPause())
 		{
-			if (GetDungeon() == null || GetDungeon().ingameMenu == null || !GetDungeon().ingameMenu.IsActive())
+			if (GetDungeon() != null && (GetDungeon().ingameMenu == null || !GetDungeon().ingameMenu.IsActive()))
 			{
 				pauseMenu.ShowPauseMenu();
 			}

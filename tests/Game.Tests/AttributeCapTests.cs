@@ -22,9 +22,13 @@ public class AttributeCapTests : GameTest
 
 	static void SetAttribute(BaseCharacter character, string name, float value)
 	{
-		CharacterAttribute attribute = new CharacterAttribute();
-		attribute.attributeName = name;
+		CharacterAttribute attribute = character.attributes.Find(a => a.attributeName == name);
+		if (attribute == null)
+		{
+			attribute = new CharacterAttribute();
+			attribute.attributeName = name;
+			character.attributes.Add(attribute);
+		}
 		attribute.currentValue = value;
-		character.attributes.Add(attribute);
 	}
 }

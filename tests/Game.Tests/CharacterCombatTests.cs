@@ -117,26 +117,35 @@ public class CharacterCombatTests : GameTest
 		player.RegisterSpecialAttack(MakeAttack("Punch", punched));
 		player.RegisterSpecialAttack(MakeAttack("Kick", kicked));
 
-		EngineHost.SetKey(KeyCode.Mouse0, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(KeyCode.Mouse0, false);
+		Press(KeyCode.Mouse0);
 		Assert.Same(player.specialAttacks[0], player.GetSpecialAttack());
 		// A second press while it runs doesn't start it over.
 		EngineHost.RunFrames(20);
-		EngineHost.SetKey(KeyCode.Mouse0, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(KeyCode.Mouse0, false);
+		Press(KeyCode.Mouse0);
 		EngineHost.RunFrames(10);
 		Assert.True(punched.activeSelf);
 		Assert.Null(player.GetSpecialAttack());
 
-		EngineHost.SetKey(KeyCode.Mouse1, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(KeyCode.Mouse1, false);
+		Press(KeyCode.Mouse1);
 		Assert.Same(player.specialAttacks[1], player.GetSpecialAttack());
 		EngineHost.RunFrames(40);
 		Assert.True(kicked.activeSelf);
 		Assert.Null(player.GetSpecialAttack());
+
+		// Used again, the attack runs all its steps again.
+		punched.SetActive(false);
+		Press(KeyCode.Mouse0);
+		Assert.Same(player.specialAttacks[0], player.GetSpecialAttack());
+		Assert.False(punched.activeSelf);
+		EngineHost.RunFrames(40);
+		Assert.True(punched.activeSelf);
+	}
+
+	static void Press(KeyCode key)
+	{
+		EngineHost.SetKey(key, true);
+		EngineHost.RunFrames(2);
+		EngineHost.SetKey(key, false);
 	}
 
 	[Fact]
@@ -163,8 +172,8 @@ public class CharacterCombatTests : GameTest
 	public void ConditionStepsStopAtTheFirstThatFails()
 	{
 		StartLevel();
-		Enemy enemy = MakeCharacter<Enemy>("Brute", new Vector3(0f, 1f, 0f));
-		BaseCharacter bystander = MakeCharacter<BaseCharacter>("Bystander", new Vector3(5f, 1f, 0f));
+		Enemy enemy = MakeCharacter<Enemy>("Brute", new Vector3(0f, 1f, 4f));
+		BaseCharacter bystander = MakeCharacter<BaseCharacter>("Bystander", new Vector3(3f, 1f, 4f));
 		EngineHost.RunFrames(2);
 
 		// Every second: only enemies burn, 5 damage.
@@ -259,14 +268,14 @@ public class CharacterCombatTests : GameTest
 		Condition irradiated = prefab.AddComponent<Condition>();
 		irradiated.stackType = Condition.StackType.None;
 		GameObject floor = new GameObject("Rad Floor");
-		floor.transform.position = new Vector3(0f, 0.25f, 0f);
+		floor.transform.position = new Vector3(0f, 0.25f, 4f);
 		BoxCollider box = floor.AddComponent<BoxCollider>();
 		box.isTrigger = true;
 		box.size = new Vector3(4f, 0.5f, 4f);
 		floor.AddComponent<FloorTrigger>().condition = irradiated;
 
-		Enemy inside = MakeCharacter<Enemy>("Inside", new Vector3(0f, 1f, 0f));
-		Enemy outside = MakeCharacter<Enemy>("Outside", new Vector3(10f, 1f, 0f));
+		Enemy inside = MakeCharacter<Enemy>("Inside", new Vector3(0f, 1f, 4f));
+		Enemy outside = MakeCharacter<Enemy>("Outside", new Vector3(10f, 1f, 4f));
 		EngineHost.RunFrames(5);
 		Assert.True(inside.IsGrounded());
 		Assert.NotNull(inside.GetCondition(irradiated));
@@ -284,13 +293,13 @@ public class CharacterCombatTests : GameTest
 	public void EnemyWalksItsPathAndTellsItsStateMachineOnArrival()
 	{
 		StartLevel();
-		Enemy enemy = MakeCharacter<Enemy>("Walker", new Vector3(0f, 1f, 0f), character =>
+		Enemy enemy = MakeCharacter<Enemy>("Walker", new Vector3(0f, 1f, 4f), character =>
 		{
 			character.gameObject.AddComponent<Seeker>();
 			character.defaultFSM = Template("Walking", "On Path Complete", "Arrived");
 		});
 		EngineHost.RunFrames(2);
-		Vector3 destination = new Vector3(6f, 0f, 3f);
+		Vector3 destination = new Vector3(6f, 0f, 7f);
 		enemy.PathTo(destination);
 		EngineHost.RunFrames(10);
 		Assert.Equal("Walking", StateOf(enemy));
@@ -417,6 +426,8 @@ public class CharacterCombatTests : GameTest
 		return wall;
 	}
 
+	// The level starts with the player and the camera at the origin, looking along +z. Characters
+	// that must think every frame are put in front of the camera.
 	void StartLevel()
 	{
 		Application.LoadLevel("Test Level");
@@ -428,15 +439,18 @@ public class CharacterCombatTests : GameTest
 		return enemy.GetComponentInChildren<PlayMakerFSM>().Fsm.ActiveStateName;
 	}
 
-	// An enemy with one attack, whose state machine waits in "Attacking" for the attack's end.
+	// An enemy in combat (so it thinks every frame) with one attack, whose state machine waits in
+	// "Attacking" for the attack's end.
 	Enemy MakeEnemy(GameObject marker)
 	{
 		GameObject charge = MakeAttack("Charge", marker).gameObject;
-		return MakeCharacter<Enemy>("Brute", new Vector3(0f, 1f, 0f), character =>
+		Enemy enemy = MakeCharacter<Enemy>("Brute", new Vector3(0f, 1f, 0f), character =>
 		{
 			character.defaultFSM = Template("Attacking", "Special Attack Complete", "Recovering");
 			character.specialAttackPrefabs = new List<GameObject> { charge };
 		});
+		enemy.SetInCombat(true);
+		return enemy;
 	}
 
 	// An attack of two steps: move forward for half a second, then switch the marker on.
@@ -479,7 +493,7 @@ public class CharacterCombatTests : GameTest
 		character_model.head.transform.parent = model.transform;
 		AnimationClip idle = new AnimationClip();
 		idle.name = "Idle";
-		model.AddComponent<Animation>().AddClip(idle, "Idle");
+		model.AddComponent<Animation>().animations = new AnimationClip[] { idle };
 		GameObject race = new GameObject("Race");
 		race.SetActive(false);
 		Race character_race = race.AddComponent<Race>();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -87,6 +88,50 @@ public class CompanionTests : GameTest
 		Assert.False(robot.gameObject.activeSelf);
 	}
 
+	/// <summary>
+	/// A companion with an NPC saver follows the player to the next level and is placed behind
+	/// them; while it follows the player it runs its companion state machine.
+	/// </summary>
+	[Fact]
+	public void ASavedCompanionTravelsWithThePlayer()
+	{
+		StartLevel();
+		Player player = Globals.GetInstance().GetPlayer();
+		NPC robot = MakeCharacter<NPC>("Robot", player.transform.position + new Vector3(10f, 0f, 0f), "", character =>
+		{
+			NPCSaver saver = character.gameObject.AddComponent<NPCSaver>();
+			saver.identifierName = "robot";
+			saver.saveablePath = "";
+			character.defaultFSM = Template("Idle");
+			character.companionFSM = Template("Following");
+		});
+		Enemy dog = MakeCharacter<Enemy>("Dog", player.transform.position + new Vector3(0f, 0f, 10f), "");
+		EngineHost.RunFrames(2);
+		Assert.Equal("Idle", robot.GetComponentInChildren<PlayMakerFSM>().Fsm.ActiveStateName);
+		player.AddCompanion(robot);
+		player.AddCompanion(dog);
+		Assert.Equal("Following", robot.GetComponentInChildren<PlayMakerFSM>().Fsm.ActiveStateName);
+
+		Globals.GetInstance().LoadLevel("Home");
+		WaitForStart();
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.True(robot != null);
+		Assert.True(robot.gameObject.activeInHierarchy);
+		Vector3 behind = robot.transform.position - player.transform.position;
+		behind.y = 0f;
+		Assert.InRange(behind.magnitude, 1f, 3f);
+		Assert.Contains(robot, player.companions);
+	}
+
+	private static FsmTemplate Template(string state_name)
+	{
+		FsmTemplate template = new FsmTemplate();
+		FsmState state = new FsmState();
+		state.Name = state_name;
+		template.fsm.States = new List<FsmState> { state };
+		return template;
+	}
+
 	private static Cutscene ToggleCompanions(bool active)
 	{
 		GameObject root = new GameObject("Toggle Companions");
@@ -103,6 +148,12 @@ public class CompanionTests : GameTest
 	private void StartLevel()
 	{
 		Application.LoadLevel("Test Level");
+		WaitForStart();
+	}
+
+	private void WaitForStart()
+	{
+		EngineHost.RunFrame();
 		for (int i = 0; i < 100 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
 		{
 			EngineHost.RunFrame();

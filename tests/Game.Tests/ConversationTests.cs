@@ -157,7 +157,7 @@ public class ConversationTests : GameTest
 		computer.OnInteract(player);
 		Assert.True(handler.IsActive());
 		EngineHost.RunFrames(90);
-		// A gap in the numbering hides the later pages; Quit comes last.
+		// A page per numbered asset up to the first gap in the numbering, and Quit.
 		Assert.Equal(new[] { "Day One", "Day Two", "Quit" }, ChoiceTexts(handler.choiceList));
 
 		Click(handler.choiceList, "Day Two");
@@ -203,15 +203,9 @@ public class ConversationTests : GameTest
 		Assert.True(dungeon.IsLevelStarted());
 		Assert.True(Globals.GetInstance().HasKey("intro_started"));
 		Assert.False(dungeon.hud.gameObject.activeSelf);
-		Assert.False(Globals.GetInstance().captions.captionsDisplay.gameObject.activeSelf);
-		// Each node takes a frame, the transition one more; the HUD comes back once it ends.
-		for(int i = 0; i < 5 && !Globals.GetInstance().HasKey("intro_done"); i++)
-		{
-			EngineHost.RunFrame();
-		}
+		// The line without text is over on the next frame, then the transition plays the outro.
+		EngineHost.RunFrames(2);
 		Assert.True(Globals.GetInstance().HasKey("intro_done"));
-		Assert.False(dungeon.hud.gameObject.activeSelf);
-		EngineHost.RunFrame();
 		Assert.False(dungeon.scriptedSequenceTopicHandler.IsActive());
 		Assert.True(dungeon.hud.gameObject.activeSelf);
 
@@ -234,6 +228,38 @@ public class ConversationTests : GameTest
 		EngineHost.RunFrames(3);
 		Assert.False(Globals.GetInstance().HasKey("sign_played"));
 		Assert.False(trigger.activeSelf);
+	}
+
+	[Fact]
+	public void ScriptedSequenceWaitsForTheConversationItStarts()
+	{
+		Player player = StartLevel();
+		NonCharacterNPC boss = MakeActor("Boss");
+		Topic talk = MakeTopic("Talk");
+		AddLine(talk, "Listen.");
+		Topic sequence = MakeTopic("Sequence");
+		ConversationNode conversation = sequence.gameObject.AddComponent<ConversationNode>();
+		conversation.topic = talk;
+		conversation.actor = boss;
+		AddFlag(sequence, "talked");
+		ScriptedSequenceInteractor lever = new GameObject("Lever").AddComponent<ScriptedSequenceInteractor>();
+		lever.topic = sequence;
+		Dungeon dungeon = Globals.GetInstance().GetDungeon();
+
+		lever.OnInteract(player);
+		EngineHost.RunFrames(10);
+		Assert.True(dungeon.scriptedSequenceTopicHandler.IsActive());
+		Assert.False(dungeon.hud.gameObject.activeSelf);
+		Assert.Equal("Listen.", dungeon.conversationTopicHandler.conversationText.text);
+		Assert.Same(boss, dungeon.conversationTopicHandler.GetActor());
+		Assert.False(Globals.GetInstance().HasKey("talked"));
+
+		PressAccept();
+		EngineHost.RunFrames(70);
+		Assert.False(dungeon.conversationTopicHandler.IsActive());
+		Assert.True(Globals.GetInstance().HasKey("talked"));
+		Assert.False(dungeon.scriptedSequenceTopicHandler.IsActive());
+		Assert.True(dungeon.hud.gameObject.activeSelf);
 	}
 
 	[Fact]

@@ -107,6 +107,86 @@ public class CutsceneTests : GameTest
 		Assert.Null(player.voiceAudioSource.clip);
 	}
 
+	/// <summary>
+	/// A fade to black with the sound, over a second of real time, then an animation that the
+	/// cutscene waits out before it ends.
+	/// </summary>
+	[Fact]
+	public void FadeAndAnimationStepsRunForTheirTime()
+	{
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrame();
+		StartLevel();
+		Globals globals = Globals.GetInstance();
+		AnimationClip open = new AnimationClip();
+		open.name = "Open";
+		open.length = 2f;
+		Animation door = new GameObject("Door").AddComponent<Animation>();
+		door.AddClip(open, "Open");
+
+		GameObject root = new GameObject("Leave");
+		root.SetActive(false);
+		CA_Fade fade = Action<CA_Fade>(root);
+		fade.target = 1f;
+		fade.duration = 1f;
+		fade.fadeSound = true;
+		CA_PlayAnimation play = Action<CA_PlayAnimation>(root);
+		play.animator = door;
+		play.animationName = "Open";
+		globals.cutscene.LoadCutscene(MakeCutscene(root));
+		globals.cutscene.Play();
+
+		EngineHost.RunFrames(30);
+		Assert.Equal(0.5f, globals.fadePanel.color.a, 1);
+		Assert.Equal(0.5f, globals.musicFade, 1);
+		Assert.False(door.IsPlaying("Open"));
+		EngineHost.RunFrames(40);
+		Assert.Equal(1f, globals.fadePanel.color.a);
+		Assert.Equal(0f, globals.soundFade);
+		Assert.True(door.IsPlaying("Open"));
+		EngineHost.RunFrames(100);
+		Assert.True(globals.cutscene.IsActive());
+		EngineHost.RunFrames(30);
+		Assert.False(globals.cutscene.IsActive());
+		Assert.False(door.IsPlaying("Open"));
+	}
+
+	/// <summary>
+	/// A cutscene that changes level ends itself and loads the level from its first floor, with
+	/// the player healed when it asks to refresh them.
+	/// </summary>
+	[Fact]
+	public void ChangeLevelStepEndsTheCutsceneAndLoadsTheLevel()
+	{
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrame();
+		StartLevel();
+		Globals globals = Globals.GetInstance();
+		Player player = globals.GetPlayer();
+		globals.level = 3;
+		player.currentHP = 1;
+
+		GameObject root = new GameObject("Drive Home");
+		root.SetActive(false);
+		CA_ChangeLevel change = Action<CA_ChangeLevel>(root);
+		change.level = "Home";
+		change.refreshPlayer = true;
+		Action<CA_Flag>(root).flag = "after_change";
+		globals.cutscene.LoadCutscene(MakeCutscene(root));
+		globals.cutscene.Play();
+		EngineHost.RunFrame();
+		Assert.False(globals.cutscene.IsActive());
+		Assert.Equal(1, globals.level);
+		Assert.Equal(player.GetMaxHP(), player.currentHP);
+		Assert.False(globals.HasKey("after_change"));
+
+		StartLevel();
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.Equal(1, globals.GetDungeon().GetDungeonLevel());
+		Assert.Same(player, globals.GetPlayer());
+		Assert.True(globals.GetDungeon().hud.gameObject.activeSelf);
+	}
+
 	// A ten-second line from the player, then a flag.
 	private Cutscene Speech(Player player, string flag)
 	{

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -16,11 +19,12 @@ public class InventoryTests : GameTest
 		GameObject buzz = new GameObject("Buzz");
 		buzz.SetActive(false);
 		Condition buzzed = buzz.AddComponent<Condition>();
+		buzzed.conditionName = "Buzz";
 		buzzed.stackType = Condition.StackType.Stack;
 		Consumable soda = MakeItem<Consumable>("Soda");
 		soda.pooled = true;
 		soda.stackCapacity = 10;
-		soda.conditionEffects.Add(new ConditionEffect { condition = buzzed, variables = new System.Collections.Generic.List<BuffAttribute>() });
+		soda.conditionEffects.Add(new ConditionEffect { condition = buzzed, variables = new List<BuffAttribute>() });
 		player.GetInventory().AddItem(soda);
 		BaseItem sodas = player.GetInventory().AddItem(soda);
 		Assert.Equal(2, sodas.GetCount());
@@ -31,6 +35,7 @@ public class InventoryTests : GameTest
 		BaseListItem<BaseItem> row = menu.inventoryMenu.playerList.GetListItemForItem(sodas);
 		row.OnPointerEnter(new PointerEventData());
 		Press(KeyCode.Alpha1);
+		Assert.Equal(0, player.GetHotkeyIndex(sodas));
 		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
 		Assert.Equal(1, sodas.GetCount());
 		Assert.NotNull(player.GetCondition(buzzed));
@@ -38,6 +43,7 @@ public class InventoryTests : GameTest
 
 		Press(KeyCode.Tab);
 		Assert.Null(menu.GetCurrentMenu());
+		Assert.Equal(0, player.GetHotkeyIndex(sodas));
 		Press(KeyCode.Alpha1);
 		Assert.Null(player.GetInventory().GetItemByPrefab(soda));
 	}
@@ -74,16 +80,33 @@ public class InventoryTests : GameTest
 		GameObject prefab = new GameObject(name);
 		T item = prefab.AddComponent<T>();
 		item.itemName = name;
-		if (item is Consumable)
-		{
-			(item as Consumable).conditionEffects = new System.Collections.Generic.List<ConditionEffect>();
-		}
+		Serialized(item);
 		return item;
 	}
 
-	private System.Collections.Generic.List<string> Messages()
+	// As Unity's serializer leaves them: no null strings or lists in public fields.
+	private static void Serialized(Component component)
 	{
-		System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
+			{
+				continue;
+			}
+			if (field.FieldType == typeof(string))
+			{
+				field.SetValue(component, "");
+			}
+			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				field.SetValue(component, Activator.CreateInstance(field.FieldType));
+			}
+		}
+	}
+
+	private List<string> Messages()
+	{
+		List<string> messages = new List<string>();
 		foreach (UnityEngine.UI.Text text in Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<UnityEngine.UI.Text>())
 		{
 			messages.Add(text.text);

@@ -147,6 +147,8 @@ public class TimeOfDayTests : GameTest
 	private BaseBuff MakeBuff(string buff_name)
 	{
 		BaseBuff buff = new GameObject(buff_name).AddComponent<BaseBuff>();
+		// It stands for an asset, which no level load destroys.
+		Object.DontDestroyOnLoad(buff.gameObject);
 		buff.buffName = buff_name;
 		buff.requiredTags = string.Empty;
 		buff.attributeEffects = new List<BuffAttribute>();

@@ -27,9 +27,11 @@ public class TravelTests : GameTest
 		Assert.False(globals.popup.IsActive());
 		Assert.True(File.Exists("savegame.json"));
 		Assert.Equal(1, globals.level);
+		Assert.True(globals.loadingScreen.IsActive());
 		EngineHost.RunFrames(10);
 		Assert.Equal("Cooler 3 Exterior", Application.loadedLevelName);
 		Assert.True(globals.GetDungeon().IsLevelStarted());
+		Assert.False(globals.loadingScreen.IsActive());
 		Assert.Same(player, globals.GetPlayer());
 
 		// With the car disabled no popup opens and the HUD says why.

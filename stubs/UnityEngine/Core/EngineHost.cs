@@ -79,6 +79,8 @@ namespace UnityEngine
 			if (_pendingLevel != null)
 			{
 				LoadPendingLevel();
+				// What the new scene destroyed while waking goes now, before it would start.
+				RunDestroys();
 			}
 			_objects.RemoveAll(IsDestroyed);
 			_behaviours.RemoveAll(IsDestroyed);

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class CraftingTests : GameTest
+{
+	/// <summary>
+	/// A topic's RecipeNode teaches a recipe; the station's craft menu lists the learned recipes of
+	/// its type, and clicking one takes the ingredients from the player, then from the station's
+	/// pool, and gives the crafted item. Without the ingredients it only says so.
+	/// </summary>
+	[Fact]
+	public void ALearnedRecipeIsCraftedAtItsStationFromInventoryAndPool()
+	{
+		Player player = StartLevel();
+		Globals globals = Globals.GetInstance();
+		IngameMenu menu = globals.GetDungeon().ingameMenu;
+		BaseItem herb = MakeItem("Herb");
+		BaseItem salve = MakeItem("Salve");
+		CraftingRecipe recipe = MakeRecipe(salve, herb, 3, "bench");
+		CraftingRecipe other = MakeRecipe(herb, salve, 1, "stove");
+		globals.LearnRecipe(other);
+
+		Topic topic = new GameObject("Lesson").AddComponent<Topic>();
+		topic.gameObject.AddComponent<RecipeNode>().recipe = recipe;
+		TopicHandler handler = new GameObject("Teacher").AddComponent<TopicHandler>();
+		handler.SetTopic(topic, null, null);
+		EngineHost.RunFrames(3);
+		Assert.Contains(recipe, globals.learnedRecipes);
+
+		GameObject bench = new GameObject("Bench");
+		CraftingStation station = bench.AddComponent<CraftingStation>();
+		station.recipeType = "bench";
+		station.itemPool = bench.AddComponent<Container>();
+		station.itemPool.AddItem(herb);
+		player.GetInventory().AddItem(herb);
+		player.GetInventory().AddItem(herb);
+
+		station.OnInteract(player);
+		Assert.Same(menu.craftMenu, menu.GetCurrentMenu());
+		Assert.Null(menu.craftMenu.recipeList.GetListItemForItem(other));
+		BaseListItem<CraftingRecipe> row = menu.craftMenu.recipeList.GetListItemForItem(recipe);
+		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Assert.Equal("Success!", globals.popup.popupTitle.text);
+		Assert.Equal(0, player.GetInventory().GetItemCount(herb));
+		Assert.Equal(0, station.itemPool.GetItemCount(herb));
+		Assert.Equal(1, player.GetInventory().GetItemCount(salve));
+		globals.popup.ClosePopup();
+
+		player.GetInventory().AddItem(herb);
+		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Assert.Equal("Missing Ingredients!", globals.popup.popupTitle.text);
+		Assert.Equal(1, player.GetInventory().GetItemCount(herb));
+		Assert.Equal(1, player.GetInventory().GetItemCount(salve));
+	}
+
+	private Player StartLevel()
+	{
+		Globals.GetInstance();
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrames(5);
+		return Globals.GetInstance().GetPlayer();
+	}
+
+	private CraftingRecipe MakeRecipe(BaseItem result, BaseItem ingredient, int amount, string type)
+	{
+		CraftingRecipe recipe = new GameObject(result.itemName + " Recipe").AddComponent<CraftingRecipe>();
+		recipe.craftedItem = CraftingRecipe.Ingredient.Create(result, 1);
+		recipe.ingredients = new List<CraftingRecipe.Ingredient> { CraftingRecipe.Ingredient.Create(ingredient, amount) };
+		recipe.recipeType = type;
+		return recipe;
+	}
+
+	private BaseItem MakeItem(string name)
+	{
+		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
+		item.itemName = name;
+		item.pooled = true;
+		item.stackCapacity = 100;
+		Serialized(item);
+		return item;
+	}
+
+	// As Unity's serializer leaves them: no null strings or lists in public fields.
+	private static void Serialized(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
+			{
+				continue;
+			}
+			if (field.FieldType == typeof(string))
+			{
+				field.SetValue(component, "");
+			}
+			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				field.SetValue(component, Activator.CreateInstance(field.FieldType));
+			}
+		}
+	}
+}

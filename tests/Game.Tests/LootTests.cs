@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class LootTests : GameTest
+{
+	/// <summary>
+	/// A chest filled by its initializers (a Chest roll by tag and a listed loot list) opens in the
+	/// loot menu; clicking a row moves one, a big stack asks how many, and the rest goes to the
+	/// Stash, which every stash interactor shares.
+	/// </summary>
+	[Fact]
+	public void AChestsLootIsTakenAndPutInTheStash()
+	{
+		Player player = StartLevel();
+		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
+		Globals.GetInstance().GetDungeonRandom().SetSeed(1);
+		BaseItem bread = MakeItem("Bread", "food");
+		BaseItem nails = MakeItem("Nails", "hardware");
+		nails.minLootAmount = 8;
+		nails.maxLootAmount = 8;
+		Globals.GetInstance().items = new List<BaseItem> { bread, nails };
+
+		GameObject crate = new GameObject("Crate");
+		crate.SetActive(false);
+		Container container = crate.AddComponent<Container>();
+		container.containerName = "Crate";
+		Chest food = crate.AddComponent<Chest>();
+		food.itemCount = new IntRange(2, 2);
+		food.requiredTags = "food";
+		GameObject list = new GameObject("Hardware List");
+		Chest hardware = list.AddComponent<Chest>();
+		hardware.itemCount = new IntRange(1, 1);
+		hardware.requiredTags = "hardware";
+		crate.AddComponent<AddListedLoot>().lootList = list;
+		LootInteractor looter = crate.AddComponent<LootInteractor>();
+		looter.container = container;
+		crate.SetActive(true);
+		Assert.Equal(2, container.GetItemCount(bread));
+		Assert.Equal(8, container.GetItemCount(nails));
+
+		looter.OnInteract(player);
+		Assert.Same(menu.lootMenu, menu.GetCurrentMenu());
+		ContainerList other = menu.lootMenu.containerList;
+		other.GetListItemForItem(container.GetItemByPrefab(bread)).OnPointerClick(Click());
+		Assert.Equal(1, container.GetItemCount(bread));
+		Assert.Equal(1, player.GetInventory().GetItemCount(bread));
+
+		// Eight nails: the popup offers all of them, and Accept moves them.
+		other.GetListItemForItem(container.GetItemByPrefab(nails)).OnPointerClick(Click());
+		Assert.Equal(8, container.GetItemCount(nails));
+		Press(KeyCode.Return);
+		Assert.Null(container.GetItemByPrefab(nails));
+		Assert.Equal(8, player.GetInventory().GetItemCount(nails));
+		Press(KeyCode.Escape);
+		Assert.Null(menu.GetCurrentMenu());
+
+		GlobalContainerInteractor stash = new GameObject("Stash Box").AddComponent<GlobalContainerInteractor>();
+		GlobalContainerInteractor other_stash = new GameObject("Stash Box 2").AddComponent<GlobalContainerInteractor>();
+		EngineHost.RunFrame();
+		stash.OnInteract(player);
+		menu.lootMenu.playerList.GetListItemForItem(player.GetInventory().GetItemByPrefab(bread)).OnPointerClick(Click());
+		Assert.Null(player.GetInventory().GetItemByPrefab(bread));
+		Assert.Same(Globals.GetInstance().globalContainer, other_stash.container);
+		Assert.Equal(1, other_stash.container.GetItemCount(bread));
+	}
+
+	private Player StartLevel()
+	{
+		Globals.GetInstance();
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrames(5);
+		return Globals.GetInstance().GetPlayer();
+	}
+
+	private static PointerEventData Click()
+	{
+		return new PointerEventData { button = PointerEventData.InputButton.Left };
+	}
+
+	private BaseItem MakeItem(string name, string tags)
+	{
+		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
+		item.itemName = name;
+		item.itemTags = tags;
+		item.pooled = true;
+		item.stackCapacity = 100;
+		Serialized(item);
+		return item;
+	}
+
+	// As Unity's serializer leaves them: no null strings or lists in public fields.
+	private static void Serialized(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
+			{
+				continue;
+			}
+			if (field.FieldType == typeof(string))
+			{
+				field.SetValue(component, "");
+			}
+			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				field.SetValue(component, Activator.CreateInstance(field.FieldType));
+			}
+		}
+	}
+
+	private void Press(KeyCode key)
+	{
+		EngineHost.SetKey(key, true);
+		EngineHost.RunFrame();
+		EngineHost.SetKey(key, false);
+		EngineHost.RunFrame();
+	}
+}

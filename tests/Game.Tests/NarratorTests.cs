@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class NarratorTests : GameTest
+{
+	/// <summary>
+	/// On the first floor the narrator introduces it. A drink cuts the line off: the "interrupt"
+	/// line plays, then the drink's line once that one is over, each with its captions.
+	/// </summary>
+	[Fact]
+	public void NarratorIntroducesTheFirstFloorAndCutsInWhenThePlayerDrinks()
+	{
+		StartLevel();
+		Player player = Globals.GetInstance().GetPlayer();
+		Narrator narrator = MakeNarrator(Line("intro", 1f, "Welcome."), Line("room_start", 1f, "Again."),
+			Line("interrupt", 0.5f, "Hey!"), Line("booze_drank", 1f, "Cheers."));
+		AudioSource voice = narrator.GetComponent<AudioSource>();
+		EngineHost.RunFrame();
+		Assert.Equal("intro", narrator.playingState);
+		Assert.True(voice.isPlaying);
+		Assert.Equal("Welcome.", Globals.GetInstance().captions.captionsDisplay.text);
+		Assert.Empty(narrator.stateQueue);
+
+		EngineHost.RunFrames(30);
+		BaseBuff hangover = new GameObject("Hangover").AddComponent<BaseBuff>();
+		hangover.buffType = BaseBuff.BuffType.Hangover;
+		Serialized(hangover);
+		player.AddBuff(hangover);
+		EngineHost.RunFrame();
+		Assert.Equal("interrupt", narrator.playingState);
+		Assert.Equal("Hey!", Globals.GetInstance().captions.captionsDisplay.text);
+		EngineHost.RunFrames(20);
+		Assert.Equal("interrupt", narrator.playingState);
+		EngineHost.RunFrames(15);
+		Assert.Equal("booze_drank", narrator.playingState);
+		Assert.Equal("Cheers.", voice.clip.name);
+	}
+
+	/// <summary>
+	/// Near death the narrator warns at most once in 30 seconds; the death is announced once, by
+	/// the kind of attack and, on an early floor, with the early death line.
+	/// </summary>
+	[Fact]
+	public void NarratorWarnsNearDeathAndAnnouncesTheDeathOnce()
+	{
+		StartLevel();
+		Player player = Globals.GetInstance().GetPlayer();
+		Narrator narrator = MakeNarrator(Line("almost_dead", 1f, "Careful."), Line("death_gun", 1f, "Shot."),
+			Line("death_general", 1f, "Dead."), Line("death_early", 1f, "So soon."));
+		EngineHost.RunFrames(2);
+		ContextTagQuery gun = new ContextTagQuery();
+		gun.Add(new List<string> { "attacker_gun" });
+
+		// The player is near death after a hit, and is told so on the next one.
+		player.ModifyHealth(-(player.currentHP - 2), null, null, gun);
+		Assert.Empty(narrator.stateQueue);
+		player.ModifyHealth(-1f, null, null, gun);
+		Assert.Equal(new List<string> { "almost_dead" }, narrator.stateQueue);
+		player.ModifyHealth(1f);
+		player.ModifyHealth(-1f, null, null, gun);
+		Assert.Equal(new List<string> { "almost_dead" }, narrator.stateQueue);
+
+		player.ModifyHealth(-5f, null, null, gun);
+		Assert.True(player.currentHP <= 0);
+		Assert.Equal(new List<string> { "death_gun", "death_early" }, narrator.stateQueue);
+		player.ModifyHealth(-5f, null, null, gun);
+		Assert.Equal(new List<string> { "death_gun", "death_early" }, narrator.stateQueue);
+	}
+
+	private void StartLevel()
+	{
+		Application.LoadLevel("Test Level");
+		for (int i = 0; i < 100 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+
+	private static Narrator MakeNarrator(params VoiceClip[] lines)
+	{
+		GameObject obj = new GameObject("Narrator");
+		obj.SetActive(false);
+		obj.AddComponent<AudioSource>();
+		Narrator narrator = obj.AddComponent<Narrator>();
+		narrator.voiceSet = obj.AddComponent<VoiceSet>();
+		narrator.voiceSet.clips = new List<VoiceClip>(lines);
+		narrator.stateQueue = new List<string>();
+		narrator.playingState = "";
+		obj.SetActive(true);
+		return narrator;
+	}
+
+	private static VoiceClip Line(string topic, float length, string captions)
+	{
+		VoiceClip line = new VoiceClip();
+		line.topic = topic;
+		line.captions = captions;
+		line.clip = new AudioClip();
+		line.clip.name = captions;
+		line.clip.length = length;
+		return line;
+	}
+
+	// As Unity's serializer leaves them: no null strings, lists or arrays in public fields.
+	private static void Serialized(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute)))
+			{
+				continue;
+			}
+			if (field.FieldType == typeof(string))
+			{
+				field.SetValue(component, "");
+			}
+			else if (field.FieldType.IsArray)
+			{
+				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			}
+			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
+			}
+		}
+	}
+}
