@@ -105,7 +105,9 @@ public class CurrencyTests : GameTest
 		obj.AddComponent<Rigidbody>();
 		ToiletPaperRoll roll = obj.AddComponent<ToiletPaperRoll>();
 		roll.amount = amount;
-		roll.trackCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		roll.trackCurve = new AnimationCurve();
+		roll.trackCurve.AddKey(new Keyframe(0f, 0f, 1f, 1f));
+		roll.trackCurve.AddKey(new Keyframe(1f, 1f, 1f, 1f));
 	}
 
 	private List<string> Messages()

@@ -6,19 +6,6 @@ using Xunit;
 
 public class GlobalsTests : GameTest
 {
-	/// <summary>
-	/// The stats a made character has (the Player prefab has none; loading a save resets them).
-	/// </summary>
-	private void _GiveStats(Player player)
-	{
-		foreach (string stat in new string[] { "SHOOT", "HIT", "OBLIT", "TINKER", "SNEAK" })
-		{
-			CharacterAttribute attribute = new CharacterAttribute();
-			attribute.attributeName = stat;
-			player.attributes.Add(attribute);
-		}
-	}
-
 	[Fact]
 	public void ConsoleMacroFromWorkingFolderSetsFlagsAndClock()
 	{
@@ -167,7 +154,6 @@ public class GlobalsTests : GameTest
 		globals.RemoveTimeScale("photo_mode");
 
 		player.characterName = "Gus";
-		_GiveStats(player);
 		globals.AddKey("unlocked_computer");
 		globals.level = 3;
 		double saved_time = globals.worldTime;
@@ -253,7 +239,6 @@ public class GlobalsTests : GameTest
 		globals.LoadLevel("Home");
 		EngineHost.RunFrames(10);
 		globals.GetPlayer().characterName = "Gus";
-		_GiveStats(globals.GetPlayer());
 		globals.AddKey("found_house");
 
 		globals.QuitGame();

@@ -5,7 +5,8 @@ public class HoldThrowTests : GameTest
 {
 	/// <summary>
 	/// Interacting with a holdable box puts it in the player's hands, one unit before the eyes and
-	/// without physics; Attack throws it from the eyes along the view at the [THROW] speed.
+	/// without physics; Attack throws it from the eyes along the view at the [THROW] speed, and
+	/// Interact puts it down.
 	/// </summary>
 	[Fact]
 	public void AHeldBoxIsCarriedAndThrownAtTheThrowSpeed()
@@ -48,5 +49,15 @@ public class HoldThrowTests : GameTest
 		Assert.True(holdable.IsInteractable(player));
 		Assert.Equal(12f, body.velocity.magnitude, 3);
 		Assert.Equal(player.eyes.transform.forward, body.velocity.normalized);
+
+		// Interact while holding puts it down where it is, still.
+		holdable.OnInteract(player);
+		EngineHost.RunFrame();
+		EngineHost.SetKey(KeyCode.E, true);
+		EngineHost.RunFrame();
+		EngineHost.SetKey(KeyCode.E, false);
+		Assert.Null(player.GetHeldRigidbody());
+		Assert.Null(box.transform.parent);
+		Assert.Equal(Vector3.zero, body.velocity);
 	}
 }

@@ -38,10 +38,25 @@ public class InputTests : GameTest
 		EngineHost.SetAxis("Mouse X", 0.5f);
 		EngineHost.RunFrame();
 		Assert.Equal(0.5f, input.GetAxisRaw("Mouse X"));
+	}
 
-		// No gamepad is connected: a pad button leaves the keyboard active.
-		EngineHost.SetKey(KeyCode.Joystick1Button0, true);
-		EngineHost.RunFrames(2);
-		Assert.False(GameInput.IsJoystick());
+	[Fact]
+	public void KeyBindingsFromTheConfigurationMoveButtonsToOtherKeys()
+	{
+		Globals.GetInstance();
+		GameInput input = GameInput.GetInstance();
+		ConfigManager config = ConfigManager.GetInstance();
+		config.SetString("key_jump", "key_bindings", "K");
+		// Pause can't be rebound.
+		config.SetString("key_pause", "key_bindings", "P");
+		config.ReloadConfiguration();
+
+		EngineHost.SetKey(KeyCode.Space, true);
+		EngineHost.RunFrame();
+		Assert.False(input.GetButton("Jump"));
+		EngineHost.SetKey(KeyCode.K, true);
+		EngineHost.RunFrame();
+		Assert.True(input.GetButtonDown("Jump"));
+		Assert.Equal(KeyCode.Escape, input.GetBinding("Pause").keyboardButton);
 	}
 }

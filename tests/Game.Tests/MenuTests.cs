@@ -41,4 +41,28 @@ public class MenuTests : GameTest
 		Assert.False(popup.IsActive());
 		Assert.False(popup.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void NewPopupReplacesTheOpenOneAndGivesWidgetValuesByName()
+	{
+		PopupManager popup = Globals.GetInstance().popup;
+		popup.BeginPopup("First");
+		PopupLabel oldLabel = popup.AddWidget<PopupLabel>().SetLabel("Old");
+		popup.EndPopup();
+
+		popup.BeginPopup("Second");
+		System.Collections.Generic.List<PopupSelector.Option> options = new System.Collections.Generic.List<PopupSelector.Option>();
+		options.Add(new PopupSelector.Option("Low", 1));
+		options.Add(new PopupSelector.Option("High", 2));
+		popup.AddWidget<PopupSelector>().SetName("quality").SetOptions(options).SelectOptionByValue(2);
+		popup.EndPopup();
+		EngineHost.RunFrame();
+
+		Assert.True(popup.IsActive());
+		Assert.Equal("Second", popup.popupTitle.text);
+		Assert.Single(popup.widgets);
+		Assert.True(oldLabel == null);
+		Assert.Equal(2, popup.GetValue("quality"));
+		Assert.Null(popup.GetValue("volume"));
+	}
 }

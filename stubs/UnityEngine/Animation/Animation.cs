@@ -119,6 +119,9 @@ namespace UnityEngine
 		public AnimationClip clip;
 		public AnimationClip[] animations = new AnimationClip[0];
 		public AnimationCullingType cullingType = AnimationCullingType.BasedOnRenderers;
+		// The clips added with AddClip and their names: kept like the clips above, so a copy has them too.
+		protected List<AnimationClip> _addedClips = new List<AnimationClip>();
+		protected List<string> _addedNames = new List<string>();
 		[System.NonSerialized] protected List<AnimationState> _states;
 		[System.NonSerialized] protected List<AnimationState> _queued = new List<AnimationState>();
 
@@ -269,6 +272,8 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			RemoveClip(newName);
+			_addedClips.Add(clip);
+			_addedNames.Add(newName);
 			GetStates().Add(new AnimationState(this, clip, newName));
 		}
 
@@ -278,6 +283,12 @@ namespace UnityEngine
 			if (state != null)
 			{
 				_states.Remove(state);
+			}
+			int added = _addedNames.IndexOf(clipName);
+			if (added >= 0)
+			{
+				_addedClips.RemoveAt(added);
+				_addedNames.RemoveAt(added);
 			}
 		}
 
@@ -303,6 +314,13 @@ namespace UnityEngine
 				if (clip != null && this[clip.name] == null)
 				{
 					_states.Add(new AnimationState(this, clip, clip.name));
+				}
+				for (int i = 0; i < _addedClips.Count; i++)
+				{
+					if (_addedClips[i] != null && this[_addedNames[i]] == null)
+					{
+						_states.Add(new AnimationState(this, _addedClips[i], _addedNames[i]));
+					}
 				}
 			}
 			return _states;

@@ -85,6 +85,12 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
+		// Every asset of the type in the folder (MoonSharp's script loader reads its scripts so).
+		public static Object[] LoadAll(string path, Type type)
+		{
+			return Array.FindAll(LoadAll(path), type.IsInstanceOfType);
+		}
+
 		// Every object of the type, in the scene (active or not) and among the loaded assets.
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object
 		{
