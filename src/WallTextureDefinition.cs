@@ -3,9 +3,10 @@ using System.Collections.Generic;
 
 /// <summary>
 /// One look for a room's walls: each wall face takes a random material from the matching list.
+/// An asset shared by level and floor types (InfiniteLevelType pools them by reference), and a
+/// room without one picks one (Room.GetRoomWallSet).
 /// </summary>
-[System.Serializable]
-public class WallTextureDefinition
+public class WallTextureDefinition : MonoBehaviour
 {
 	public List<Material> frontMaterials;
 	public List<Material> sideMaterials;

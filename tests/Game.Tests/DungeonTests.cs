@@ -327,7 +327,8 @@ public class DungeonTests : GameTest
 		templates.SetActive(false);
 		Material brick = new Material(Shader.Find("Standard"));
 		brick.name = "Brick";
-		WallTextureDefinition wall_set = new WallTextureDefinition();
+		WallTextureDefinition wall_set = new GameObject("Brick Walls").AddComponent<WallTextureDefinition>();
+		wall_set.transform.parent = templates.transform;
 		wall_set.frontMaterials = new List<Material> { brick };
 
 		FloorTypeTemplate template = new GameObject("Floor Template").AddComponent<FloorTypeTemplate>();

@@ -69,6 +69,29 @@ public class NarratorTests : GameTest
 		Assert.Equal(new List<string> { "death_gun", "death_early" }, narrator.stateQueue);
 	}
 
+	/// <summary>
+	/// Putting an item in the courier box, and taking it out, cuts in with the matching line.
+	/// </summary>
+	[Fact]
+	public void NarratorRemarksOnItemsMovedToAndFromTheCourierBox()
+	{
+		StartLevel();
+		Player player = Globals.GetInstance().GetPlayer();
+		Container box = Globals.GetInstance().courierBox;
+		Narrator narrator = MakeNarrator(Line("item_stashed", 1f, "Safe."), Line("item_unstashed", 1f, "Back."));
+		BaseItem pick = player.GetInventory().AddItem(((GameObject)Resources.Load("Items/Lockpick")).GetComponent<BaseItem>());
+		EngineHost.RunFrames(2);
+		Assert.Equal("", narrator.playingState);
+
+		box.AddItem(pick, true);
+		EngineHost.RunFrame();
+		Assert.Equal("item_stashed", narrator.playingState);
+		player.GetInventory().AddItem(pick, true);
+		EngineHost.RunFrame();
+		Assert.Equal("item_unstashed", narrator.playingState);
+		Assert.Equal("Back.", Globals.GetInstance().captions.captionsDisplay.text);
+	}
+
 	private void StartLevel()
 	{
 		Application.LoadLevel("Test Level");

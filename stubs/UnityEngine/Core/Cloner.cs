@@ -175,6 +175,38 @@ namespace UnityEngine
 			return type.IsValueType || type.Assembly == _engine || type.IsDefined(typeof(SerializableAttribute), false);
 		}
 
+		// As Unity's serializer does for a new component, a serialized field left null becomes an
+		// empty string, an empty list or array, or a new plain object.
+		internal static void FillNulls(object obj, int depth)
+		{
+			foreach (FieldInfo field in GetFields(obj.GetType()))
+			{
+				Type type = field.FieldType;
+				if (field.GetValue(obj) != null || typeof(Object).IsAssignableFrom(type) || type.IsValueType)
+				{
+					continue;
+				}
+				if (type == typeof(string))
+				{
+					field.SetValue(obj, "");
+				}
+				else if (type.IsArray)
+				{
+					field.SetValue(obj, Array.CreateInstance(type.GetElementType(), 0));
+				}
+				else if (typeof(IList).IsAssignableFrom(type))
+				{
+					field.SetValue(obj, Activator.CreateInstance(type));
+				}
+				else if (depth < 7 && type.Assembly != _engine && type.IsDefined(typeof(SerializableAttribute), false))
+				{
+					object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+					FillNulls(value, depth + 1);
+					field.SetValue(obj, value);
+				}
+			}
+		}
+
 		private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
 		{
 			if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum)

@@ -128,6 +128,10 @@ namespace UnityEngine
 				_transform.ReplaceWith((Transform)component);
 				return component;
 			}
+			if (componentType.Assembly != typeof(GameObject).Assembly)
+			{
+				Cloner.FillNulls(component, 0);
+			}
 			component._gameObject = this;
 			_components.Add(component);
 			if (!_isAsset)
