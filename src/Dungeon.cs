@@ -394,7 +394,17 @@ public class Dungeon : MonoBehaviour
 		player.transform.position = _spawnPosition;
 		player.lookDirection = _spawnRotation;
 		player.lastPosition = _spawnPosition;
+		// Companions left behind with the old scene are gone.
+		player.PruneCompanions();
 		player.SnapToFloor();
+
+		// The player takes the camera, as at the end of a cutscene.
+		MainCamera main_camera = Globals.GetInstance().GetMainCamera();
+		if (!player.IsControllingCamera())
+		{
+			main_camera.transform.parent = player.transform;
+			main_camera.CheckParentChange();
+		}
 	}
 
 	/// <summary>

@@ -401,6 +401,8 @@ public class Globals : MonoBehaviour
 		if (reset_player && _player != null)
 		{
 			Player old_player = _player;
+			// The camera goes back to Globals before the player that holds it is destroyed.
+			GetMainCamera().transform.parent = transform;
 			SetPlayer(null);
 			old_player.gameObject.SetActive(false);
 			GameObject.Destroy(old_player.gameObject);
@@ -739,6 +741,9 @@ public class Globals : MonoBehaviour
 		{
 			onLoadNewLevel();
 		}
+		// A view of this level (a conversation) may hold the camera: it goes back to the player,
+		// or to Globals, so it isn't unloaded with the scene.
+		GetMainCamera().transform.parent = GetPlayer() != null ? GetPlayer().transform : transform;
 		_loadCallback = on_loaded;
 		if (_infiniteCooler)
 		{

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -80,27 +78,6 @@ public class CraftingTests : GameTest
 		item.itemName = name;
 		item.pooled = true;
 		item.stackCapacity = 100;
-		Serialized(item);
 		return item;
-	}
-
-	// As Unity's serializer leaves them: no null strings or lists in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 }

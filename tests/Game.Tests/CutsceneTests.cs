@@ -187,6 +187,44 @@ public class CutsceneTests : GameTest
 		Assert.True(globals.GetDungeon().hud.gameObject.activeSelf);
 	}
 
+	/// <summary>
+	/// The player walks through the step's waypoints in order; the cutscene goes on once the last
+	/// is reached.
+	/// </summary>
+	[Fact]
+	public void MoveStepWalksThePlayerThroughItsWaypoints()
+	{
+		Application.LoadLevel("Test Level");
+		EngineHost.RunFrame();
+		StartLevel();
+		Globals globals = Globals.GetInstance();
+		Player player = globals.GetPlayer();
+		Vector3 start = player.transform.position;
+		GameObject first = new GameObject("First");
+		first.transform.position = start + new Vector3(4f, 0f, 0f);
+		GameObject last = new GameObject("Last");
+		last.transform.position = start + new Vector3(4f, 0f, 4f);
+
+		GameObject root = new GameObject("Walk");
+		root.SetActive(false);
+		CA_MoveCharacter walk = Action<CA_MoveCharacter>(root);
+		walk.setCharacterToPlayer = true;
+		walk.targets = new List<GameObject> { first, last };
+		Action<CA_Flag>(root).flag = "walked";
+		globals.cutscene.LoadCutscene(MakeCutscene(root));
+		globals.cutscene.Play();
+
+		EngineHost.RunFrames(45);
+		Assert.True(Vector3.Distance(player.transform.position, first.transform.position) < 1.5f, "at " + player.transform.position);
+		Assert.False(globals.HasKey("walked"));
+		EngineHost.RunFrames(75);
+		Assert.True(globals.HasKey("walked"));
+		Vector3 off = player.transform.position - last.transform.position;
+		off.y = 0f;
+		Assert.True(off.magnitude < 1f, "at " + player.transform.position);
+		Assert.Empty(player.characterCutsceneActions);
+	}
+
 	// A ten-second line from the player, then a flag.
 	private Cutscene Speech(Player player, string flag)
 	{

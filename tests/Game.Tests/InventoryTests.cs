@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -49,6 +47,24 @@ public class InventoryTests : GameTest
 	}
 
 	/// <summary>
+	/// Carrying more items than the slot limit keeps the inventory open with a warning.
+	/// </summary>
+	[Fact]
+	public void TheInventoryWontCloseOverTheCarryLimit()
+	{
+		Player player = StartLevel();
+		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
+		player.GetInventory().AddItem(MakeItem<BaseItem>("Brick"));
+		player.GetInventory().AddItem(MakeItem<BaseItem>("Anvil"));
+		player.GetInventory().slotLimit = 1;
+
+		Press(KeyCode.Tab);
+		Press(KeyCode.Tab);
+		Assert.Same(menu.inventoryMenu, menu.GetCurrentMenu());
+		Assert.Equal("Overencumbered!", Globals.GetInstance().popup.popupTitle.text);
+	}
+
+	/// <summary>
 	/// An item lying in the world goes into the inventory when interacted with; the pickup goes.
 	/// </summary>
 	[Fact]
@@ -80,28 +96,7 @@ public class InventoryTests : GameTest
 		GameObject prefab = new GameObject(name);
 		T item = prefab.AddComponent<T>();
 		item.itemName = name;
-		Serialized(item);
 		return item;
-	}
-
-	// As Unity's serializer leaves them: no null strings or lists in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 
 	private List<string> Messages()

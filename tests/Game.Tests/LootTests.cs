@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -68,6 +66,42 @@ public class LootTests : GameTest
 		Assert.Equal(1, other_stash.container.GetItemCount(bread));
 	}
 
+	/// <summary>
+	/// Shift-click takes a whole stack at once; right-click on equipment in the container moves it
+	/// to the player and puts it on.
+	/// </summary>
+	[Fact]
+	public void ShiftClickTakesTheStackAndRightClickWearsEquipment()
+	{
+		Player player = StartLevel();
+		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
+		GameObject crate = new GameObject("Crate");
+		Container container = crate.AddComponent<Container>();
+		LootInteractor looter = crate.AddComponent<LootInteractor>();
+		looter.container = container;
+		BaseItem nails = MakeItem("Nails", "");
+		for (int i = 0; i < 4; i++)
+		{
+			container.AddItem(nails);
+		}
+		BaseArmor hat = new GameObject("Hat").AddComponent<BaseArmor>();
+		hat.itemName = "Hat";
+		hat.equipSlot = EquipSlot.Head;
+		container.AddItem(hat);
+
+		looter.OnInteract(player);
+		ContainerList other = menu.lootMenu.containerList;
+		EngineHost.SetKey(KeyCode.LeftShift, true);
+		other.GetListItemForItem(container.GetItemByPrefab(nails)).OnPointerClick(Click());
+		EngineHost.SetKey(KeyCode.LeftShift, false);
+		Assert.Equal(4, player.GetInventory().GetItemCount(nails));
+		Assert.Null(container.GetItemByPrefab(nails));
+
+		other.GetListItemForItem(container.GetItemByPrefab(hat)).OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Right });
+		Assert.Null(container.GetItemByPrefab(hat));
+		Assert.Same(player.GetInventory().GetItemByPrefab(hat), player.GetEquipmentInSlot(EquipSlot.Head));
+	}
+
 	private Player StartLevel()
 	{
 		Globals.GetInstance();
@@ -88,28 +122,7 @@ public class LootTests : GameTest
 		item.itemTags = tags;
 		item.pooled = true;
 		item.stackCapacity = 100;
-		Serialized(item);
 		return item;
-	}
-
-	// As Unity's serializer leaves them: no null strings or lists in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 
 	private void Press(KeyCode key)

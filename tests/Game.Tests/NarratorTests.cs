@@ -84,10 +84,11 @@ public class NarratorTests : GameTest
 		Assert.Equal("", narrator.playingState);
 
 		box.AddItem(pick, true);
-		EngineHost.RunFrame();
+		// The containers tell of moves after the updates, so the line starts the frame after.
+		EngineHost.RunFrames(2);
 		Assert.Equal("item_stashed", narrator.playingState);
 		player.GetInventory().AddItem(pick, true);
-		EngineHost.RunFrame();
+		EngineHost.RunFrames(2);
 		Assert.Equal("item_unstashed", narrator.playingState);
 		Assert.Equal("Back.", Globals.GetInstance().captions.captionsDisplay.text);
 	}

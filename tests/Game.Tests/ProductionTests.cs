@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -105,8 +103,8 @@ public class ProductionTests : GameTest
 		BaseItem potato = MakeItem("Potato", "");
 		PlantSeedItem seed = new GameObject("Potato Seed").AddComponent<PlantSeedItem>();
 		seed.itemName = "Potato Seed";
-		Serialized(seed);
-		seed.growthStages.Add(new PlantSeedItem.PlantGrowthStage { harvestItem = potato });
+		// PlantGrowthStage isn't [Serializable], so the stages are set in code.
+		seed.growthStages = new List<PlantSeedItem.PlantGrowthStage> { new PlantSeedItem.PlantGrowthStage { harvestItem = potato } };
 		ItemGenerator generator = new GameObject("Planter").AddComponent<ItemGenerator>();
 		player.GetInventory().AddItem(seed);
 
@@ -167,27 +165,6 @@ public class ProductionTests : GameTest
 		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
 		item.itemName = name;
 		item.itemTags = tags;
-		Serialized(item);
 		return item;
-	}
-
-	// As Unity's serializer leaves them: no null strings or lists in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 }

@@ -249,7 +249,8 @@ namespace UnityEngine
 			{
 				return value;
 			}
-			object copy = Activator.CreateInstance(type, true);
+			// Unity's serializer needs no constructor: a class without a parameterless one (FloatRange) is copied too.
+			object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
 			CopyFields(value, copy, map, depth + 1);
 			return copy;
 		}

@@ -74,6 +74,7 @@ namespace UnityEngine
 			Coroutines.Resume(null);
 			RunInvokes();
 			RunBehaviours("LateUpdate");
+			RunBehaviours("OnGUI");
 			Coroutines.Resume(typeof(WaitForEndOfFrame));
 			RunDestroys();
 			if (_pendingLevel != null)
