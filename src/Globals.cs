@@ -493,7 +493,7 @@ public class Globals : MonoBehaviour
 			playTime += Time.deltaTime;
 		}
 
-		if (pauseMenu != null && !pauseMenu.IsActive() && GameInput.GetInstance().GetButtonDown("Pause") && pauseMenu.CanPause())
+		if (pauseMenu != null && !pauseMenu.IsActive() && !PhotoMode.IsActive() && GameInput.GetInstance().GetButtonDown("Pause") && pauseMenu.CanPause())
 		{
 			if (GetDungeon() != null && (GetDungeon().ingameMenu == null || !GetDungeon().ingameMenu.IsActive()))
 			{
@@ -1591,6 +1591,22 @@ public class Globals : MonoBehaviour
 		if (config.GetInt("fullscreen", "display", ref int_value))
 		{
 			fullscreenMode = int_value;
+		}
+		if (config.GetInt("vsync", "display", ref int_value))
+		{
+			QualitySettings.vSyncCount = int_value;
+		}
+		if (config.GetInt("antialiasing", "display", ref int_value))
+		{
+			QualitySettings.antiAliasing = int_value;
+		}
+		if (config.GetInt("anisotropic_filtering", "display", ref int_value))
+		{
+			QualitySettings.anisotropicFiltering = (AnisotropicFiltering)int_value;
+		}
+		if (config.GetInt("pixel_light_count", "display", ref int_value))
+		{
+			QualitySettings.pixelLightCount = int_value;
 		}
 		// A missing or zero FOV means the default of 50, as the display options show it.
 		_fieldOfView = 50.0f;

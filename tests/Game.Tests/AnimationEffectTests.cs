@@ -62,6 +62,7 @@ public class AnimationEffectTests : GameTest
 	{
 		Player player = StartLevel();
 		BaseArmor hat = new GameObject("Hat").AddComponent<BaseArmor>();
+		hat.itemName = "Hat";
 		hat.equipSlot = EquipSlot.Head;
 		player.GetInventory().AddItem(hat);
 		AnimationClip wave = new AnimationClip();

@@ -13,8 +13,8 @@ public class ProductionTests : GameTest
 	public void TheChemistrySetLearnsBrewsAndCollectsADrugWithAVial()
 	{
 		Player player = StartLevel();
-		BaseItem pills = MakeItem("Pills", "drugs");
-		BaseItem vial = MakeItem("Vial", "");
+		BaseItem pills = MakeItem<BaseItem>("Pills", "drugs");
+		BaseItem vial = MakeItem<BaseItem>("Vial", "");
 		GameObject obj = new GameObject("Chemistry Set");
 		obj.SetActive(false);
 		ChemistrySet set = obj.AddComponent<ChemistrySet>();
@@ -60,7 +60,7 @@ public class ProductionTests : GameTest
 	public void AGardenPlotGrowsItsPlantAndIsHarvestedUntilTheSproutIsRemoved()
 	{
 		Player player = StartLevel();
-		BaseItem tomato = MakeItem("Tomato", "plantable");
+		BaseItem tomato = MakeItem<BaseItem>("Tomato", "plantable");
 		tomato.itemModel = new GameObject("Tomato Model");
 		GameObject obj = new GameObject("Garden Plot");
 		obj.SetActive(false);
@@ -100,7 +100,7 @@ public class ProductionTests : GameTest
 	public void TheItemGeneratorGivesTheSeedsHarvestAfterAnHour()
 	{
 		Player player = StartLevel();
-		BaseItem potato = MakeItem("Potato", "");
+		BaseItem potato = MakeItem<BaseItem>("Potato", "");
 		PlantSeedItem seed = new GameObject("Potato Seed").AddComponent<PlantSeedItem>();
 		seed.itemName = "Potato Seed";
 		// PlantGrowthStage isn't [Serializable], so the stages are set in code.
@@ -118,6 +118,68 @@ public class ProductionTests : GameTest
 		generator.OnInteract(player);
 		Assert.Equal(1, player.GetInventory().GetItemCount(potato));
 		Assert.False(generator.IsReady());
+	}
+
+	/// <summary>
+	/// The stamp soaks in guts for its cooldown of world time, then stamps a chosen piece of
+	/// equipment with its mod (renaming it); the item converter smashes that piece into its
+	/// materials and gives the mod back as its ModItem.
+	/// </summary>
+	[Fact]
+	public void TheStampModsEquipmentAndTheConverterGivesTheModBack()
+	{
+		Player player = StartLevel();
+		Globals globals = Globals.GetInstance();
+		BaseItem guts = MakeItem<BaseItem>("Guts", "guts");
+		BaseItem plank = MakeItem<BaseItem>("Plank", "");
+		BaseArmor bat = MakeItem<BaseArmor>("Bat", "wood");
+		EquipmentModification important = new GameObject("Important").AddComponent<EquipmentModification>();
+		important.modificationName = "Important";
+		important.nameModification = "Important [ITEM]";
+		important.attributeEffects = new List<BuffAttribute>();
+		ModItem seal = MakeItem<ModItem>("Seal", "");
+		seal.mod = important;
+		globals.items = new List<BaseItem> { guts, plank, bat, seal };
+		player.GetInventory().AddItem(guts);
+		BaseEquipment my_bat = player.GetInventory().AddItem(bat) as BaseEquipment;
+
+		GameObject obj = new GameObject("Stamp");
+		obj.SetActive(false);
+		ImportantStamp stamp = obj.AddComponent<ImportantStamp>();
+		stamp.readyEffect = new GameObject("Ready");
+		stamp.equipmentMod = important;
+		obj.SetActive(true);
+
+		stamp.OnInteract(player);
+		Click("Soak stamp in guts");
+		ClickRow(guts);
+		Assert.Equal("Use\nSoaking Important Looking Stamp", stamp.GetInteractText(player));
+		stamp.OnInteract(player);
+		Assert.Null(Globals.GetInstance().GetDungeon().ingameMenu.GetCurrentMenu());
+
+		globals.AdvanceTime(stamp.cooldown);
+		EngineHost.RunFrame();
+		Assert.True(stamp.readyEffect.activeSelf);
+		stamp.OnInteract(player);
+		ClickRow(bat);
+		Assert.True(my_bat.HasMod(important));
+		Assert.Equal("Important Bat", my_bat.GetItemName());
+		Assert.Equal("Use\nImportant Looking Stamp", stamp.GetInteractText(player));
+
+		ItemConverter converter = new GameObject("Smasher").AddComponent<ItemConverter>();
+		converter.itemConversions = new List<ItemConverter.ItemConversion>
+		{
+			new ItemConverter.ItemConversion { item = plank, requiredTag = "wood", amount = 2 },
+			new ItemConverter.ItemConversion { item = guts, requiredTag = "flesh", amount = 1 }
+		};
+		converter.OnInteract(player);
+		ClickRow(bat);
+		Assert.Equal("Success!", globals.popup.popupTitle.text);
+		Assert.Null(player.GetInventory().GetItemByPrefab(bat));
+		Assert.False(my_bat.HasMod(important));
+		Assert.Equal(2, player.GetInventory().GetItemCount(plank));
+		Assert.Equal(1, player.GetInventory().GetItemCount(seal));
+		Assert.Equal(1, player.GetInventory().GetItemCount(guts));
 	}
 
 	private Player StartLevel()
@@ -160,9 +222,9 @@ public class ProductionTests : GameTest
 		Assert.Fail("No button " + label);
 	}
 
-	private BaseItem MakeItem(string name, string tags)
+	private T MakeItem<T>(string name, string tags) where T : BaseItem
 	{
-		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
+		T item = new GameObject(name).AddComponent<T>();
 		item.itemName = name;
 		item.itemTags = tags;
 		return item;
