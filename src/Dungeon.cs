@@ -313,6 +313,12 @@ public class Dungeon : MonoBehaviour
 			cameraContainingRoom = GetRoomAtPosition(Camera.main.transform.position);
 		}
 
+		// The in-game menu runs while the player's logic is paused by it.
+		if (ingameMenu != null)
+		{
+			ingameMenu.Think();
+		}
+
 		_UpdateHunt();
 	}
 

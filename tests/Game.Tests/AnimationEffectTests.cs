@@ -95,7 +95,9 @@ public class AnimationEffectTests : GameTest
 		handler.targetAudioSource = rig.AddComponent<AudioSource>();
 		AudioSource slide = new GameObject("Slide").AddComponent<AudioSource>();
 		handler.AddSource("Slide", slide);
+		// Two blank sounds, beside the game's own resources while the test runs.
 		string folder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Sounds");
+		bool made_folder = !Directory.Exists(folder);
 		Directory.CreateDirectory(folder);
 		File.WriteAllBytes(Path.Combine(folder, "Pistol Slide Back.wav"), new byte[0]);
 		File.WriteAllBytes(Path.Combine(folder, "Pistol Click.wav"), new byte[0]);
@@ -124,6 +126,10 @@ public class AnimationEffectTests : GameTest
 		{
 			File.Delete(Path.Combine(folder, "Pistol Slide Back.wav"));
 			File.Delete(Path.Combine(folder, "Pistol Click.wav"));
+			if (made_folder)
+			{
+				Directory.Delete(folder);
+			}
 		}
 	}
 
