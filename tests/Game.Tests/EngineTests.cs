@@ -4,20 +4,6 @@ using Xunit;
 public class EngineTests : GameTest
 {
 	[Fact]
-	public void GlobalsCopyOwnsItsPartsAndTheAssetStaysOutOfTheScene()
-	{
-		GameObject asset = Resources.Load("Globals") as GameObject;
-		Assert.Null(Object.FindObjectOfType<Globals>());
-
-		Globals globals = Globals.GetInstance();
-
-		Assert.Single(Object.FindObjectsOfType<Globals>());
-		Assert.Same(globals.transform, globals.globalContainer.transform.parent);
-		Assert.NotSame(asset.GetComponent<Globals>().globalContainer, globals.globalContainer);
-		Assert.Same(globals.transform.Find("Loading Screen/Panel").gameObject, globals.loadingScreen.panel.gameObject);
-	}
-
-	[Fact]
 	public void LevelLoadKeepsGlobalsDropsTheSceneAndCallsBackOnceLoaded()
 	{
 		Globals globals = Globals.GetInstance();

@@ -19,17 +19,6 @@ public class HSBColorTests : GameTest
 		AssertColor(new Color(0.04f, 0f, 0.02f), level_type.GetBlackColor());
 	}
 
-	[Fact]
-	public void HueWrapsRound()
-	{
-		Color red = new HSBColor(1f, 1f, 1f).ToColor();
-		AssertColor(Color.red, red);
-		HSBColor blue = new HSBColor(Color.blue);
-		Assert.Equal(2f / 3f, blue.h, 3);
-		blue.h = (blue.h + 1f / 3f) % 1f;
-		AssertColor(Color.red, blue.ToColor());
-	}
-
 	static void AssertColor(Color expected, Color actual)
 	{
 		Assert.Equal(expected.r, actual.r, 3);

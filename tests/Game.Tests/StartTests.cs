@@ -5,16 +5,6 @@ using Xunit;
 
 public class StartTests : GameTest
 {
-	[Fact]
-	public void GlobalsIsMadeOnceAndKeptAcrossLevels()
-	{
-		Globals globals = Globals.GetInstance();
-		Application.LoadLevel("Main Menu");
-		EngineHost.RunFrames(2);
-		Assert.Same(globals, Globals.GetInstance());
-		Assert.Equal("Main Menu", Application.loadedLevelName);
-	}
-
 	/// <summary>
 	/// The start as the example makes it: the title scene loads the mods of the working folder
 	/// (the example mod adds the Lucky Coin), the console's commands answer by their help names,

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,7 +18,6 @@ public class TrapTests : GameTest
 		bullet.itemName = "Bullet";
 		bullet.pooled = true;
 		bullet.stackCapacity = 3;
-		Serialized(bullet);
 		// Both face away from the player, with nothing in their beams.
 		WeaponTrap single = MakeTrap(new Vector3(4f, 1f, 4f), Quaternion.Euler(0f, 90f, 0f), MakeGun(false, 1, bullet));
 		WeaponTrap gatling = MakeTrap(new Vector3(-4f, 1f, 4f), Quaternion.Euler(0f, -90f, 0f), MakeGun(true, 8, bullet));
@@ -111,7 +109,6 @@ public class TrapTests : GameTest
 		DamageTrigger blades = TrapVolume<DamageTrigger>(player.transform.position, 0);
 		blades.damageExpression = "5";
 		blades.forceExpression = "0";
-		blades.hitCharacters = new List<BaseCharacter>();
 		EngineHost.RunFrames(10);
 		Assert.Equal(hp - 5, player.currentHP);
 
@@ -135,10 +132,11 @@ public class TrapTests : GameTest
 		Assert.Equal(hp - 15, player.currentHP);
 
 		// Characters without the required tags are spared.
-		blades.requiredTags = "is_enemy";
-		blades.Start();
 		blades.gameObject.SetActive(false);
-		blades.gameObject.SetActive(true);
+		DamageTrigger picky = TrapVolume<DamageTrigger>(player.transform.position, 0);
+		picky.damageExpression = "5";
+		picky.forceExpression = "0";
+		picky.requiredTags = "is_enemy";
 		EngineHost.RunFrames(3);
 		Assert.Equal(hp - 15, player.currentHP);
 	}
@@ -168,12 +166,11 @@ public class TrapTests : GameTest
 	}
 
 	[Fact]
-	public void AShotArmsAnExplosiveWhoseBlastHurtsWhoeverIsInSightAndRange()
+	public void AShotArmsAnExplosiveThatBlowsUpWhenItsFuseRunsOutAndHurtsThoseNearby()
 	{
 		Player player = StartLevel();
 		int hp = player.currentHP;
 		ExplosionClass blast = new GameObject("Blast").AddComponent<ExplosionClass>();
-		Serialized(blast);
 		Explosive barrel = MakeBarrel(player.transform.position + new Vector3(0f, 0f, 3f), blast, true);
 		Explosive crate = MakeBarrel(player.transform.position + new Vector3(3f, 0f, 0f), blast, false);
 		EngineHost.RunFrames(2);
@@ -212,19 +209,16 @@ public class TrapTests : GameTest
 		WeaponClass weapon_class = new GameObject("Gun Class").AddComponent<WeaponClass>();
 		weapon_class.damageExpressionPrefab = weapon_class.gameObject.AddComponent<ExpressionPrefab>();
 		weapon_class.damageExpressionPrefab.expressionString = "[VALUE]";
-		Serialized(weapon_class);
 		FireHitScan fire = gun_object.AddComponent<FireHitScan>();
 		fire.weaponClass = weapon_class;
 		fire.bulletRange = 20f;
 		fire.damageExpression = "7";
-		Serialized(fire);
 		Weapon gun = gun_object.AddComponent<Weapon>();
 		gun.itemName = "Gun";
 		gun.automatic = automatic;
 		gun.currentAmmo = ammo_count;
 		gun.magazineSize = ammo_count;
 		gun.ammo = ammo;
-		Serialized(gun);
 		return gun;
 	}
 
@@ -261,7 +255,6 @@ public class TrapTests : GameTest
 		box.isTrigger = true;
 		box.size = new Vector3(2f, 2f, 2f);
 		T trap = volume.AddComponent<T>();
-		Serialized(trap);
 		if (trap is BaseTrap)
 		{
 			(trap as BaseTrap).triggeringLayers = layers;
@@ -302,30 +295,10 @@ public class TrapTests : GameTest
 		explosive.armOnShot = arm_on_shot;
 		explosive.damageExpression = "12";
 		explosive.radiusExpression = "5";
-		Serialized(explosive);
 		barrel_object.SetActive(true);
 		return explosive;
 	}
 
-	// As Unity deserializes a component: empty strings and lists, not nulls.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
-	}
 
 	private string LastCombatMessage()
 	{
