@@ -31,8 +31,7 @@ public class AnimationEffectTests : GameTest
 		alarm.source = speaker.gameObject;
 		alarm.clip = new AudioClip();
 		Animation crowd = new GameObject("Crowd").AddComponent<Animation>();
-		AnimationClip cheer = new AnimationClip();
-		cheer.name = "Cheer";
+		AnimationClip cheer = MakeAnimationClip("Cheer");
 		crowd.AddClip(cheer, "Cheer");
 		effects.AddComponent<Anim_PlayAnimOnEnable>().target = crowd;
 		effects.GetComponent<Anim_PlayAnimOnEnable>().clip = cheer;
@@ -65,8 +64,7 @@ public class AnimationEffectTests : GameTest
 		hat.itemName = "Hat";
 		hat.equipSlot = EquipSlot.Head;
 		player.GetInventory().AddItem(hat);
-		AnimationClip wave = new AnimationClip();
-		wave.name = "Wave";
+		AnimationClip wave = MakeAnimationClip("Wave");
 		GameObject effects = new GameObject("Effects");
 		effects.SetActive(false);
 		Anim_EquipOnEnable put_on = effects.AddComponent<Anim_EquipOnEnable>();
@@ -131,13 +129,5 @@ public class AnimationEffectTests : GameTest
 				Directory.Delete(folder);
 			}
 		}
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
 	}
 }

@@ -3,21 +3,13 @@ using Xunit;
 
 public class AnimationPlaybackTests : GameTest
 {
-	private static AnimationClip Clip(string name, float length)
-	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = name;
-		clip.length = length;
-		return clip;
-	}
-
 	[Fact]
 	public void AStrongViewKickIsNotCutOffUntilItHasPlayedOut()
 	{
 		GameObject view = new GameObject("View");
 		view.SetActive(false);
 		Animation animation = view.AddComponent<Animation>();
-		animation.animations = new AnimationClip[] { Clip("Hurt", 0.5f), Clip("Jump", 0.25f) };
+		animation.animations = new AnimationClip[] { MakeAnimationClip("Hurt", 0.5f), MakeAnimationClip("Jump", 0.25f) };
 		ViewEffect effect = view.AddComponent<ViewEffect>();
 		view.SetActive(true);
 
@@ -37,14 +29,8 @@ public class AnimationPlaybackTests : GameTest
 	[Fact]
 	public void AScriptedAnimationHandsBackToMovementEachTimeItHasPlayed()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		for (int i = 0; i < 200 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
-		{
-			EngineHost.RunFrame();
-		}
-		Player player = Globals.GetInstance().GetPlayer();
-		AnimationClip wave = Clip("Wave", 0.5f);
+		Player player = StartLevel();
+		AnimationClip wave = MakeAnimationClip("Wave", 0.5f);
 
 		for (int time = 0; time < 2; time++)
 		{

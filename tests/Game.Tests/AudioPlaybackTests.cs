@@ -4,21 +4,13 @@ using Xunit;
 
 public class AudioPlaybackTests : GameTest
 {
-	private static AudioClip Clip(string name, float length)
-	{
-		AudioClip clip = new AudioClip();
-		clip.name = name;
-		clip.length = length;
-		return clip;
-	}
-
 	[Fact]
 	public void RadioMovesToTheNextSongWhenOneEnds()
 	{
 		Radio radio = Globals.GetInstance().radio;
 		EngineHost.RunFrame();
-		AudioClip first = Clip("First", 1f);
-		AudioClip second = Clip("Second", 2f);
+		AudioClip first = MakeAudioClip("First", 1f);
+		AudioClip second = MakeAudioClip("Second", 2f);
 		radio.songList.songs = new List<AudioClip> { first, second };
 		radio.playNews = false;
 		radio.NextSong();
@@ -41,12 +33,12 @@ public class AudioPlaybackTests : GameTest
 		Globals globals = Globals.GetInstance();
 		EngineHost.RunFrame();
 		AudioSource world = new GameObject("World Sound").AddComponent<AudioSource>();
-		world.clip = Clip("Footstep", 1f);
+		world.clip = MakeAudioClip("Footstep", 1f);
 		world.Play();
 		EngineHost.RunFrames(30);
 
 		globals.AddTimeScale("photo_mode", 0);
-		AudioSource notice = globals.PlayGlobalSound(Clip("Notice", 1f), "notification");
+		AudioSource notice = globals.PlayGlobalSound(MakeAudioClip("Notice", 1f), "notification");
 		EngineHost.RunFrames(72);
 		Assert.False(notice.isPlaying);
 		Assert.InRange(world.time, 0.49f, 0.52f);

@@ -6,10 +6,8 @@ public class CameraTests : GameTest
 	[Fact]
 	public void PhotoModeTakesTheCameraFromThePlayerAndGivesItBack()
 	{
+		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		Player player = globals.GetPlayer();
 		MainCamera mainCamera = globals.GetMainCamera();
 		HUD hud = globals.GetDungeon().hud;
 

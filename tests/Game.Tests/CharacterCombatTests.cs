@@ -1,9 +1,13 @@
 using System.Collections.Generic;
-using System.Reflection;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// Combat between characters built in code: special attacks, state machines, conditions and hits.
+/// The level starts with the player and the camera at the origin, looking along +z; characters
+/// that must think every frame are put in front of the camera.
+/// </summary>
 public class CharacterCombatTests : GameTest
 {
 	[Fact]
@@ -65,7 +69,7 @@ public class CharacterCombatTests : GameTest
 	public void AnEnemyInCombatSwitchesGraphsAndCarriesItsVariablesOver()
 	{
 		StartLevel();
-		FsmTemplate calm = Template("Wander", "On Lose Target", "Search");
+		FsmTemplate calm = MakeTemplate("Wander", "On Lose Target", "Search");
 		FsmFloat alertness = new FsmFloat();
 		alertness.Name = "Alertness";
 		calm.fsm.Variables.FloatVariables.Add(alertness);
@@ -73,7 +77,7 @@ public class CharacterCombatTests : GameTest
 		mood.Name = "Mood";
 		mood.Value = "calm";
 		calm.fsm.Variables.StringVariables.Add(mood);
-		FsmTemplate fight = Template("Fight", "On Target Killed", "Gloat");
+		FsmTemplate fight = MakeTemplate("Fight", "On Target Killed", "Gloat");
 		FsmFloat fight_alertness = new FsmFloat();
 		fight_alertness.Name = "Alertness";
 		fight.fsm.Variables.FloatVariables.Add(fight_alertness);
@@ -108,8 +112,7 @@ public class CharacterCombatTests : GameTest
 	[Fact]
 	public void AnUnarmedPlayerAttacksWithHisFirstAndSecondSpecialAttacks()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		GameObject punched = new GameObject("Punched");
 		GameObject kicked = new GameObject("Kicked");
 		punched.SetActive(false);
@@ -117,16 +120,16 @@ public class CharacterCombatTests : GameTest
 		player.RegisterSpecialAttack(MakeAttack("Punch", punched));
 		player.RegisterSpecialAttack(MakeAttack("Kick", kicked));
 
-		Press(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0, 2);
 		Assert.Same(player.specialAttacks[0], player.GetSpecialAttack());
 		// A second press while it runs doesn't start it over.
 		EngineHost.RunFrames(20);
-		Press(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0, 2);
 		EngineHost.RunFrames(10);
 		Assert.True(punched.activeSelf);
 		Assert.Null(player.GetSpecialAttack());
 
-		Press(KeyCode.Mouse1);
+		Press(KeyCode.Mouse1, 2);
 		Assert.Same(player.specialAttacks[1], player.GetSpecialAttack());
 		EngineHost.RunFrames(40);
 		Assert.True(kicked.activeSelf);
@@ -134,18 +137,11 @@ public class CharacterCombatTests : GameTest
 
 		// Used again, the attack runs all its steps again.
 		punched.SetActive(false);
-		Press(KeyCode.Mouse0);
+		Press(KeyCode.Mouse0, 2);
 		Assert.Same(player.specialAttacks[0], player.GetSpecialAttack());
 		Assert.False(punched.activeSelf);
 		EngineHost.RunFrames(40);
 		Assert.True(punched.activeSelf);
-	}
-
-	static void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(key, false);
 	}
 
 	[Fact]
@@ -191,7 +187,6 @@ public class CharacterCombatTests : GameTest
 		burn.transform.parent = prefab.transform;
 		burn.expression = "-5";
 		burn.targetSelf = true;
-		Serialized(burn);
 		prefab.SetActive(true);
 
 		int enemy_hp = enemy.currentHP;
@@ -223,8 +218,7 @@ public class CharacterCombatTests : GameTest
 	[Fact]
 	public void APlayersDeathIsToldByWhatKilledHim()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		player.characterName = "Dale";
 		Enemy ogre = MakeCharacter<Enemy>("Ogre", new Vector3(3f, 1f, 0f), character =>
 		{
@@ -233,7 +227,6 @@ public class CharacterCombatTests : GameTest
 		});
 		EngineHost.RunFrames(2);
 		WeaponClass club = new GameObject("Club").AddComponent<WeaponClass>();
-		Serialized(club);
 		club.killStrings.Add("[KILLER] clubbed [VICTIM].");
 		club.damageExpressionPrefab = club.gameObject.AddComponent<ExpressionPrefab>();
 		club.damageExpressionPrefab.expressionString = "[VALUE]";
@@ -295,8 +288,7 @@ public class CharacterCombatTests : GameTest
 		StartLevel();
 		Enemy enemy = MakeCharacter<Enemy>("Walker", new Vector3(0f, 1f, 4f), character =>
 		{
-			character.gameObject.AddComponent<Seeker>();
-			character.defaultFSM = Template("Walking", "On Path Complete", "Arrived");
+			character.defaultFSM = MakeTemplate("Walking", "On Path Complete", "Arrived");
 		});
 		EngineHost.RunFrames(2);
 		Vector3 destination = new Vector3(6f, 0f, 7f);
@@ -314,8 +306,7 @@ public class CharacterCombatTests : GameTest
 	[Fact]
 	public void APlayerHitKicksTheViewAndBlursAndRumblesUntilItWearsOff()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		Animation view = player.viewEffect.GetComponent<Animation>();
 		RadialBlur blur = Globals.GetInstance().GetMainCamera().radialBlur;
 		GameInput.GamepadVibration rumble = new GameInput.GamepadVibration();
@@ -352,21 +343,19 @@ public class CharacterCombatTests : GameTest
 		// Prefabs under an inactive holder, as assets are: not in play, but active when copied.
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		GameObject trail = Child(prefabs, "Tracer");
+		GameObject trail = MakeChild(prefabs, "Tracer");
 		trail.AddComponent<LineRenderer>();
 		ShotTrail trail_prefab = trail.AddComponent<ShotTrail>();
-		GameObject hole = Child(prefabs, "Bullet Hole");
+		GameObject hole = MakeChild(prefabs, "Bullet Hole");
 		hole.AddComponent<BulletHole>().lifeTime = 0.1f;
-		GameObject sparks = Child(prefabs, "Glass Sparks");
-		WeaponClass weapon_class = Child(prefabs, "Rifle Class").AddComponent<WeaponClass>();
+		GameObject sparks = MakeChild(prefabs, "Glass Sparks");
+		WeaponClass weapon_class = MakeChild(prefabs, "Rifle Class").AddComponent<WeaponClass>();
 		weapon_class.tracer = trail_prefab;
 		weapon_class.bulletHole = hole;
-		Serialized(weapon_class);
-		FireHitScan fire = Child(prefabs, "Rifle Fire").AddComponent<FireHitScan>();
+		FireHitScan fire = MakeChild(prefabs, "Rifle Fire").AddComponent<FireHitScan>();
 		fire.weaponClass = weapon_class;
 		fire.bulletRange = 50f;
 		fire.damageExpression = "10";
-		Serialized(fire);
 		fire.hitSounds.Add(new AudioClip());
 
 		// Glass takes no decals and throws sparks.
@@ -411,27 +400,12 @@ public class CharacterCombatTests : GameTest
 		public Vector3 End { get { return _end; } }
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
-	}
-
 	static BoxCollider Wall(string name, Vector3 position)
 	{
 		BoxCollider wall = new GameObject(name).AddComponent<BoxCollider>();
 		wall.transform.position = position;
 		wall.size = new Vector3(1f, 4f, 1f);
 		return wall;
-	}
-
-	// The level starts with the player and the camera at the origin, looking along +z. Characters
-	// that must think every frame are put in front of the camera.
-	void StartLevel()
-	{
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(3);
 	}
 
 	string StateOf(Enemy enemy)
@@ -446,7 +420,7 @@ public class CharacterCombatTests : GameTest
 		GameObject charge = MakeAttack("Charge", marker).gameObject;
 		Enemy enemy = MakeCharacter<Enemy>("Brute", new Vector3(0f, 1f, 0f), character =>
 		{
-			character.defaultFSM = Template("Attacking", "Special Attack Complete", "Recovering");
+			character.defaultFSM = MakeTemplate("Attacking", "Special Attack Complete", "Recovering");
 			character.specialAttackPrefabs = new List<GameObject> { charge };
 		});
 		enemy.SetInCombat(true);
@@ -465,90 +439,5 @@ public class CharacterCombatTests : GameTest
 		show.transform.parent = attack.transform;
 		show.target = marker;
 		return attack;
-	}
-
-	// A state machine that leaves its start state on one event.
-	static FsmTemplate Template(string start, string event_name, string next)
-	{
-		FsmTemplate template = new FsmTemplate();
-		FsmState from = new FsmState();
-		from.Name = start;
-		FsmTransition transition = new FsmTransition();
-		transition.EventName = event_name;
-		transition.ToState = next;
-		from.Transitions.Add(transition);
-		FsmState to = new FsmState();
-		to.Name = next;
-		template.fsm.States = new List<FsmState> { from, to };
-		return template;
-	}
-
-	// A character built in code: a race with an empty model, a faction and an inventory.
-	T MakeCharacter<T>(string name, Vector3 position, System.Action<T> setup = null) where T : BaseCharacter
-	{
-		GameObject model = new GameObject(name + " Model");
-		model.SetActive(false);
-		CharacterModel character_model = model.AddComponent<CharacterModel>();
-		character_model.head = new GameObject("Head");
-		character_model.head.transform.parent = model.transform;
-		AnimationClip idle = new AnimationClip();
-		idle.name = "Idle";
-		model.AddComponent<Animation>().animations = new AnimationClip[] { idle };
-		GameObject race = new GameObject("Race");
-		race.SetActive(false);
-		Race character_race = race.AddComponent<Race>();
-		character_race.characterModelPrefab = character_model;
-		character_race.footstepEffect = new GameObject("Footstep");
-		character_race.footstepEffect.transform.parent = race.transform;
-		Race.MoveAnimSet standing = new Race.MoveAnimSet();
-		standing.referenceSpeed = 0f;
-		standing.forward = standing.back = standing.left = standing.right = "Idle";
-		Race.MoveAnimClassSet moves = new Race.MoveAnimClassSet();
-		moves.moveAnimSets = new List<Race.MoveAnimSet> { standing };
-		character_race.moveAnimations = new List<Race.MoveAnimClassSet> { moves };
-		GameObject obj = new GameObject(name);
-		obj.SetActive(false);
-		obj.transform.position = position;
-		obj.layer = LayerMask.NameToLayer("Character Containers");
-		obj.AddComponent<CharacterController>();
-		T character = obj.AddComponent<T>();
-		character.characterRace = character_race;
-		character.faction = race.AddComponent<Faction>();
-		character.inventory = obj.AddComponent<Container>();
-		if (setup != null)
-		{
-			setup(character);
-		}
-		Serialized(character);
-		Serialized(character_model);
-		Serialized(character_race);
-		Serialized(character.faction);
-		Serialized(character.inventory);
-		obj.SetActive(true);
-		return character;
-	}
-
-	// As Unity's serializer leaves them: no null strings, lists or arrays in public fields.
-	static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsArray)
-			{
-				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 }

@@ -10,15 +10,12 @@ public class CharacterMenuTests : GameTest
 	[Fact]
 	public void F1ShowsThePlayersAttributesWithTheirNicknamesAndDescriptions()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		player.GetAttribute(CharacterAttributeManager.GetInstance().GetAttributeIndex("TINKER")).currentValue = 2f;
 		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
 		CharacterMenu character_menu = menu.characterMenu;
 
-		Press(KeyCode.F1);
+		Press(KeyCode.F1, 2);
 		Assert.Same(character_menu, menu.GetCurrentMenu());
 		AttributeDisplay tinker = Display(character_menu, "TINKER");
 		Assert.Equal("2", tinker.attributeValueLabel.text);
@@ -35,13 +32,12 @@ public class CharacterMenuTests : GameTest
 		Assert.Equal("No hangover", character_menu.buffName.text);
 
 		// A buff that changes an attribute shows at once.
-		BaseBuff handy = new GameObject("Handy").AddComponent<BaseBuff>();
-		handy.buffName = "Handy";
+		BaseBuff handy = MakeBuff("Handy");
 		handy.attributeEffects.Add(BuffAttribute.Create("TINKER", "1"));
 		player.AddBuff(handy);
 		Assert.Equal("3", tinker.attributeValueLabel.text);
 
-		Press(KeyCode.F1);
+		Press(KeyCode.F1, 2);
 		Assert.Null(menu.GetCurrentMenu());
 	}
 
@@ -55,13 +51,5 @@ public class CharacterMenuTests : GameTest
 			}
 		}
 		return null;
-	}
-
-	private static void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(key, false);
-		EngineHost.RunFrames(2);
 	}
 }

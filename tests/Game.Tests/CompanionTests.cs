@@ -1,9 +1,4 @@
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
-using HutongGames.PlayMaker;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class CompanionTests : GameTest
@@ -16,16 +11,15 @@ public class CompanionTests : GameTest
 	[Fact]
 	public void CharactersWithTheTagsThatComeNearJoinThePlayer()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		GameObject trigger_object = new GameObject("Companion Trigger");
 		trigger_object.transform.SetParent(player.transform, false);
 		trigger_object.AddComponent<CompanionTrigger>().requiredTags = "stray";
 
 		Vector3 far = player.transform.position + new Vector3(30f, 0f, 0f);
-		Enemy dog = MakeCharacter<Enemy>("Dog", far, "stray");
-		Enemy rat = MakeCharacter<Enemy>("Rat", far + new Vector3(0f, 0f, 5f), "vermin");
-		NPC stranger = MakeCharacter<NPC>("Stranger", far + new Vector3(0f, 0f, 10f), "stray");
+		Enemy dog = MakeCharacter<Enemy>("Dog", far, character => character.defaultTags = "stray");
+		Enemy rat = MakeCharacter<Enemy>("Rat", far + new Vector3(0f, 0f, 5f), character => character.defaultTags = "vermin");
+		NPC stranger = MakeCharacter<NPC>("Stranger", far + new Vector3(0f, 0f, 10f), character => character.defaultTags = "stray");
 		EngineHost.RunFrames(2);
 		dog.SetTarget(player);
 		dog.SetInCombat(true);
@@ -49,16 +43,15 @@ public class CompanionTests : GameTest
 	[Fact]
 	public void CompanionsWithASaverAreSentToLimboAndTheRestStay()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		Vector3 near = player.transform.position + new Vector3(5f, 0f, 0f);
-		NPC robot = MakeCharacter<NPC>("Robot", near, "", character =>
+		NPC robot = MakeCharacter<NPC>("Robot", near, character =>
 		{
 			NPCSaver saver = character.gameObject.AddComponent<NPCSaver>();
 			saver.identifierName = "robot";
 			saver.saveablePath = "";
 		});
-		Enemy dog = MakeCharacter<Enemy>("Dog", near + new Vector3(0f, 0f, 3f), "");
+		Enemy dog = MakeCharacter<Enemy>("Dog", near + new Vector3(0f, 0f, 3f));
 		EngineHost.RunFrames(2);
 		player.AddCompanion(robot);
 		player.AddCompanion(dog);
@@ -75,7 +68,7 @@ public class CompanionTests : GameTest
 		Assert.True(robot_saver.ghosted);
 		Assert.Equal("limbo", robot_saver.areaName);
 		Assert.Contains(robot_saver.data, Globals.GetInstance().GetAreaSaveData("limbo").data);
-		Assert.Contains("Your companions were sent home.", Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>(true).Select(text => text.text));
+		Assert.Contains("Your companions were sent home.", CombatMessages(true));
 
 		Globals.GetInstance().cutscene.LoadCutscene(ToggleCompanions(false));
 		Globals.GetInstance().cutscene.Play();
@@ -95,25 +88,23 @@ public class CompanionTests : GameTest
 	[Fact]
 	public void ASavedCompanionTravelsWithThePlayer()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
-		NPC robot = MakeCharacter<NPC>("Robot", player.transform.position + new Vector3(10f, 0f, 0f), "", character =>
+		Player player = StartLevel();
+		NPC robot = MakeCharacter<NPC>("Robot", player.transform.position + new Vector3(10f, 0f, 0f), character =>
 		{
 			NPCSaver saver = character.gameObject.AddComponent<NPCSaver>();
 			saver.identifierName = "robot";
 			saver.saveablePath = "";
-			character.defaultFSM = Template("Idle");
-			character.companionFSM = Template("Following");
+			character.defaultFSM = MakeTemplate("Idle");
+			character.companionFSM = MakeTemplate("Following");
 		});
-		Enemy dog = MakeCharacter<Enemy>("Dog", player.transform.position + new Vector3(0f, 0f, 10f), "");
+		Enemy dog = MakeCharacter<Enemy>("Dog", player.transform.position + new Vector3(0f, 0f, 10f));
 		EngineHost.RunFrames(2);
 		Assert.Equal("Idle", robot.GetComponentInChildren<PlayMakerFSM>().Fsm.ActiveStateName);
 		player.AddCompanion(robot);
 		player.AddCompanion(dog);
 		Assert.Equal("Following", robot.GetComponentInChildren<PlayMakerFSM>().Fsm.ActiveStateName);
 
-		Globals.GetInstance().LoadLevel("Home");
-		WaitForStart();
+		StartLevel("Home");
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.True(robot != null);
 		Assert.True(robot.gameObject.activeInHierarchy);
@@ -123,111 +114,11 @@ public class CompanionTests : GameTest
 		Assert.Contains(robot, player.companions);
 	}
 
-	private static FsmTemplate Template(string state_name)
-	{
-		FsmTemplate template = new FsmTemplate();
-		FsmState state = new FsmState();
-		state.Name = state_name;
-		template.fsm.States = new List<FsmState> { state };
-		return template;
-	}
-
 	private static Cutscene ToggleCompanions(bool active)
 	{
 		GameObject root = new GameObject("Toggle Companions");
 		root.SetActive(false);
-		GameObject step = new GameObject("Step");
-		step.transform.parent = root.transform;
-		step.AddComponent<CA_ToggleCompanions>().active = active;
-		Cutscene cutscene = root.AddComponent<Cutscene>();
-		cutscene.cutsceneActionContainers = new List<GameObject>();
-		root.SetActive(true);
-		return cutscene;
-	}
-
-	private void StartLevel()
-	{
-		Application.LoadLevel("Test Level");
-		WaitForStart();
-	}
-
-	private void WaitForStart()
-	{
-		EngineHost.RunFrame();
-		for (int i = 0; i < 100 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
-		{
-			EngineHost.RunFrame();
-		}
-	}
-
-	// A character built in code, as in CharacterCombatTests: a race with an empty model, a
-	// faction, an inventory and a path seeker.
-	private T MakeCharacter<T>(string name, Vector3 position, string tags, System.Action<T> setup = null) where T : BaseCharacter
-	{
-		GameObject model = new GameObject(name + " Model");
-		model.SetActive(false);
-		CharacterModel character_model = model.AddComponent<CharacterModel>();
-		character_model.head = new GameObject("Head");
-		character_model.head.transform.parent = model.transform;
-		AnimationClip idle = new AnimationClip();
-		idle.name = "Idle";
-		model.AddComponent<Animation>().AddClip(idle, "Idle");
-		GameObject race = new GameObject("Race");
-		race.SetActive(false);
-		Race character_race = race.AddComponent<Race>();
-		character_race.characterModelPrefab = character_model;
-		character_race.footstepEffect = new GameObject("Footstep");
-		character_race.footstepEffect.transform.parent = race.transform;
-		Race.MoveAnimSet standing = new Race.MoveAnimSet();
-		standing.referenceSpeed = 0f;
-		standing.forward = standing.back = standing.left = standing.right = "Idle";
-		Race.MoveAnimClassSet moves = new Race.MoveAnimClassSet();
-		moves.moveAnimSets = new List<Race.MoveAnimSet> { standing };
-		character_race.moveAnimations = new List<Race.MoveAnimClassSet> { moves };
-		GameObject obj = new GameObject(name);
-		obj.SetActive(false);
-		obj.transform.position = position;
-		obj.layer = LayerMask.NameToLayer("Character Containers");
-		obj.AddComponent<CharacterController>();
-		obj.AddComponent<Seeker>();
-		T character = obj.AddComponent<T>();
-		character.defaultTags = tags;
-		character.characterRace = character_race;
-		character.faction = race.AddComponent<Faction>();
-		character.inventory = obj.AddComponent<Container>();
-		if (setup != null)
-		{
-			setup(character);
-		}
-		foreach (Component component in new Component[] { character, character_model, character_race, character.faction, character.inventory })
-		{
-			Serialized(component);
-		}
-		obj.SetActive(true);
-		return character;
-	}
-
-	// As Unity's serializer leaves them: no null strings, lists or arrays in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsArray)
-			{
-				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
+		AddAction<CA_ToggleCompanions>(root).active = active;
+		return MakeCutscene(root);
 	}
 }

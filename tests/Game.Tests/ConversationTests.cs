@@ -39,13 +39,13 @@ public class ConversationTests : GameTest
 		Vector3 to_clerk = (clerk.eyes.transform.position - camera.position).normalized;
 		Assert.True(Vector3.Dot(camera.forward, to_clerk) > 0.99f);
 
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Click(handler.choiceList, "Who are you?");
 		Assert.True(Globals.GetInstance().HasKey("asked_clerk"));
 		Assert.Equal("I sell things.", handler.conversationText.text);
 
 		// The topic has no transition: the conversation ends once the camera has zoomed back.
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Equal(string.Empty, handler.speakerName.text);
 		EngineHost.RunFrames(70);
 		Assert.False(handler.IsActive());
@@ -254,7 +254,7 @@ public class ConversationTests : GameTest
 		Assert.Same(boss, dungeon.conversationTopicHandler.GetActor());
 		Assert.False(Globals.GetInstance().HasKey("talked"));
 
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		EngineHost.RunFrames(70);
 		Assert.False(dungeon.conversationTopicHandler.IsActive());
 		Assert.True(Globals.GetInstance().HasKey("talked"));
@@ -297,7 +297,7 @@ public class ConversationTests : GameTest
 
 		trader.StartTopic(offer, player);
 		EngineHost.RunFrame();
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Same(menu.itemSelect, menu.GetCurrentMenu());
 		// The sandwich is refused; the pick is taken and paid for.
 		menu.itemSelect.OnItemClicked(ListItemFor(menu.itemSelect.playerList, "Sandwich"), PointerEventData.InputButton.Left);
@@ -312,7 +312,7 @@ public class ConversationTests : GameTest
 		Assert.Equal("Have a look at my wares.", handler.conversationText.text);
 
 		// After the line, the trader's container opens; closing it moves on to the last topic.
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Same(menu.lootMenu, menu.GetCurrentMenu());
 		Assert.Same(trader.GetInventory(), menu.lootMenu.containerList.GetContainer());
 		menu.Deactivate();
@@ -351,7 +351,7 @@ public class ConversationTests : GameTest
 		EngineHost.RunFrame();
 		Assert.Equal(QuestManager.QuestState.QuestCompletionState.InProgress, state.GetQuestCompletionState());
 		Assert.Same(find, state.GetCurrentStep());
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Equal(new[] { "Bye." }, ChoiceTexts(handler.choiceList));
 		Click(handler.choiceList, "Bye.");
 		EngineHost.RunFrames(70);
@@ -362,7 +362,7 @@ public class ConversationTests : GameTest
 
 		boss.StartTopic(ask, player);
 		EngineHost.RunFrame();
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Equal(new[] { "Bye.", "Here it is." }, ChoiceTexts(handler.choiceList));
 		Click(handler.choiceList, "Here it is.");
 		Assert.Same(paid, state.GetCurrentStep());
@@ -407,79 +407,25 @@ public class ConversationTests : GameTest
 		Assert.Equal("Find the box", menu.requestMenu.itemDescription.text);
 	}
 
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
 	/// <summary>
 	/// An NPC of the player's race and faction with eyes, health, an inventory and an
 	/// NPCInteractor; setup runs before it wakes.
 	/// </summary>
 	private NPC MakeNPC(string name, Vector3 position, System.Action<NPC> setup = null)
 	{
-		GameObject npc_object = new GameObject(name);
-		npc_object.SetActive(false);
-		npc_object.transform.position = position;
-		npc_object.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-		npc_object.layer = LayerMask.NameToLayer("Character Containers");
-		npc_object.AddComponent<CharacterController>();
-		NPC npc = npc_object.AddComponent<NPC>();
-		npc.characterName = name;
-		npc.characterRace = ((GameObject)Resources.Load("Races/Human")).GetComponent<Race>();
-		npc.faction = ((GameObject)Resources.Load("Factions/Player")).GetComponent<Faction>();
-		npc.inventory = npc_object.AddComponent<Container>();
-		npc.eyes = new GameObject("Eyes");
-		npc.eyes.transform.parent = npc_object.transform;
-		npc.eyes.transform.localPosition = new Vector3(0f, 0.7f, 0f);
-		CharacterAttribute max_hp = new CharacterAttribute();
-		max_hp.attributeName = "MAX_HP";
-		max_hp.currentValue = 20f;
-		npc.attributes = new List<CharacterAttribute> { max_hp };
-		foreach(System.Reflection.FieldInfo field in typeof(NPC).GetFields())
+		NPC npc = MakeHuman<NPC>(name, position, delegate(NPC character)
 		{
-			// As Unity deserializes a scene object: empty strings and lists, not nulls.
-			if(field.IsStatic || field.GetValue(npc) != null)
+			character.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+			character.eyes = MakeChild(character.gameObject, "Eyes");
+			character.eyes.transform.localPosition = new Vector3(0f, 0.7f, 0f);
+			character.gameObject.AddComponent<NPCInteractor>();
+			if(setup != null)
 			{
-				continue;
+				setup(character);
 			}
-			if(field.FieldType == typeof(string))
-			{
-				field.SetValue(npc, string.Empty);
-			}
-			else if(field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(npc, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
-		npc_object.AddComponent<NPCInteractor>();
-		if(setup != null)
-		{
-			setup(npc);
-		}
-		npc_object.SetActive(true);
+		});
 		EngineHost.RunFrame();
 		return npc;
-	}
-
-	private NonCharacterNPC MakeActor(string name)
-	{
-		NonCharacterNPC actor = new GameObject(name).AddComponent<NonCharacterNPC>();
-		actor.characterName = name;
-		EngineHost.RunFrame();
-		return actor;
-	}
-
-	private BaseItem MakeItem(string name, string tags)
-	{
-		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
-		item.itemName = name;
-		item.itemTags = tags;
-		item.pooled = true;
-		return item;
 	}
 
 	private BaseItem FindItem(Container container, string name)
@@ -544,36 +490,6 @@ public class ConversationTests : GameTest
 		return assets;
 	}
 
-	private Topic MakeTopic(string name)
-	{
-		return new GameObject(name).AddComponent<Topic>();
-	}
-
-	private void AddLine(Topic topic, string text, float sound_length = 0f)
-	{
-		TopicNode node = topic.gameObject.AddComponent<TopicNode>();
-		node.topicText = text;
-		if(sound_length > 0f)
-		{
-			node.topicSound = new AudioClip();
-			node.topicSound.length = sound_length;
-		}
-	}
-
-	private void AddFlag(Topic topic, string flag)
-	{
-		FlagTopicNode node = topic.gameObject.AddComponent<FlagTopicNode>();
-		node.flag = flag;
-		node.globalFlag = true;
-	}
-
-	private void AddChoice(Topic topic, string text, Topic destination)
-	{
-		TopicChoice choice = topic.gameObject.AddComponent<TopicChoice>();
-		choice.choiceText = text;
-		choice.choiceTopic = destination;
-	}
-
 	/// <summary>
 	/// The texts of the choices on screen, sorted.
 	/// </summary>
@@ -597,9 +513,7 @@ public class ConversationTests : GameTest
 		{
 			if(row.GetItem().choiceText == text)
 			{
-				PointerEventData click = new PointerEventData();
-				click.button = PointerEventData.InputButton.Left;
-				row.OnPointerClick(click);
+				Click(row);
 				return;
 			}
 		}
@@ -616,13 +530,5 @@ public class ConversationTests : GameTest
 			}
 		}
 		return null;
-	}
-
-	private void PressAccept()
-	{
-		EngineHost.SetKey(KeyCode.Return, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(KeyCode.Return, false);
-		EngineHost.RunFrames(2);
 	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class CraftingTests : GameTest
@@ -41,7 +40,7 @@ public class CraftingTests : GameTest
 		Assert.Same(menu.craftMenu, menu.GetCurrentMenu());
 		Assert.Null(menu.craftMenu.recipeList.GetListItemForItem(other));
 		BaseListItem<CraftingRecipe> row = menu.craftMenu.recipeList.GetListItemForItem(recipe);
-		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Click(row);
 		Assert.Equal("Success!", globals.popup.popupTitle.text);
 		Assert.Equal(0, player.GetInventory().GetItemCount(herb));
 		Assert.Equal(0, station.itemPool.GetItemCount(herb));
@@ -49,18 +48,10 @@ public class CraftingTests : GameTest
 		globals.popup.ClosePopup();
 
 		player.GetInventory().AddItem(herb);
-		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Click(row);
 		Assert.Equal("Missing Ingredients!", globals.popup.popupTitle.text);
 		Assert.Equal(1, player.GetInventory().GetItemCount(herb));
 		Assert.Equal(1, player.GetInventory().GetItemCount(salve));
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
 	}
 
 	private CraftingRecipe MakeRecipe(BaseItem result, BaseItem ingredient, int amount, string type)
@@ -70,14 +61,5 @@ public class CraftingTests : GameTest
 		recipe.ingredients = new List<CraftingRecipe.Ingredient> { CraftingRecipe.Ingredient.Create(ingredient, amount) };
 		recipe.recipeType = type;
 		return recipe;
-	}
-
-	private BaseItem MakeItem(string name)
-	{
-		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
-		item.itemName = name;
-		item.pooled = true;
-		item.stackCapacity = 100;
-		return item;
 	}
 }

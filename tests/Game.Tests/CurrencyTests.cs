@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -59,20 +57,20 @@ public class CurrencyTests : GameTest
 		}
 
 		piggy.OnInteract(player);
-		Click("Withdraw");
+		PressButton("Withdraw");
 		Assert.Equal("Piggy Bank", globals.popup.popupTitle.text);
-		Click("Deposit");
-		Slider().SetValue(5);
-		Click("Accept");
+		PressButton("Deposit");
+		PopupWidgets<PopupSlider>()[0].SetValue(5);
+		PressButton("Accept");
 		Assert.Equal(5, bank.GetItemCount(globals.currency));
 		Assert.Equal(2, player.GetInventory().GetItemCount(globals.currency));
 
-		Click("Withdraw");
-		Slider().SetValue(3);
-		Click("Accept");
+		PressButton("Withdraw");
+		PopupWidgets<PopupSlider>()[0].SetValue(3);
+		PressButton("Accept");
 		Assert.Equal(2, bank.GetItemCount(globals.currency));
 		Assert.Equal(5, player.GetInventory().GetItemCount(globals.currency));
-		Click("Cancel");
+		PressButton("Cancel");
 		Assert.False(globals.popup.IsActive());
 	}
 
@@ -95,7 +93,7 @@ public class CurrencyTests : GameTest
 		Assert.Equal(11, player.GetInventory().GetItemCount(globals.currency));
 		Assert.Null(Object.FindObjectOfType<ToiletPaperRoll>());
 		EngineHost.RunFrames(30);
-		Assert.Contains("Got 11 Dollar!", Messages());
+		Assert.Contains("Got 11 Dollar!", CombatMessages());
 	}
 
 	private void Spill(int amount, Vector3 position)
@@ -108,48 +106,5 @@ public class CurrencyTests : GameTest
 		roll.trackCurve = new AnimationCurve();
 		roll.trackCurve.AddKey(new Keyframe(0f, 0f, 1f, 1f));
 		roll.trackCurve.AddKey(new Keyframe(1f, 1f, 1f, 1f));
-	}
-
-	private List<string> Messages()
-	{
-		List<string> messages = new List<string>();
-		foreach (Text text in Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>())
-		{
-			messages.Add(text.text);
-		}
-		return messages;
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private PopupSlider Slider()
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupSlider)
-			{
-				return (PopupSlider)widget;
-			}
-		}
-		return null;
-	}
-
-	private void Click(string label)
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
-			{
-				((PopupButton)widget).OnPointerClick(new PointerEventData());
-				return;
-			}
-		}
-		Assert.Fail("No button " + label);
 	}
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class CutsceneTests : GameTest
@@ -18,30 +16,30 @@ public class CutsceneTests : GameTest
 		EngineHost.RunFrame();
 		Globals globals = Globals.GetInstance();
 		globals.AddKey("intro_due");
-		AudioClip line = Clip("Wake Up", 1f);
+		AudioClip line = MakeAudioClip("Wake Up", 1f);
 
 		GameObject root = new GameObject("Intro");
 		root.SetActive(false);
-		Action<CA_Flag>(root).flag = "intro_started";
+		AddAction<CA_Flag>(root).flag = "intro_started";
 		GameObject mark = new GameObject("Camera Mark");
 		mark.transform.position = new Vector3(3f, 2f, -4f);
-		Action<CA_SnapCamera>(root).target = mark;
-		CA_Say say = Action<CA_Say>(root);
+		AddAction<CA_SnapCamera>(root).target = mark;
+		CA_Say say = AddAction<CA_Say>(root);
 		// The player's prefab stands for the live player.
 		say.character = ((GameObject)Resources.Load("Player")).GetComponent<Player>();
 		say.clip = line;
 		say.captions = "Wake up.";
 		say.waitForCompletion = false;
 		say.flagOnCompletion = "said";
-		Action<CA_CombatMessage>(root).text = "Someone is talking.";
-		Action<CA_WaitForFlag>(root).requiredFlag = "said";
-		Action<CA_Flag>(root).flag = "intro_done";
+		AddAction<CA_CombatMessage>(root).text = "Someone is talking.";
+		AddAction<CA_WaitForFlag>(root).requiredFlag = "said";
+		AddAction<CA_Flag>(root).flag = "intro_done";
 		Cutscene cutscene = MakeCutscene(root);
 		PlayCutsceneAtLevelStart starter = new GameObject("Start Cutscene").AddComponent<PlayCutsceneAtLevelStart>();
 		starter.cutscene = cutscene;
 		starter.requiredFlags = "intro_due";
 
-		HUD hud = StartLevel();
+		HUD hud = WaitForLevelStart().hud;
 		Player player = globals.GetPlayer();
 		Assert.True(globals.cutscene.IsActive());
 		Assert.False(hud.gameObject.activeSelf);
@@ -53,7 +51,7 @@ public class CutsceneTests : GameTest
 		Assert.Equal(mark.transform.position, camera.position);
 		Assert.Same(line, player.voiceAudioSource.clip);
 		Assert.Equal("Wake up.", globals.captions.captionsDisplay.text);
-		Assert.Contains("Someone is talking.", hud.combatMessageList.GetComponentsInChildren<Text>(true).Select(text => text.text));
+		Assert.Contains("Someone is talking.", CombatMessages(true));
 		Assert.False(globals.HasKey("intro_done"));
 
 		EngineHost.RunFrames(30);
@@ -74,11 +72,8 @@ public class CutsceneTests : GameTest
 	[Fact]
 	public void HoldingAcceptForASecondSkipsOnlyASkippableCutscene()
 	{
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrame();
-		StartLevel();
+		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Player player = globals.GetPlayer();
 
 		Cutscene locked = Speech(player, "locked_done");
 		locked.skippable = false;
@@ -114,23 +109,19 @@ public class CutsceneTests : GameTest
 	[Fact]
 	public void FadeAndAnimationStepsRunForTheirTime()
 	{
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrame();
 		StartLevel();
 		Globals globals = Globals.GetInstance();
-		AnimationClip open = new AnimationClip();
-		open.name = "Open";
-		open.length = 2f;
+		AnimationClip open = MakeAnimationClip("Open", 2f);
 		Animation door = new GameObject("Door").AddComponent<Animation>();
 		door.AddClip(open, "Open");
 
 		GameObject root = new GameObject("Leave");
 		root.SetActive(false);
-		CA_Fade fade = Action<CA_Fade>(root);
+		CA_Fade fade = AddAction<CA_Fade>(root);
 		fade.target = 1f;
 		fade.duration = 1f;
 		fade.fadeSound = true;
-		CA_PlayAnimation play = Action<CA_PlayAnimation>(root);
+		CA_PlayAnimation play = AddAction<CA_PlayAnimation>(root);
 		play.animator = door;
 		play.animationName = "Open";
 		globals.cutscene.LoadCutscene(MakeCutscene(root));
@@ -158,20 +149,17 @@ public class CutsceneTests : GameTest
 	[Fact]
 	public void ChangeLevelStepEndsTheCutsceneAndLoadsTheLevel()
 	{
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrame();
-		StartLevel();
+		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Player player = globals.GetPlayer();
 		globals.level = 3;
 		player.currentHP = 1;
 
 		GameObject root = new GameObject("Drive Home");
 		root.SetActive(false);
-		CA_ChangeLevel change = Action<CA_ChangeLevel>(root);
+		CA_ChangeLevel change = AddAction<CA_ChangeLevel>(root);
 		change.level = "Home";
 		change.refreshPlayer = true;
-		Action<CA_Flag>(root).flag = "after_change";
+		AddAction<CA_Flag>(root).flag = "after_change";
 		globals.cutscene.LoadCutscene(MakeCutscene(root));
 		globals.cutscene.Play();
 		EngineHost.RunFrame();
@@ -180,7 +168,7 @@ public class CutsceneTests : GameTest
 		Assert.Equal(player.GetMaxHP(), player.currentHP);
 		Assert.False(globals.HasKey("after_change"));
 
-		StartLevel();
+		WaitForLevelStart();
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.Equal(1, globals.GetDungeon().GetDungeonLevel());
 		Assert.Same(player, globals.GetPlayer());
@@ -194,11 +182,8 @@ public class CutsceneTests : GameTest
 	[Fact]
 	public void MoveStepWalksThePlayerThroughItsWaypoints()
 	{
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrame();
-		StartLevel();
+		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Player player = globals.GetPlayer();
 		Vector3 start = player.transform.position;
 		GameObject first = new GameObject("First");
 		first.transform.position = start + new Vector3(4f, 0f, 0f);
@@ -207,10 +192,10 @@ public class CutsceneTests : GameTest
 
 		GameObject root = new GameObject("Walk");
 		root.SetActive(false);
-		CA_MoveCharacter walk = Action<CA_MoveCharacter>(root);
+		CA_MoveCharacter walk = AddAction<CA_MoveCharacter>(root);
 		walk.setCharacterToPlayer = true;
 		walk.targets = new List<GameObject> { first, last };
-		Action<CA_Flag>(root).flag = "walked";
+		AddAction<CA_Flag>(root).flag = "walked";
 		globals.cutscene.LoadCutscene(MakeCutscene(root));
 		globals.cutscene.Play();
 
@@ -230,44 +215,11 @@ public class CutsceneTests : GameTest
 	{
 		GameObject root = new GameObject("Speech");
 		root.SetActive(false);
-		CA_Say say = Action<CA_Say>(root);
+		CA_Say say = AddAction<CA_Say>(root);
 		say.character = player;
-		say.clip = Clip("Speech", 10f);
+		say.clip = MakeAudioClip("Speech", 10f);
 		say.captions = "...";
-		Action<CA_Flag>(root).flag = flag;
+		AddAction<CA_Flag>(root).flag = flag;
 		return MakeCutscene(root);
-	}
-
-	private HUD StartLevel()
-	{
-		for (int i = 0; i < 100 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
-		{
-			EngineHost.RunFrame();
-		}
-		return Globals.GetInstance().GetDungeon().hud;
-	}
-
-	private static AudioClip Clip(string name, float length)
-	{
-		AudioClip clip = new AudioClip();
-		clip.name = name;
-		clip.length = length;
-		return clip;
-	}
-
-	private static T Action<T>(GameObject root) where T : CutsceneAction
-	{
-		GameObject obj = new GameObject(typeof(T).Name);
-		obj.transform.parent = root.transform;
-		return obj.AddComponent<T>();
-	}
-
-	// The cutscene takes its actions from its children when it wakes, so they are made first.
-	private static Cutscene MakeCutscene(GameObject root)
-	{
-		Cutscene cutscene = root.AddComponent<Cutscene>();
-		cutscene.cutsceneActionContainers = new List<GameObject>();
-		root.SetActive(true);
-		return cutscene;
 	}
 }

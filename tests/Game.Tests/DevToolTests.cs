@@ -20,9 +20,7 @@ public class DevToolTests : GameTest
 			Object.FindObjectOfType<LevelType>().floorTypes.Add(new FloorType());
 			new GameObject("Level Tester").AddComponent<LevelTester>();
 		};
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
+		StartLevel();
 
 		// The level tester makes its room the only entrance, for anyone to enter.
 		FloorType floor = Object.FindObjectOfType<LevelType>().floorTypes[0];
@@ -77,13 +75,5 @@ public class DevToolTests : GameTest
 		}
 		Assert.Equal(new string[] { "11", "Mismatch" }, log.ToString().Split(new char[] { '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries));
 		Assert.Empty(finder.randomTest);
-	}
-
-	private static void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrame();
-		EngineHost.SetKey(key, false);
-		EngineHost.RunFrame();
 	}
 }

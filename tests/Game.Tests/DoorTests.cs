@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -99,33 +98,5 @@ public class DoorTests : GameTest
 		door.OnInteract(player);
 		Assert.False(door.opened);
 		Assert.Equal("This door is locked.", LastCombatMessage());
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	// A door placed without a room, as the level's doors are built before their exits are known.
-	private Door MakeDoor(Vector3 position)
-	{
-		GameObject door_object = new GameObject("Door");
-		door_object.transform.position = position;
-		door_object.AddComponent<BoxCollider>();
-		door_object.SetActive(false);
-		Door door = door_object.AddComponent<Door>();
-		door.defaultTags = "";
-		door_object.SetActive(true);
-		EngineHost.RunFrame();
-		return door;
-	}
-
-	private string LastCombatMessage()
-	{
-		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
-		return messages[messages.Length - 1].text;
 	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -20,12 +19,12 @@ public class DrinkTests : GameTest
 		bottle.OnInteract(player);
 		Assert.Equal("Drink?", Globals.GetInstance().popup.popupTitle.text);
 		Assert.Equal(new List<string> { "Yes!", "No" }, ButtonLabels());
-		Press("No");
+		PressButton("No");
 		Assert.False(Globals.GetInstance().popup.IsActive());
 		Assert.Equal(0, player.GetBuffLevel(rotgut));
 
 		bottle.OnInteract(player);
-		Press("Yes!");
+		PressButton("Yes!");
 		Assert.Equal(1, player.GetBuffLevel(rotgut));
 		Assert.True(player.HasKey("passed_out"));
 		EngineHost.RunFrames(10);
@@ -52,7 +51,7 @@ public class DrinkTests : GameTest
 		BoozeBottle bottle = MakeBottle(MakeBuff("Rotgut", BaseBuff.BuffType.Hangover, 1));
 
 		bottle.OnInteract(player);
-		Press("Yes!");
+		PressButton("Yes!");
 		EngineHost.RunFrames(10);
 		Assert.Equal(2, globals.level);
 		Assert.Equal("Infinite Cooler", Application.loadedLevelName);
@@ -70,11 +69,11 @@ public class DrinkTests : GameTest
 
 		flask.OnInteract(player);
 		Assert.Equal("Drink?", Globals.GetInstance().popup.popupTitle.text);
-		Press("Yes!");
+		PressButton("Yes!");
 		Assert.Equal(1, player.GetBuffLevel(buzz));
 		Assert.Equal("You drank Tipsy!", LastCombatMessage());
 		Assert.Equal("Buzzed", Globals.GetInstance().popup.popupTitle.text);
-		Press("Close");
+		PressButton("Close");
 		EngineHost.RunFrame();
 		Assert.True(flask == null);
 
@@ -150,7 +149,7 @@ public class DrinkTests : GameTest
 		player.AddBuff(hangover);
 		toilet.OnInteract(player);
 		Assert.Equal(new List<string> { "Purge a Hangover", "Cancel" }, ButtonLabels());
-		Press("Purge a Hangover");
+		PressButton("Purge a Hangover");
 		Assert.Equal(1, player.GetBuffLevel(hangover));
 		Assert.Equal("Purged one level of Headache.", LastCombatMessage());
 
@@ -160,29 +159,10 @@ public class DrinkTests : GameTest
 
 		globals.worldTime += 3601;
 		toilet.OnInteract(player);
-		Press("Purge a Hangover");
+		PressButton("Purge a Hangover");
 		Assert.Equal(0, player.GetBuffLevel(hangover));
 		Assert.Equal("Purged Headache.", LastCombatMessage());
 		Assert.Equal(2, toilet.useCount);
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private BaseBuff MakeBuff(string buff_name, BaseBuff.BuffType type, int max_stacks)
-	{
-		BaseBuff buff = new GameObject(buff_name).AddComponent<BaseBuff>();
-		buff.buffName = buff_name;
-		buff.buffType = type;
-		buff.maxStacks = max_stacks;
-		// Kept across levels, as an asset is.
-		Object.DontDestroyOnLoad(buff.gameObject);
-		return buff;
 	}
 
 	// A bottle with a cutscene of no actions, which ends as soon as it plays.
@@ -196,41 +176,5 @@ public class DrinkTests : GameTest
 		bottle.drinkCutscene = cutscene;
 		EngineHost.RunFrame();
 		return bottle;
-	}
-
-	private List<string> ButtonLabels()
-	{
-		List<string> labels = new List<string>();
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton)
-			{
-				// Past the hotkey's ") " prefix, where there is one.
-				string text = ((PopupButton)widget).label.text;
-				int start = text.IndexOf(") ");
-				labels.Add(start < 0 ? text : text.Substring(start + 2));
-			}
-		}
-		return labels;
-	}
-
-	// Clicks the popup's button with that label, as the player does with the mouse.
-	private void Press(string label)
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
-			{
-				((PopupButton)widget).OnPointerClick(new PointerEventData());
-				return;
-			}
-		}
-		Assert.Fail("No button " + label);
-	}
-
-	private string LastCombatMessage()
-	{
-		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
-		return messages[messages.Length - 1].text;
 	}
 }

@@ -146,14 +146,13 @@ public class DungeonTests : GameTest
 		ModItem spikes = new GameObject("Spikes").AddComponent<ModItem>();
 		spikes.itemTags = "mod";
 		spikes.mod = spikes.gameObject.AddComponent<EquipmentModification>();
-		spikes.mod.attributeEffects = new List<BuffAttribute>();
 		globals.items.Add(spikes);
 		Dungeon dungeon = NewLevel();
 		Room room = MakeRoom(dungeon.gameObject, "arena", false, 2, 2);
 		room.transform.position = new Vector3(40f, 0f, 40f);
 		RunUntilStarted(dungeon);
 		room.difficultyBonus = 60f;
-		Enemy enemy = MakeEnemy("Grunt", new Vector3(44f, 1f, 44f));
+		Enemy enemy = MakeHuman<Enemy>("Grunt", new Vector3(44f, 1f, 44f));
 		BaseArmor vest = MakeArmor("Vest");
 		enemy.Equip(vest);
 		float max_hp = enemy.GetMaxHP();
@@ -212,67 +211,16 @@ public class DungeonTests : GameTest
 		return RunUntilStarted(dungeon);
 	}
 
-	/// <summary>
-	/// A live enemy built in code, of the player's race and faction, with health.
-	/// </summary>
-	static Enemy MakeEnemy(string name, Vector3 position)
-	{
-		GameObject enemy_object = new GameObject(name);
-		enemy_object.SetActive(false);
-		enemy_object.transform.position = position;
-		enemy_object.layer = LayerMask.NameToLayer("Character Containers");
-		enemy_object.AddComponent<CharacterController>();
-		Enemy enemy = enemy_object.AddComponent<Enemy>();
-		enemy.characterName = name;
-		enemy.characterRace = ((GameObject)Resources.Load("Races/Human")).GetComponent<Race>();
-		enemy.faction = ((GameObject)Resources.Load("Factions/Player")).GetComponent<Faction>();
-		enemy.inventory = enemy_object.AddComponent<Container>();
-		CharacterAttribute max_hp = new CharacterAttribute();
-		max_hp.attributeName = "MAX_HP";
-		max_hp.currentValue = 20f;
-		enemy.attributes = new List<CharacterAttribute> { max_hp };
-		Serialized(enemy);
-		enemy_object.SetActive(true);
-		return enemy;
-	}
-
 	static BaseArmor MakeArmor(string name)
 	{
 		BaseArmor armor = new GameObject(name).AddComponent<BaseArmor>();
 		armor.equipSlot = EquipSlot.Torso;
-		Serialized(armor);
 		return armor;
-	}
-
-	/// <summary>
-	/// As Unity's serializer leaves them: no null strings or lists in public fields.
-	/// </summary>
-	static void Serialized(Component component)
-	{
-		foreach (System.Reflection.FieldInfo field in component.GetType().GetFields())
-		{
-			if (field.IsStatic || field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute), false))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 
 	static BaseItem MakeItem(string name, string tags, float level)
 	{
-		GameObject item_object = new GameObject(name);
-		BaseItem item = item_object.AddComponent<BaseItem>();
-		item.itemName = name;
-		item.itemTags = tags;
-		item.pooled = true;
+		BaseItem item = MakeItem(name, tags);
 		item.defaultItemLevel = level;
 		return item;
 	}

@@ -12,10 +12,7 @@ public class EndingTests : GameTest
 	{
 		Player player = StartLevel("Cryochambers");
 		Globals globals = Globals.GetInstance();
-		BaseBuff bliss = new GameObject("Bliss").AddComponent<BaseBuff>();
-		bliss.requiredTags = string.Empty;
-		bliss.attributeEffects = new List<BuffAttribute>();
-		bliss.conditionEffects = new List<ConditionEffect>();
+		BaseBuff bliss = MakeBuff("Bliss");
 		EndingSequence ending = new GameObject("Ending").AddComponent<EndingSequence>();
 		ending.buff = bliss;
 		ending.maxTime = 1f;
@@ -83,12 +80,5 @@ public class EndingTests : GameTest
 		GameObject piggy_bank = new GameObject("Piggy Bank");
 		piggy_bank.AddComponent<Container>();
 		piggy_bank.AddComponent<ContainerSaver>().identifierName = "piggy_bank";
-	}
-
-	private Player StartLevel(string level_name)
-	{
-		Globals.GetInstance().LoadLevel(level_name);
-		EngineHost.RunFrames(10);
-		return Globals.GetInstance().GetPlayer();
 	}
 }

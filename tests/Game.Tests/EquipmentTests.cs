@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -8,10 +7,7 @@ public class EquipmentTests : GameTest
 	[Fact]
 	public void EquippingReplacesWhatIsInTheSameSlot()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		BaseArmor shirt = Wear(player, "Shirt", EquipSlot.Torso);
 		BaseArmor pants = Wear(player, "Pants", EquipSlot.Legs);
 		BaseArmor hat = Wear(player, "Hat", EquipSlot.Head);
@@ -59,13 +55,6 @@ public class EquipmentTests : GameTest
 	{
 		BaseArmor armor = new GameObject(name).AddComponent<BaseArmor>();
 		armor.equipSlot = slot;
-		armor.attributeEffects = new List<BuffAttribute>();
-		armor.conditionEffects = new List<ConditionEffect>();
-		armor.maleModelAddons = new List<ModelAddon>();
-		armor.femaleModelAddons = new List<ModelAddon>();
-		armor.clothesTextures = new List<Texture2D>();
-		armor.texturePaths = new List<string>();
-		armor.voiceEffects = new List<BaseEquipmentAudioEffect>();
 		player.Equip(armor);
 		return armor;
 	}

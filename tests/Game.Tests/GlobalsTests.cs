@@ -137,8 +137,7 @@ public class GlobalsTests : GameTest
 	{
 		Globals globals = Globals.GetInstance();
 		globals.worldTime = 0.0;
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 
 		Player player = globals.GetPlayer();
 		Assert.NotNull(player);
@@ -167,8 +166,7 @@ public class GlobalsTests : GameTest
 		Assert.True(globals.HasKey("unlocked_computer"));
 		Assert.Equal(3, globals.level);
 		Assert.Equal(saved_time, globals.worldTime);
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 		Assert.NotSame(player, globals.GetPlayer());
 		Assert.Equal("Gus", globals.GetPlayer().characterName);
 	}
@@ -176,8 +174,7 @@ public class GlobalsTests : GameTest
 	public void NewGameResetClearsProgressThrowsAwayBoxedItemsAndRemakesThePlayer()
 	{
 		Globals globals = Globals.GetInstance();
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 		Player old_player = globals.GetPlayer();
 		globals.GiveAllItems();
 		List<BaseItem> boxed = globals.globalContainer.GetItems(true);
@@ -204,8 +201,7 @@ public class GlobalsTests : GameTest
 	public void DeathMessageNamesVictimAndKiller()
 	{
 		Globals globals = Globals.GetInstance();
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 		Player player = globals.GetPlayer();
 		player.characterName = "Gus";
 		player.female = false;
@@ -236,8 +232,7 @@ public class GlobalsTests : GameTest
 	public void QuitToMenuSavesDropsThePlayerAndReadsTheSaveBack()
 	{
 		Globals globals = Globals.GetInstance();
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 		globals.GetPlayer().characterName = "Gus";
 		globals.AddKey("found_house");
 
@@ -249,8 +244,7 @@ public class GlobalsTests : GameTest
 		Assert.False(globals.loadingScreen.IsActive());
 		Assert.True(globals.HasKey("found_house"));
 
-		globals.LoadLevel("Home");
-		EngineHost.RunFrames(10);
+		StartLevel("Home");
 		Assert.Equal("Gus", globals.GetPlayer().characterName);
 	}
 }

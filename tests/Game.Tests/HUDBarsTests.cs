@@ -7,10 +7,8 @@ public class HUDBarsTests : GameTest
 	[Fact]
 	public void HealthBarFollowsThePlayerAndCombatMessagesRunOut()
 	{
+		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		Player player = globals.GetPlayer();
 		HUD hud = globals.GetDungeon().hud;
 
 		Assert.Equal(1f, hud.playerHealth.fillAmount);
@@ -25,14 +23,14 @@ public class HUDBarsTests : GameTest
 			hud.AddCombatMessage("Message " + i);
 		}
 		EngineHost.RunFrame();
-		Assert.Equal(new string[] { "Message 3", "Message 4", "Message 5", "Message 6", "Message 7" }, ShownMessages(hud));
+		Assert.Equal(new string[] { "Message 3", "Message 4", "Message 5", "Message 6", "Message 7" }, CombatMessages());
 
 		// Each goes after six seconds of real time, even with the game stopped.
 		globals.AddTimeScale("test", 0f);
 		EngineHost.RunFrames(300, 0.01f);
-		Assert.Equal(5, ShownMessages(hud).Length);
+		Assert.Equal(5, CombatMessages().Count);
 		EngineHost.RunFrames(301, 0.01f);
-		Assert.Empty(ShownMessages(hud));
+		Assert.Empty(CombatMessages());
 	}
 
 	[Fact]
@@ -54,15 +52,5 @@ public class HUDBarsTests : GameTest
 		// A rise shows at once.
 		bar.fillAmount = 0.9f;
 		Assert.Equal(0.9f, bar.trail.fillAmount);
-	}
-
-	private string[] ShownMessages(HUD hud)
-	{
-		System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
-		foreach (Text text in hud.combatMessageList.GetComponentsInChildren<Text>(false))
-		{
-			lines.Add(text.text);
-		}
-		return lines.ToArray();
 	}
 }

@@ -11,10 +11,7 @@ public class HoldThrowTests : GameTest
 	[Fact]
 	public void AHeldBoxIsCarriedAndThrownAtTheThrowSpeed()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		CharacterAttribute throw_speed = new CharacterAttribute();
 		throw_speed.attributeName = "THROW";
 		throw_speed.currentValue = 12f;

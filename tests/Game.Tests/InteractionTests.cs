@@ -65,14 +65,6 @@ public class InteractionTests : GameTest
 		Assert.False(box.animationTarget.isPlaying);
 	}
 
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
 	/// <summary>
 	/// A box on the Default layer with a non-repeatable AnimationInteractor and its 2 s clip "Open".
 	/// </summary>
@@ -81,9 +73,7 @@ public class InteractionTests : GameTest
 		GameObject box = new GameObject(name);
 		box.transform.position = position;
 		box.AddComponent<BoxCollider>();
-		AnimationClip clip = new AnimationClip();
-		clip.name = "Open";
-		clip.length = 2f;
+		AnimationClip clip = MakeAnimationClip("Open", 2f);
 		Animation animation = box.AddComponent<Animation>();
 		animation.animations = new AnimationClip[] { clip };
 		AnimationInteractor interactor = box.AddComponent<AnimationInteractor>();
@@ -91,13 +81,5 @@ public class InteractionTests : GameTest
 		interactor.clip = clip;
 		interactor.objectName = name;
 		return interactor;
-	}
-
-	private void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrame();
-		EngineHost.SetKey(key, false);
-		EngineHost.RunFrame();
 	}
 }

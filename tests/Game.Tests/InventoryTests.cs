@@ -20,7 +20,6 @@ public class InventoryTests : GameTest
 		buzzed.conditionName = "Buzz";
 		buzzed.stackType = Condition.StackType.Stack;
 		Consumable soda = MakeItem<Consumable>("Soda");
-		soda.pooled = true;
 		soda.stackCapacity = 10;
 		soda.conditionEffects.Add(new ConditionEffect { condition = buzzed, variables = new List<BuffAttribute>() });
 		player.GetInventory().AddItem(soda);
@@ -34,10 +33,10 @@ public class InventoryTests : GameTest
 		row.OnPointerEnter(new PointerEventData());
 		Press(KeyCode.Alpha1);
 		Assert.Equal(0, player.GetHotkeyIndex(sodas));
-		row.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+		Click(row);
 		Assert.Equal(1, sodas.GetCount());
 		Assert.NotNull(player.GetCondition(buzzed));
-		Assert.Contains("You used Soda.", Messages());
+		Assert.Contains("You used Soda.", CombatMessages());
 
 		Press(KeyCode.Tab);
 		Assert.Null(menu.GetCurrentMenu());
@@ -54,8 +53,8 @@ public class InventoryTests : GameTest
 	{
 		Player player = StartLevel();
 		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
-		player.GetInventory().AddItem(MakeItem<BaseItem>("Brick"));
-		player.GetInventory().AddItem(MakeItem<BaseItem>("Anvil"));
+		player.GetInventory().AddItem(MakeItem("Brick"));
+		player.GetInventory().AddItem(MakeItem("Anvil"));
 		player.GetInventory().slotLimit = 1;
 
 		Press(KeyCode.Tab);
@@ -71,7 +70,7 @@ public class InventoryTests : GameTest
 	public void AnItemPickupInteractorPutsItsItemInTheInventory()
 	{
 		Player player = StartLevel();
-		BaseItem coin = MakeItem<BaseItem>("Coin");
+		BaseItem coin = MakeItem("Coin");
 		ItemPickupInteractor pickup = new GameObject("Coin Pickup").AddComponent<ItemPickupInteractor>();
 		pickup.item = coin;
 		Assert.Equal("Pick up\nCoin", pickup.GetInteractText(player));
@@ -81,39 +80,5 @@ public class InventoryTests : GameTest
 
 		Assert.NotNull(player.GetInventory().GetItemByPrefab(coin));
 		Assert.True(pickup == null);
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private T MakeItem<T>(string name) where T : BaseItem
-	{
-		GameObject prefab = new GameObject(name);
-		T item = prefab.AddComponent<T>();
-		item.itemName = name;
-		return item;
-	}
-
-	private List<string> Messages()
-	{
-		List<string> messages = new List<string>();
-		foreach (UnityEngine.UI.Text text in Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<UnityEngine.UI.Text>())
-		{
-			messages.Add(text.text);
-		}
-		return messages;
-	}
-
-	private void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrame();
-		EngineHost.SetKey(key, false);
-		EngineHost.RunFrame();
 	}
 }

@@ -35,10 +35,7 @@ public class LootRollTests : GameTest
 
 	static BaseItem MakeItem(string name, int min, int max)
 	{
-		GameObject item_object = new GameObject(name);
-		BaseItem item = item_object.AddComponent<BaseItem>();
-		item.itemName = name;
-		item.pooled = true;
+		BaseItem item = MakeItem(name);
 		item.minLootAmount = min;
 		item.maxLootAmount = max;
 		return item;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 using Xunit;
 
 public class LootTableTests : GameTest
@@ -7,9 +6,7 @@ public class LootTableTests : GameTest
 	[Fact]
 	public void RandomItemsHaveTheTagsAndFollowTheWeights()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
+		StartLevel();
 		Dungeon dungeon = Globals.GetInstance().GetDungeon();
 		Globals.GetInstance().GetDungeonRandom().SetSeed(1);
 		BaseItem shells = MakeItem("Shells", "ammo,shells", 1f);
@@ -43,8 +40,7 @@ public class LootTableTests : GameTest
 
 	private BaseItem MakeItem(string name, string tags, float weight)
 	{
-		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
-		item.itemTags = tags;
+		BaseItem item = MakeItem(name, tags);
 		item.defaultItemWeight = weight;
 		return item;
 	}

@@ -43,12 +43,12 @@ public class LootTests : GameTest
 		looter.OnInteract(player);
 		Assert.Same(menu.lootMenu, menu.GetCurrentMenu());
 		ContainerList other = menu.lootMenu.containerList;
-		other.GetListItemForItem(container.GetItemByPrefab(bread)).OnPointerClick(Click());
+		Click(other.GetListItemForItem(container.GetItemByPrefab(bread)));
 		Assert.Equal(1, container.GetItemCount(bread));
 		Assert.Equal(1, player.GetInventory().GetItemCount(bread));
 
 		// Eight nails: the popup offers all of them, and Accept moves them.
-		other.GetListItemForItem(container.GetItemByPrefab(nails)).OnPointerClick(Click());
+		Click(other.GetListItemForItem(container.GetItemByPrefab(nails)));
 		Assert.Equal(8, container.GetItemCount(nails));
 		Press(KeyCode.Return);
 		Assert.Null(container.GetItemByPrefab(nails));
@@ -60,7 +60,7 @@ public class LootTests : GameTest
 		GlobalContainerInteractor other_stash = new GameObject("Stash Box 2").AddComponent<GlobalContainerInteractor>();
 		EngineHost.RunFrame();
 		stash.OnInteract(player);
-		menu.lootMenu.playerList.GetListItemForItem(player.GetInventory().GetItemByPrefab(bread)).OnPointerClick(Click());
+		Click(menu.lootMenu.playerList.GetListItemForItem(player.GetInventory().GetItemByPrefab(bread)));
 		Assert.Null(player.GetInventory().GetItemByPrefab(bread));
 		Assert.Same(Globals.GetInstance().globalContainer, other_stash.container);
 		Assert.Equal(1, other_stash.container.GetItemCount(bread));
@@ -79,7 +79,7 @@ public class LootTests : GameTest
 		Container container = crate.AddComponent<Container>();
 		LootInteractor looter = crate.AddComponent<LootInteractor>();
 		looter.container = container;
-		BaseItem nails = MakeItem("Nails", "");
+		BaseItem nails = MakeItem("Nails");
 		for (int i = 0; i < 4; i++)
 		{
 			container.AddItem(nails);
@@ -92,7 +92,7 @@ public class LootTests : GameTest
 		looter.OnInteract(player);
 		ContainerList other = menu.lootMenu.containerList;
 		EngineHost.SetKey(KeyCode.LeftShift, true);
-		other.GetListItemForItem(container.GetItemByPrefab(nails)).OnPointerClick(Click());
+		Click(other.GetListItemForItem(container.GetItemByPrefab(nails)));
 		EngineHost.SetKey(KeyCode.LeftShift, false);
 		Assert.Equal(4, player.GetInventory().GetItemCount(nails));
 		Assert.Null(container.GetItemByPrefab(nails));
@@ -100,36 +100,5 @@ public class LootTests : GameTest
 		other.GetListItemForItem(container.GetItemByPrefab(hat)).OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Right });
 		Assert.Null(container.GetItemByPrefab(hat));
 		Assert.Same(player.GetInventory().GetItemByPrefab(hat), player.GetEquipmentInSlot(EquipSlot.Head));
-	}
-
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private static PointerEventData Click()
-	{
-		return new PointerEventData { button = PointerEventData.InputButton.Left };
-	}
-
-	private BaseItem MakeItem(string name, string tags)
-	{
-		BaseItem item = new GameObject(name).AddComponent<BaseItem>();
-		item.itemName = name;
-		item.itemTags = tags;
-		item.pooled = true;
-		item.stackCapacity = 100;
-		return item;
-	}
-
-	private void Press(KeyCode key)
-	{
-		EngineHost.SetKey(key, true);
-		EngineHost.RunFrame();
-		EngineHost.SetKey(key, false);
-		EngineHost.RunFrame();
 	}
 }

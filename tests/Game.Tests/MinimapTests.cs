@@ -24,22 +24,13 @@ public class MinimapTests : GameTest
 	[Fact]
 	public void ADoorsMarkerShowsUntilTheDoorIsOpened()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		GameObject door_object = new GameObject("Door");
-		door_object.transform.position = new Vector3(-4, 1, 2);
-		door_object.AddComponent<BoxCollider>();
-		door_object.SetActive(false);
-		Door door = door_object.AddComponent<Door>();
-		door.defaultTags = "";
-		door_object.SetActive(true);
-		EngineHost.RunFrame();
+		Player player = StartLevel();
+		Door door = MakeDoor(new Vector3(-4, 1, 2));
 
 		Assert.True(door.minimapDoor.gameObject.activeSelf);
 		Assert.True(Vector3.Distance(new Vector3(-4, 1, 2), door.minimapDoor.transform.position) < 0.001f);
 
-		door.OnInteract(Globals.GetInstance().GetPlayer());
+		door.OnInteract(player);
 
 		Assert.True(door.opened);
 		Assert.False(door.minimapDoor.gameObject.activeSelf);

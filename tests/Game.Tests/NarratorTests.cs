@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,10 +11,9 @@ public class NarratorTests : GameTest
 	[Fact]
 	public void NarratorIntroducesTheFirstFloorAndCutsInWhenThePlayerDrinks()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
-		Narrator narrator = MakeNarrator(Line("intro", 1f, "Welcome."), Line("room_start", 1f, "Again."),
-			Line("interrupt", 0.5f, "Hey!"), Line("booze_drank", 1f, "Cheers."));
+		Player player = StartLevel();
+		Narrator narrator = MakeNarrator(MakeVoiceLine("intro", 1f, "Welcome."), MakeVoiceLine("room_start", 1f, "Again."),
+			MakeVoiceLine("interrupt", 0.5f, "Hey!"), MakeVoiceLine("booze_drank", 1f, "Cheers."));
 		AudioSource voice = narrator.GetComponent<AudioSource>();
 		EngineHost.RunFrame();
 		Assert.Equal("intro", narrator.playingState);
@@ -24,10 +22,7 @@ public class NarratorTests : GameTest
 		Assert.Empty(narrator.stateQueue);
 
 		EngineHost.RunFrames(30);
-		BaseBuff hangover = new GameObject("Hangover").AddComponent<BaseBuff>();
-		hangover.buffType = BaseBuff.BuffType.Hangover;
-		Serialized(hangover);
-		player.AddBuff(hangover);
+		player.AddBuff(MakeBuff("Hangover", BaseBuff.BuffType.Hangover));
 		EngineHost.RunFrame();
 		Assert.Equal("interrupt", narrator.playingState);
 		Assert.Equal("Hey!", Globals.GetInstance().captions.captionsDisplay.text);
@@ -45,10 +40,9 @@ public class NarratorTests : GameTest
 	[Fact]
 	public void NarratorWarnsNearDeathAndAnnouncesTheDeathOnce()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
-		Narrator narrator = MakeNarrator(Line("almost_dead", 1f, "Careful."), Line("death_gun", 1f, "Shot."),
-			Line("death_general", 1f, "Dead."), Line("death_early", 1f, "So soon."));
+		Player player = StartLevel();
+		Narrator narrator = MakeNarrator(MakeVoiceLine("almost_dead", 1f, "Careful."), MakeVoiceLine("death_gun", 1f, "Shot."),
+			MakeVoiceLine("death_general", 1f, "Dead."), MakeVoiceLine("death_early", 1f, "So soon."));
 		EngineHost.RunFrames(2);
 		ContextTagQuery gun = new ContextTagQuery();
 		gun.Add(new List<string> { "attacker_gun" });
@@ -75,10 +69,9 @@ public class NarratorTests : GameTest
 	[Fact]
 	public void NarratorRemarksOnItemsMovedToAndFromTheCourierBox()
 	{
-		StartLevel();
-		Player player = Globals.GetInstance().GetPlayer();
+		Player player = StartLevel();
 		Container box = Globals.GetInstance().courierBox;
-		Narrator narrator = MakeNarrator(Line("item_stashed", 1f, "Safe."), Line("item_unstashed", 1f, "Back."));
+		Narrator narrator = MakeNarrator(MakeVoiceLine("item_stashed", 1f, "Safe."), MakeVoiceLine("item_unstashed", 1f, "Back."));
 		BaseItem pick = player.GetInventory().AddItem(((GameObject)Resources.Load("Items/Lockpick")).GetComponent<BaseItem>());
 		EngineHost.RunFrames(2);
 		Assert.Equal("", narrator.playingState);
@@ -93,15 +86,6 @@ public class NarratorTests : GameTest
 		Assert.Equal("Back.", Globals.GetInstance().captions.captionsDisplay.text);
 	}
 
-	private void StartLevel()
-	{
-		Application.LoadLevel("Test Level");
-		for (int i = 0; i < 100 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
-		{
-			EngineHost.RunFrame();
-		}
-	}
-
 	private static Narrator MakeNarrator(params VoiceClip[] lines)
 	{
 		GameObject obj = new GameObject("Narrator");
@@ -110,44 +94,7 @@ public class NarratorTests : GameTest
 		Narrator narrator = obj.AddComponent<Narrator>();
 		narrator.voiceSet = obj.AddComponent<VoiceSet>();
 		narrator.voiceSet.clips = new List<VoiceClip>(lines);
-		narrator.stateQueue = new List<string>();
-		narrator.playingState = "";
 		obj.SetActive(true);
 		return narrator;
-	}
-
-	private static VoiceClip Line(string topic, float length, string captions)
-	{
-		VoiceClip line = new VoiceClip();
-		line.topic = topic;
-		line.captions = captions;
-		line.clip = new AudioClip();
-		line.clip.name = captions;
-		line.clip.length = length;
-		return line;
-	}
-
-	// As Unity's serializer leaves them: no null strings, lists or arrays in public fields.
-	private static void Serialized(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(component) != null || field.IsDefined(typeof(System.NonSerializedAttribute)))
-			{
-				continue;
-			}
-			if (field.FieldType == typeof(string))
-			{
-				field.SetValue(component, "");
-			}
-			else if (field.FieldType.IsArray)
-			{
-				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			}
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
 	}
 }

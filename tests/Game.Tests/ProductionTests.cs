@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class ProductionTests : GameTest
@@ -13,8 +12,8 @@ public class ProductionTests : GameTest
 	public void TheChemistrySetLearnsBrewsAndCollectsADrugWithAVial()
 	{
 		Player player = StartLevel();
-		BaseItem pills = MakeItem<BaseItem>("Pills", "drugs");
-		BaseItem vial = MakeItem<BaseItem>("Vial", "");
+		BaseItem pills = MakeItem("Pills", "drugs");
+		BaseItem vial = MakeItem("Vial");
 		GameObject obj = new GameObject("Chemistry Set");
 		obj.SetActive(false);
 		ChemistrySet set = obj.AddComponent<ChemistrySet>();
@@ -22,19 +21,18 @@ public class ProductionTests : GameTest
 		set.chemicalLoadedEffect = new GameObject("Loaded");
 		set.cookingEffect = new GameObject("Cooking");
 		set.requiredItem = vial;
-		set._knownRecipes = new List<BaseItem>();
 		obj.SetActive(true);
 		player.GetInventory().AddItem(pills);
 
 		set.OnInteract(player);
-		Click("Analyze substance");
+		PressButton("Analyze substance");
 		ClickRow(pills);
 		Assert.Contains(pills, set._knownRecipes);
 		Assert.Null(player.GetInventory().GetItemByPrefab(pills));
 
 		set.OnInteract(player);
-		Click("Concoct substance");
-		Click("Make Pills");
+		PressButton("Concoct substance");
+		PressButton("Make Pills");
 		EngineHost.RunFrame();
 		Assert.True(set.cookingEffect.activeSelf);
 		Globals.GetInstance().AdvanceTime(set.brewTime);
@@ -42,11 +40,11 @@ public class ProductionTests : GameTest
 		Assert.True(set.readyEffect.activeSelf);
 
 		set.OnInteract(player);
-		Click("Collect substance with Vial");
+		PressButton("Collect substance with Vial");
 		Assert.Null(player.GetInventory().GetItemByPrefab(pills));
 		player.GetInventory().AddItem(vial);
 		set.OnInteract(player);
-		Click("Collect substance with Vial");
+		PressButton("Collect substance with Vial");
 		Assert.Equal(1, player.GetInventory().GetItemCount(pills));
 		Assert.Null(player.GetInventory().GetItemByPrefab(vial));
 		Assert.False(set.IsReady());
@@ -60,7 +58,7 @@ public class ProductionTests : GameTest
 	public void AGardenPlotGrowsItsPlantAndIsHarvestedUntilTheSproutIsRemoved()
 	{
 		Player player = StartLevel();
-		BaseItem tomato = MakeItem<BaseItem>("Tomato", "plantable");
+		BaseItem tomato = MakeItem("Tomato", "plantable");
 		tomato.itemModel = new GameObject("Tomato Model");
 		GameObject obj = new GameObject("Garden Plot");
 		obj.SetActive(false);
@@ -68,7 +66,7 @@ public class ProductionTests : GameTest
 		plot.readyEffect = new GameObject("Ready");
 		plot.objectModelContainer = new GameObject("Models");
 		plot.plotAnimation = obj.AddComponent<Animation>();
-		plot.plotAnimation.animations = new AnimationClip[] { Clip("Idle"), Clip("Growth") };
+		plot.plotAnimation.animations = new AnimationClip[] { MakeAnimationClip("Idle", 1f), MakeAnimationClip("Growth", 1f) };
 		obj.SetActive(true);
 		player.GetInventory().AddItem(tomato);
 
@@ -87,7 +85,7 @@ public class ProductionTests : GameTest
 		Assert.Equal("Remove \nTomato Sprout", plot.GetInteractText(player));
 
 		plot.OnInteract(player);
-		Click("Remove Tomato Sprout");
+		PressButton("Remove Tomato Sprout");
 		Assert.Equal("Plant\nGarden Plot", plot.GetInteractText(player));
 		Assert.Null(plot.plantedItem);
 	}
@@ -100,7 +98,7 @@ public class ProductionTests : GameTest
 	public void TheItemGeneratorGivesTheSeedsHarvestAfterAnHour()
 	{
 		Player player = StartLevel();
-		BaseItem potato = MakeItem<BaseItem>("Potato", "");
+		BaseItem potato = MakeItem("Potato");
 		PlantSeedItem seed = new GameObject("Potato Seed").AddComponent<PlantSeedItem>();
 		seed.itemName = "Potato Seed";
 		// PlantGrowthStage isn't [Serializable], so the stages are set in code.
@@ -130,14 +128,13 @@ public class ProductionTests : GameTest
 	{
 		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		BaseItem guts = MakeItem<BaseItem>("Guts", "guts");
-		BaseItem plank = MakeItem<BaseItem>("Plank", "");
+		BaseItem guts = MakeItem("Guts", "guts");
+		BaseItem plank = MakeItem("Plank");
 		BaseArmor bat = MakeItem<BaseArmor>("Bat", "wood");
 		EquipmentModification important = new GameObject("Important").AddComponent<EquipmentModification>();
 		important.modificationName = "Important";
 		important.nameModification = "Important [ITEM]";
-		important.attributeEffects = new List<BuffAttribute>();
-		ModItem seal = MakeItem<ModItem>("Seal", "");
+		ModItem seal = MakeItem<ModItem>("Seal");
 		seal.mod = important;
 		globals.items = new List<BaseItem> { guts, plank, bat, seal };
 		player.GetInventory().AddItem(guts);
@@ -151,7 +148,7 @@ public class ProductionTests : GameTest
 		obj.SetActive(true);
 
 		stamp.OnInteract(player);
-		Click("Soak stamp in guts");
+		PressButton("Soak stamp in guts");
 		ClickRow(guts);
 		Assert.Equal("Use\nSoaking Important Looking Stamp", stamp.GetInteractText(player));
 		stamp.OnInteract(player);
@@ -182,22 +179,6 @@ public class ProductionTests : GameTest
 		Assert.Equal(1, player.GetInventory().GetItemCount(guts));
 	}
 
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private static AnimationClip Clip(string name)
-	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = name;
-		clip.length = 1f;
-		return clip;
-	}
-
 	/// <summary>
 	/// Clicks the player's item of this prefab in the open item select menu.
 	/// </summary>
@@ -206,27 +187,6 @@ public class ProductionTests : GameTest
 		ItemSelect select = Globals.GetInstance().GetDungeon().ingameMenu.itemSelect;
 		Assert.Same(select, Globals.GetInstance().GetDungeon().ingameMenu.GetCurrentMenu());
 		BaseItem item = Globals.GetInstance().GetPlayer().GetInventory().GetItemByPrefab(prefab);
-		select.playerList.GetListItemForItem(item).OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
-	}
-
-	private void Click(string label)
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
-			{
-				((PopupButton)widget).OnPointerClick(new PointerEventData());
-				return;
-			}
-		}
-		Assert.Fail("No button " + label);
-	}
-
-	private T MakeItem<T>(string name, string tags) where T : BaseItem
-	{
-		T item = new GameObject(name).AddComponent<T>();
-		item.itemName = name;
-		item.itemTags = tags;
-		return item;
+		Click(select.playerList.GetListItemForItem(item));
 	}
 }

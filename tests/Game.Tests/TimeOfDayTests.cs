@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -23,16 +21,16 @@ public class TimeOfDayTests : GameTest
 
 		// Zero hours of sleep does nothing.
 		bed.OnInteract(player);
-		Press("Sleep");
+		PressButton("Sleep");
 		Assert.False(globals.popup.IsActive());
 		Assert.Equal(8 * 3600, globals.worldTime, 0);
 		Assert.False(player.HasKey("passed_out"));
 
 		bed.OnInteract(player);
-		PopupSlider hours = Widget<PopupSlider>(0);
+		PopupSlider hours = PopupWidgets<PopupSlider>()[0];
 		hours.slider.value = 8;
-		Assert.Equal("8 hours", Widget<PopupLabel>(1).label.text);
-		Press("Sleep");
+		Assert.Equal("8 hours", PopupWidgets<PopupLabel>()[1].label.text);
+		PressButton("Sleep");
 		Assert.True(File.Exists("savegame.json"));
 		Assert.True(player.HasKey("passed_out"));
 		Assert.Equal(16 * 3600, globals.worldTime, 0);
@@ -137,79 +135,15 @@ public class TimeOfDayTests : GameTest
 		return -1;
 	}
 
-	private Player StartLevel(string level_name)
-	{
-		Globals.GetInstance().LoadLevel(level_name);
-		EngineHost.RunFrames(10);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private BaseBuff MakeBuff(string buff_name)
-	{
-		BaseBuff buff = new GameObject(buff_name).AddComponent<BaseBuff>();
-		// It stands for an asset, which no level load destroys.
-		Object.DontDestroyOnLoad(buff.gameObject);
-		buff.buffName = buff_name;
-		buff.requiredTags = string.Empty;
-		buff.attributeEffects = new List<BuffAttribute>();
-		buff.conditionEffects = new List<ConditionEffect>();
-		return buff;
-	}
-
-	private T AddAction<T>(GameObject cutscene) where T : CutsceneAction
-	{
-		GameObject action = new GameObject(typeof(T).Name);
-		action.transform.SetParent(cutscene.transform, false);
-		return action.AddComponent<T>();
-	}
-
 	/// <summary>
 	/// The cutscene on the inactive object that holds its actions, as a scene holds it, played by
 	/// the cutscene manager to the end.
 	/// </summary>
 	private void PlayCutscene(GameObject cutscene_object)
 	{
-		Cutscene cutscene = cutscene_object.AddComponent<Cutscene>();
-		cutscene.cutsceneActionContainers = new List<GameObject>();
-		cutscene_object.SetActive(true);
-		Globals.GetInstance().cutscene.LoadCutscene(cutscene);
+		Globals.GetInstance().cutscene.LoadCutscene(MakeCutscene(cutscene_object));
 		Globals.GetInstance().cutscene.Play();
 		EngineHost.RunFrames(3);
 		Assert.False(Globals.GetInstance().cutscene.IsActive());
-	}
-
-	/// <summary>
-	/// The popup's index-th widget of that type.
-	/// </summary>
-	private T Widget<T>(int index) where T : PopupWidget
-	{
-		List<T> found = new List<T>();
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is T)
-			{
-				found.Add((T)widget);
-			}
-		}
-		return found[index];
-	}
-
-	private void Press(string label)
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
-			{
-				((PopupButton)widget).OnPointerClick(new PointerEventData());
-				return;
-			}
-		}
-		Assert.Fail("No button " + label);
-	}
-
-	private string LastCombatMessage()
-	{
-		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
-		return messages[messages.Length - 1].text;
 	}
 }

@@ -37,7 +37,7 @@ public class TitleScreenTests : GameTest
 		title.AddComponent<TitleScreen>();
 		EngineHost.RunFrames(65);
 
-		PressEscape();
+		Press(KeyCode.Escape);
 		Assert.Equal("Main Menu", Application.loadedLevelName);
 		Assert.False(Globals.GetInstance().HasKey("title_sequence_played_through"));
 	}
@@ -46,20 +46,10 @@ public class TitleScreenTests : GameTest
 	{
 		GameObject child = new GameObject(clip_name);
 		child.transform.SetParent(title.transform, false);
-		AnimationClip clip = new AnimationClip();
-		clip.name = clip_name;
-		clip.length = length;
+		AnimationClip clip = MakeAnimationClip(clip_name, length);
 		Animation animation = child.AddComponent<Animation>();
 		animation.clip = clip;
 		animation.animations = new AnimationClip[] { clip };
 		return animation;
-	}
-
-	private void PressEscape()
-	{
-		EngineHost.SetKey(KeyCode.Escape, true);
-		EngineHost.RunFrame();
-		EngineHost.SetKey(KeyCode.Escape, false);
-		EngineHost.RunFrame();
 	}
 }

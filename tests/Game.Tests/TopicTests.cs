@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,7 +8,6 @@ public class TopicTests : GameTest
 	public void HandlerSaysEachLineForItsSoundThenTransitionsAndEnds()
 	{
 		NonCharacterNPC actor = MakeActor("Bob");
-		EngineHost.RunFrame();
 		TopicHandler handler = new GameObject("Barks").AddComponent<TopicHandler>();
 		Topic first = MakeTopic("First");
 		AddLine(first, "Long line.", 0.5f);
@@ -82,7 +80,6 @@ public class TopicTests : GameTest
 	public void MenuHandlerWaitsForAcceptThenOffersTheValidChoices()
 	{
 		NonCharacterNPC actor = MakeActor("Bob");
-		EngineHost.RunFrame();
 		MenuBasedTopicHandler handler = MakeMenuHandler();
 		Topic greeting = MakeTopic("Greeting");
 		AddLine(greeting, "Hello.", 0f);
@@ -105,11 +102,11 @@ public class TopicTests : GameTest
 		Assert.Equal("Bob", handler.speakerName.text);
 		Assert.Equal("Hello.", handler.conversationText.text);
 		Assert.True(handler.topicTextContainer.activeSelf);
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		Assert.Equal("Need anything?", handler.conversationText.text);
 		Assert.False(handler.choiceList.gameObject.activeSelf);
 
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		// The last line stays above the choices that are valid for the initiator.
 		Assert.Equal("Need anything?", handler.conversationText.text);
 		Assert.True(handler.choiceList.gameObject.activeSelf);
@@ -123,24 +120,17 @@ public class TopicTests : GameTest
 		Assert.Equal("Good.", handler.conversationText.text);
 		Assert.False(handler.choiceList.gameObject.activeSelf);
 		// Back to the greeting through the transition, where the choice with no topic ends it.
-		PressAccept();
+		Press(KeyCode.Return, 2);
 		EngineHost.RunFrames(2);
 		Assert.Equal("Hello.", handler.conversationText.text);
-		PressAccept();
-		PressAccept();
+		Press(KeyCode.Return, 2);
+		Press(KeyCode.Return, 2);
 		Click(handler.choiceList.GetListItemForItem(bye));
 		Assert.False(handler.IsActive());
 		Assert.Equal(1, ended);
 		Assert.False(handler.topicTextContainer.activeSelf);
 		Assert.Equal(string.Empty, handler.speakerName.text);
 		Assert.Equal(0, Globals.GetInstance().cursorUnlocks);
-	}
-
-	private NonCharacterNPC MakeActor(string name)
-	{
-		NonCharacterNPC actor = new GameObject(name).AddComponent<NonCharacterNPC>();
-		actor.characterName = name;
-		return actor;
 	}
 
 	private MenuBasedTopicHandler MakeMenuHandler()
@@ -161,58 +151,5 @@ public class TopicTests : GameTest
 		handler.choiceList.itemTemplate = template;
 		root.SetActive(true);
 		return handler;
-	}
-
-	private GameObject MakeChild(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.SetParent(parent.transform, false);
-		return child;
-	}
-
-	private Topic MakeTopic(string name)
-	{
-		return new GameObject(name).AddComponent<Topic>();
-	}
-
-	private void AddLine(Topic topic, string text, float sound_length)
-	{
-		TopicNode node = topic.gameObject.AddComponent<TopicNode>();
-		node.topicText = text;
-		if(sound_length > 0f)
-		{
-			node.topicSound = new AudioClip();
-			node.topicSound.length = sound_length;
-		}
-	}
-
-	private void AddFlag(Topic topic, string flag)
-	{
-		FlagTopicNode node = topic.gameObject.AddComponent<FlagTopicNode>();
-		node.flag = flag;
-		node.globalFlag = true;
-	}
-
-	private TopicChoice AddChoice(Topic topic, string text, Topic destination)
-	{
-		TopicChoice choice = topic.gameObject.AddComponent<TopicChoice>();
-		choice.choiceText = text;
-		choice.choiceTopic = destination;
-		return choice;
-	}
-
-	private void PressAccept()
-	{
-		EngineHost.SetKey(KeyCode.Return, true);
-		EngineHost.RunFrames(2);
-		EngineHost.SetKey(KeyCode.Return, false);
-		EngineHost.RunFrames(2);
-	}
-
-	private void Click(BaseListItem<TopicChoice> item)
-	{
-		PointerEventData click = new PointerEventData();
-		click.button = PointerEventData.InputButton.Left;
-		item.OnPointerClick(click);
 	}
 }

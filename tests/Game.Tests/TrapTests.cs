@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -14,9 +13,7 @@ public class TrapTests : GameTest
 	{
 		Player player = StartLevel();
 		CharacterAttribute tinker = player.GetAttribute(CharacterAttributeManager.GetInstance().GetAttributeIndex("TINKER"));
-		BaseItem bullet = new GameObject("Bullet").AddComponent<BaseItem>();
-		bullet.itemName = "Bullet";
-		bullet.pooled = true;
+		BaseItem bullet = MakeItem("Bullet");
 		bullet.stackCapacity = 3;
 		// Both face away from the player, with nothing in their beams.
 		WeaponTrap single = MakeTrap(new Vector3(4f, 1f, 4f), Quaternion.Euler(0f, 90f, 0f), MakeGun(false, 1, bullet));
@@ -190,14 +187,6 @@ public class TrapTests : GameTest
 		Assert.Equal(hp - 12, player.currentHP);
 	}
 
-	private Player StartLevel()
-	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		EngineHost.RunFrames(5);
-		return Globals.GetInstance().GetPlayer();
-	}
-
 	// A gun prefab (under an inactive holder: not in play, as an asset) that fires a 7-damage
 	// hit-scan shot.
 	private Weapon MakeGun(bool automatic, int ammo_count, BaseItem ammo)
@@ -235,9 +224,7 @@ public class TrapTests : GameTest
 		GameObject origin = new GameObject("Shoot Origin");
 		origin.transform.SetParent(trap_object.transform, false);
 		WeaponTrap trap = trap_object.AddComponent<WeaponTrap>();
-		trap.defaultTags = "";
 		trap.weapons = new List<Weapon> { gun };
-		trap.attributes = new List<CharacterAttribute>();
 		trap.shootOrigin = origin;
 		trap.gunContainer = trap_object;
 		trap_object.SetActive(true);
@@ -297,12 +284,5 @@ public class TrapTests : GameTest
 		explosive.radiusExpression = "5";
 		barrel_object.SetActive(true);
 		return explosive;
-	}
-
-
-	private string LastCombatMessage()
-	{
-		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
-		return messages[messages.Length - 1].text;
 	}
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -23,7 +22,7 @@ public class TravelTests : GameTest
 		// Home is where the player is, so it gets no button.
 		Assert.Equal(new List<string> { "Cooler CA-1", "Cooler CA-3", "Cancel" }, ButtonLabels());
 
-		Press("Cooler CA-3");
+		PressButton("Cooler CA-3");
 		Assert.False(globals.popup.IsActive());
 		Assert.True(File.Exists("savegame.json"));
 		Assert.Equal(1, globals.level);
@@ -96,11 +95,11 @@ public class TravelTests : GameTest
 		CoolerExitInteractor elevator = new GameObject("Elevator").AddComponent<CoolerExitInteractor>();
 		EngineHost.RunFrame();
 		elevator.OnInteract(player);
-		Press("No");
+		PressButton("No");
 		Assert.False(globals.popup.IsActive());
 		Assert.Equal(2, globals.level);
 		elevator.OnInteract(player);
-		Press("Yes!");
+		PressButton("Yes!");
 		EngineHost.RunFrames(10);
 		Assert.Equal("Cooler 3", Application.loadedLevelName);
 		Assert.Equal(3, globals.GetDungeon().GetDungeonLevel());
@@ -111,7 +110,7 @@ public class TravelTests : GameTest
 		elevator = new GameObject("Elevator").AddComponent<CoolerExitInteractor>();
 		EngineHost.RunFrame();
 		elevator.OnInteract(player);
-		Press("Yes!");
+		PressButton("Yes!");
 		EngineHost.RunFrames(10);
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.Equal(1, globals.level);
@@ -142,50 +141,5 @@ public class TravelTests : GameTest
 		Assert.False(handler.IsActive());
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.Equal(1, globals.level);
-	}
-
-	private Player StartLevel(string level_name)
-	{
-		Globals.GetInstance().LoadLevel(level_name);
-		EngineHost.RunFrames(10);
-		return Globals.GetInstance().GetPlayer();
-	}
-
-	private List<string> ButtonLabels()
-	{
-		List<string> labels = new List<string>();
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton)
-			{
-				string text = ((PopupButton)widget).label.text;
-				// Past the hotkey's ") " prefix, where there is one.
-				int start = text.IndexOf(") ");
-				labels.Add(start < 0 ? text : text.Substring(start + 2));
-			}
-		}
-		return labels;
-	}
-
-	/// <summary>
-	/// Clicks the popup's button with that label, as the player does with the mouse.
-	/// </summary>
-	private void Press(string label)
-	{
-		foreach (PopupWidget widget in Globals.GetInstance().popup.widgets)
-		{
-			if (widget is PopupButton && ((PopupButton)widget).label.text.EndsWith(label))
-			{
-				((PopupButton)widget).OnPointerClick(new PointerEventData());
-				return;
-			}
-		}
-		Assert.Fail("No button " + label);
-	}
-
-	private string LastCombatMessage()
-	{
-		Text[] messages = Globals.GetInstance().GetDungeon().hud.combatMessageList.GetComponentsInChildren<Text>();
-		return messages[messages.Length - 1].text;
 	}
 }

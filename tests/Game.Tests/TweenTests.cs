@@ -6,12 +6,7 @@ public class TweenTests : GameTest
 	[Fact]
 	public void SpaceLightsAndTheCameraBlackFadeAsThePlayerEntersAndLeavesASpace()
 	{
-		Globals.GetInstance();
-		Application.LoadLevel("Test Level");
-		for (int i = 0; i < 200 && (Globals.GetInstance().GetDungeon() == null || !Globals.GetInstance().GetDungeon().IsLevelStarted()); i++)
-		{
-			EngineHost.RunFrame();
-		}
+		StartLevel();
 		Collider player = Globals.GetInstance().GetPlayer().GetComponent<Collider>();
 		MainCamera camera = Globals.GetInstance().GetMainCamera();
 		Color black = camera.blackColor;

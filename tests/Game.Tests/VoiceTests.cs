@@ -4,26 +4,15 @@ using Xunit;
 
 public class VoiceTests : GameTest
 {
-	private static VoiceClip Line(string topic, float length, string captions)
-	{
-		VoiceClip line = new VoiceClip();
-		line.topic = topic;
-		line.captions = captions;
-		line.clip = new AudioClip();
-		line.clip.name = topic + " " + captions;
-		line.clip.length = length;
-		return line;
-	}
-
 	[Fact]
 	public void ACharacterSaysALineOfTheTopicWithItsCaptions()
 	{
 		Player player = Player.CreateNewPlayer();
 		EngineHost.RunFrame();
 		VoiceSet voice = new GameObject("Voice").AddComponent<VoiceSet>();
-		VoiceClip ouch = Line("hurt", 1f, "Ouch!");
-		VoiceClip argh = Line("hurt", 1f, "Argh!");
-		voice.clips = new List<VoiceClip> { ouch, argh, Line("hello", 2f, "Hi."), Line("bye", 1f, "") };
+		VoiceClip ouch = MakeVoiceLine("hurt", 1f, "Ouch!");
+		VoiceClip argh = MakeVoiceLine("hurt", 1f, "Argh!");
+		voice.clips = new List<VoiceClip> { ouch, argh, MakeVoiceLine("hello", 2f, "Hi."), MakeVoiceLine("bye", 1f, "") };
 		voice.clips[3].clip = null;
 		player.voiceSet = voice;
 		player.ResetVoice();
