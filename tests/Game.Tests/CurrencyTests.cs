@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -73,38 +74,36 @@ public class CurrencyTests : GameTest
 		PressButton("Cancel");
 		Assert.False(globals.popup.IsActive());
 	}
-
 	/// <summary>
-	/// Spilled currency (as Enemy.Die throws it: a sheet worth 1 and a roll worth 10) lies for its
-	/// time to live, then flies to the player, who gets its worth; the HUD sums what arrives
-	/// together into one message.
+	/// A dying enemy spills its currency as one piece per digit unit (237: 7 sheets worth 1, 3 rolls
+	/// worth 10, 2 rolls worth 100); the pieces lie for a while, then fly to the player, who gets
+	/// their whole worth, summed in one HUD message.
 	/// </summary>
 	[Fact]
-	public void SpilledToiletPaperFliesToThePlayerAndPaysItsWorth()
+	public void ADeadEnemysCurrencySpillsAndFliesToThePlayer()
 	{
 		Player player = StartLevel();
 		Globals globals = Globals.GetInstance();
-		Spill(1, new Vector3(3, 1, 0));
-		Spill(10, new Vector3(-3, 1, 0));
+		Enemy enemy = MakeHuman<Enemy>("Thug", new Vector3(0, 1, 4));
+		EngineHost.RunFrames(2);
+		for (int i = 0; i < 237; i++)
+		{
+			enemy.inventory.AddItem(globals.currency);
+		}
+
+		enemy.currentHP = 1;
+		Weapon.ProcessHit(null, null, "-1", "0", Vector3.zero, null, null, "ignore_armor", null, null, null, false, null, enemy, true);
+		Assert.False(enemy.IsAlive());
+		Assert.Null(enemy.inventory.GetItemByPrefab(globals.currency));
+		ToiletPaperRoll[] pieces = Object.FindObjectsOfType<ToiletPaperRoll>();
+		Assert.Equal(12, pieces.Length);
+		Assert.Equal(237, pieces.Sum(piece => piece.amount));
 
 		EngineHost.RunFrames(60);
 		Assert.Equal(0, player.GetInventory().GetItemCount(globals.currency));
 		EngineHost.RunFrames(150);
-		Assert.Equal(11, player.GetInventory().GetItemCount(globals.currency));
-		Assert.Null(Object.FindObjectOfType<ToiletPaperRoll>());
+		Assert.Equal(237, player.GetInventory().GetItemCount(globals.currency));
 		EngineHost.RunFrames(30);
-		Assert.Contains("Got 11 Dollar!", CombatMessages());
-	}
-
-	private void Spill(int amount, Vector3 position)
-	{
-		GameObject obj = new GameObject("TP");
-		obj.transform.position = position;
-		obj.AddComponent<Rigidbody>();
-		ToiletPaperRoll roll = obj.AddComponent<ToiletPaperRoll>();
-		roll.amount = amount;
-		roll.trackCurve = new AnimationCurve();
-		roll.trackCurve.AddKey(new Keyframe(0f, 0f, 1f, 1f));
-		roll.trackCurve.AddKey(new Keyframe(1f, 1f, 1f, 1f));
+		Assert.Contains("Got 237 Dollar!", CombatMessages());
 	}
 }

@@ -81,4 +81,31 @@ public class InventoryTests : GameTest
 		Assert.NotNull(player.GetInventory().GetItemByPrefab(coin));
 		Assert.True(pickup == null);
 	}
+
+	/// <summary>
+	/// Drop Item on the hovered row drops the whole stack at the player's feet as a pickup, which
+	/// gives it all back.
+	/// </summary>
+	[Fact]
+	public void DropItemDropsTheHoveredStackAsAPickup()
+	{
+		Player player = StartLevel();
+		IngameMenu menu = Globals.GetInstance().GetDungeon().ingameMenu;
+		BaseItem dollar = Globals.GetInstance().currency;
+		for (int i = 0; i < 3; i++)
+		{
+			player.GetInventory().AddItem(dollar);
+		}
+		Press(KeyCode.Tab);
+		menu.inventoryMenu.playerList.GetListItemForItem(player.GetInventory().GetItemByPrefab(dollar)).OnPointerEnter(new PointerEventData());
+		Press(KeyCode.G);
+		Assert.Null(player.GetInventory().GetItemByPrefab(dollar));
+		ItemPickup pickup = Object.FindObjectOfType<ItemPickup>();
+		Assert.Equal(3, pickup.item.GetCount());
+		Assert.InRange(Vector3.Distance(player.transform.position, pickup.transform.position), 0f, 0.5f);
+
+		Press(KeyCode.Tab);
+		pickup.OnInteract(player);
+		Assert.Equal(3, player.GetInventory().GetItemCount(dollar));
+	}
 }
