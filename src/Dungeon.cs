@@ -319,6 +319,12 @@ public class Dungeon : MonoBehaviour
 			ingameMenu.Think();
 		}
 
+		// The character creator runs while it is open (pages, orbit camera).
+		if (characterCreator != null && characterCreator.IsActive())
+		{
+			characterCreator.Think();
+		}
+
 		_UpdateHunt();
 	}
 
