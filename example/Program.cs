@@ -46,8 +46,7 @@ public static class Program
 	/// </summary>
 	public static void Start()
 	{
-		EngineHost.levelExists = name => true;
-		EngineHost.onSceneLoad = OnSceneLoad;
+		SetUp();
 
 		new GameObject("Title Screen").AddComponent<TitleScreen>();
 		for(int i = 0; i < 600 && Application.loadedLevelName != "Main Menu"; ++i)
@@ -55,6 +54,17 @@ public static class Program
 			EngineHost.RunFrame();
 		}
 		EngineHost.RunFrames(10);
+	}
+
+	/// <summary>
+	/// What the Unity project holds besides the scripts: every level can be loaded, and its scene
+	/// is built here; input is read before the other scripts run (the project's execution order).
+	/// </summary>
+	public static void SetUp()
+	{
+		EngineHost.levelExists = name => true;
+		EngineHost.onSceneLoad = OnSceneLoad;
+		EngineHost.executionOrder["GameInput"] = -100;
 	}
 
 	/// <summary>

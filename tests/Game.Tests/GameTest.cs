@@ -25,8 +25,7 @@ public abstract class GameTest : IDisposable
 		// The game keeps its data files (config, saves, mod lists) in its working folder.
 		Directory.SetCurrentDirectory(_dataPath);
 		EngineHost.Reset();
-		EngineHost.levelExists = name => true;
-		EngineHost.onSceneLoad = Program.OnSceneLoad;
+		Program.SetUp();
 		Globals.isQuitting = false;
 		Globals.globalsInitialized = false;
 		Dungeon.isInControlledScene = false;

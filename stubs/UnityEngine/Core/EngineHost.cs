@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -12,6 +13,9 @@ namespace UnityEngine
 		public static Func<string, bool> levelExists;
 		// Called by a level load once the old scene is destroyed, to build the new scene's root objects.
 		public static Action<string> onSceneLoad;
+		// The project's script execution order, which Unity keeps in its project settings and not in
+		// the scripts: set by the host by class name; lower runs first, others at 0 in their order.
+		public static Dictionary<string, int> executionOrder = new Dictionary<string, int>();
 
 		internal static List<GameObject> _objects = new List<GameObject>();
 		internal static List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -148,7 +152,7 @@ namespace UnityEngine
 
 		private static void RunBehaviours(string message)
 		{
-			MonoBehaviour[] behaviours = _behaviours.ToArray();
+			MonoBehaviour[] behaviours = _behaviours.OrderBy(ExecutionOrder).ToArray();
 			for (int i = 0; i < behaviours.Length; i++)
 			{
 				MonoBehaviour b = behaviours[i];
@@ -157,6 +161,12 @@ namespace UnityEngine
 					CallMessage(b, message, null, false);
 				}
 			}
+		}
+
+		private static int ExecutionOrder(MonoBehaviour behaviour)
+		{
+			int order;
+			return executionOrder.TryGetValue(behaviour.GetType().Name, out order) ? order : 0;
 		}
 
 		private static void RunInvokes()
