@@ -189,9 +189,7 @@ public class ConfigManager : MonoBehaviour
 			// Write config
 			Debug.Log("Config data not found. Creating from template.");
             Globals.GetInstance().SaveData("config", (Resources.Load("config") as TextAsset).text, "sav");
-            // Only the outer dictionary is copied. The section dictionaries are shared with the
-            // defaults, so Set calls also change _defaultConfiguration.
-            _configuration = new Dictionary<string, Dictionary<string,string>>(_defaultConfiguration);
+            _configuration = ParseConfiguration((Resources.Load("config") as TextAsset).text);
 		}
 		else
 		{

@@ -495,7 +495,7 @@ public class Globals : MonoBehaviour
 
 		if (pauseMenu != null && !pauseMenu.IsActive() && !PhotoMode.IsActive() && GameInput.GetInstance().GetButtonDown("Pause") && pauseMenu.CanPause())
 		{
-			if (GetDungeon() != null && (GetDungeon().ingameMenu == null || !GetDungeon().ingameMenu.IsActive()))
+			if (GetDungeon() != null && (GetDungeon().ingameMenu == null || !GetDungeon().ingameMenu.IsActive()) && (GetDungeon().characterCreator == null || !GetDungeon().characterCreator.IsActive()))
 			{
 				pauseMenu.ShowPauseMenu();
 			}

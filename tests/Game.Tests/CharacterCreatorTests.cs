@@ -112,6 +112,23 @@ public class CharacterCreatorTests : GameTest
 		Assert.False((bool)MenuWidget<RadioButton>(creator, "Mohawk").GetValue());
 	}
 
+	/// <summary>Escape on the creator's overview closes it and nothing else; in the level again it pauses.</summary>
+	[Fact]
+	public void EscapeClosesTheCreatorWithoutPausing()
+	{
+		StartLevel();
+		CharacterCreator creator = Globals.GetInstance().GetDungeon().characterCreator;
+		PauseMenu pauseMenu = Globals.GetInstance().pauseMenu;
+		Wenzil.Console.Console.ExecuteCommand("EnterCharacterCreator");
+		EngineHost.RunFrame();
+
+		Press(KeyCode.Escape);
+		Assert.False(creator.IsActive());
+		Assert.False(pauseMenu.IsActive());
+		Press(KeyCode.Escape);
+		Assert.True(pauseMenu.IsActive());
+	}
+
 	/// <summary>A hair style registered with the manager, locked in that way.</summary>
 	private static CharacterCustomization MakeStyle(string name, CharacterCustomization.UnlockType locked)
 	{

@@ -35,4 +35,37 @@ public class DisplayOptionsTests : GameTest
 		Assert.Equal(1280, width);
 		Assert.Equal(720, height);
 	}
+
+	/// <summary>On a first run (no config.sav yet) Restore Defaults brings back the template's values, not the applied ones.</summary>
+	[Fact]
+	public void RestoreDefaultsBringsBackTheTemplateValues()
+	{
+		PauseMenu pauseMenu = Globals.GetInstance().pauseMenu;
+		pauseMenu.ShowPauseMenu();
+		pauseMenu.ShowAudioMenu();
+		((PopupSlider)pauseMenu.subMenu.widgets[2]).SetValue(3);
+		Click(SubmenuButton(pauseMenu, "Apply"));
+		float volume = 0f;
+		ConfigManager.GetInstance().GetFloat("sound_volume", "audio", ref volume);
+		Assert.Equal(0.3f, volume, 3);
+
+		Click(SubmenuButton(pauseMenu, "Restore Defaults"));
+		PressButton("Yes");
+		ConfigManager.GetInstance().GetFloat("sound_volume", "audio", ref volume);
+		Assert.Equal(1f, volume, 3);
+		Assert.Equal(10, (int)((PopupSlider)pauseMenu.subMenu.widgets[2]).GetValue());
+	}
+
+	private static PopupButton SubmenuButton(PauseMenu pauseMenu, string label)
+	{
+		foreach (PopupWidget widget in pauseMenu.subMenu.widgets)
+		{
+			if (widget is PopupButton && ((PopupButton)widget).label.text == label)
+			{
+				return (PopupButton)widget;
+			}
+		}
+		Assert.Fail("No button " + label);
+		return null;
+	}
 }

@@ -59,4 +59,36 @@ public class InputTests : GameTest
 		Assert.True(input.GetButtonDown("Jump"));
 		Assert.Equal(KeyCode.Escape, input.GetBinding("Pause").keyboardButton);
 	}
+
+	/// <summary>
+	/// Clicking a row of the pause menu's Key Bindings opens a prompt over it that takes the
+	/// focus: Escape cancels the prompt and keeps the key, and only a second Escape closes the list.
+	/// </summary>
+	[Fact]
+	public void EscapeInTheRebindPromptCancelsItAndLeavesTheListOpen()
+	{
+		StartLevel();
+		PauseMenu pauseMenu = Globals.GetInstance().pauseMenu;
+		PopupManager popup = Globals.GetInstance().popup;
+		pauseMenu.ShowPauseMenu();
+		pauseMenu.ShowKeyBindingMenu();
+		EngineHost.RunFrame();
+		foreach (PopupWidget widget in pauseMenu.subMenu.widgets)
+		{
+			if (widget is PopupKeyBinding && ((PopupKeyBinding)widget).label.text == "Jump")
+			{
+				Click((PopupKeyBinding)widget);
+			}
+		}
+		EngineHost.RunFrame();
+		Assert.Equal("Key Binding", popup.popupTitle.text);
+		Assert.Same(popup, GameInput.GetInstance().GetFocusedInputReceiver());
+
+		Press(KeyCode.Escape);
+		Assert.False(popup.IsActive());
+		Assert.Equal(KeyCode.Space, GameInput.GetInstance().GetBinding("Jump").keyboardButton);
+		Assert.True(pauseMenu.subMenu.IsActive());
+		Press(KeyCode.Escape);
+		Assert.False(pauseMenu.subMenu.IsActive());
+	}
 }
