@@ -18,7 +18,7 @@ public class BaseItemJsonConverter : JsonConverter {
         if (jo.Property("itemType") != null) {
             if ((string)jo.Property("itemType").Value == "Weapon") {
                 return jo.ToObject<Weapon.WeaponSaveData>();
-            } else if ((string)jo.Property("itemType").Value == "Equip") {
+            } else if ((string)jo.Property("itemType").Value == "Equipment") {
                 return jo.ToObject<BaseEquipment.EquipmentSaveData>();
             }
         } else {

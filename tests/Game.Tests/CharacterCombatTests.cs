@@ -394,6 +394,29 @@ public class CharacterCombatTests : GameTest
 		Assert.True(decal.gameObject.activeSelf);
 	}
 
+	[Fact]
+	public void AShotAtAHumansMiddleHitsHisBody()
+	{
+		StartLevel();
+		Enemy shooter = MakeCharacter<Enemy>("Shooter", new Vector3(0f, 1f, 0f));
+		Enemy target = MakeHuman<Enemy>("Target", new Vector3(0f, 1f, 5f));
+		EngineHost.RunFrames(2);
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		FireHitScan fire = MakeChild(prefabs, "Rifle Fire").AddComponent<FireHitScan>();
+		fire.weaponClass = MakeChild(prefabs, "Rifle Class").AddComponent<WeaponClass>();
+		fire.weaponClass.damageExpressionPrefab = fire.weaponClass.gameObject.AddComponent<ExpressionPrefab>();
+		fire.weaponClass.damageExpressionPrefab.expressionString = "[VALUE]";
+		fire.bulletRange = 50f;
+		fire.damageExpression = "10";
+		fire.hitSounds.Add(new AudioClip());
+
+		// Aimed as an enemy aims at its target: at the middle of the target's controller.
+		Vector3 middle = target.transform.position + target.GetController().center;
+		fire.Fire(shooter, (middle - shooter.GetShootOrigin()).normalized);
+		Assert.Equal(target.GetMaxHP() - 10, target.currentHP);
+	}
+
 	// The game's line tracer, with its end points in view.
 	class ShotTrail : LineTracer
 	{

@@ -6,8 +6,8 @@ public class CharacterCreatorTests : GameTest
 {
 	/// <summary>
 	/// The photobooth opens the creator on the player: the HUD hides, the Gender page's Female
-	/// button asks first and changes the gender on Okay, Escape steps back to the overview, and
-	/// Done takes the typed name and puts the player back where the booth found him.
+	/// button asks first and changes the gender and the body on Okay, Escape steps back to the
+	/// overview, and Done takes the typed name and puts the player back where the booth found him.
 	/// </summary>
 	[Fact]
 	public void PhotoboothEditsThePlayerAndConfirmsTheGenderAndName()
@@ -37,6 +37,9 @@ public class CharacterCreatorTests : GameTest
 		PressButton("Okay");
 		Assert.True(player.female);
 		Assert.True((bool)MenuWidget<RadioButton>(creator, "Female").GetValue());
+		// The model is rebuilt with the race's female body.
+		EngineHost.RunFrame();
+		Assert.Contains(player.characterModel.modelRenderers, r => r.name == "Female Body");
 
 		// The creator runs each frame in the level: Escape leaves the page, then the editor.
 		Press(KeyCode.Escape);

@@ -4,7 +4,7 @@ using Xunit;
 public class CompanionTests : GameTest
 {
 	/// <summary>
-	/// The player's companion trigger recruits a character with the required tags that comes
+	/// The player's companion trigger recruits a friend (a character tagged "friend") that comes
 	/// near, once the level has started: an enemy stops fighting and the link goes both ways.
 	/// Characters without the tags, and NPCs, are left alone.
 	/// </summary>
@@ -12,14 +12,11 @@ public class CompanionTests : GameTest
 	public void CharactersWithTheTagsThatComeNearJoinThePlayer()
 	{
 		Player player = StartLevel();
-		GameObject trigger_object = new GameObject("Companion Trigger");
-		trigger_object.transform.SetParent(player.transform, false);
-		trigger_object.AddComponent<CompanionTrigger>().requiredTags = "stray";
 
 		Vector3 far = player.transform.position + new Vector3(30f, 0f, 0f);
-		Enemy dog = MakeCharacter<Enemy>("Dog", far, character => character.defaultTags = "stray");
+		Enemy dog = MakeCharacter<Enemy>("Dog", far, character => character.defaultTags = "friend");
 		Enemy rat = MakeCharacter<Enemy>("Rat", far + new Vector3(0f, 0f, 5f), character => character.defaultTags = "vermin");
-		NPC stranger = MakeCharacter<NPC>("Stranger", far + new Vector3(0f, 0f, 10f), character => character.defaultTags = "stray");
+		NPC stranger = MakeCharacter<NPC>("Stranger", far + new Vector3(0f, 0f, 10f), character => character.defaultTags = "friend");
 		EngineHost.RunFrames(2);
 		dog.SetTarget(player);
 		dog.SetInCombat(true);

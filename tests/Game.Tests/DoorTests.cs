@@ -21,6 +21,8 @@ public class DoorTests : GameTest
 		Assert.False(door.opened);
 		Assert.Equal("This door is locked.", LastCombatMessage());
 		Assert.True(Globals.GetInstance().HasKey("tutorial_breaking_doors"));
+		Assert.Equal("This door is locked. Use a Lockpick on it to weaken the lock, or break it down with LMB.", PopupWidgets<PopupLabel>()[0].label.text);
+		PressButton("Okay");
 
 		BaseItem lockpick = Globals.GetInstance().lockpickItem;
 		player.GetInventory().AddItem(lockpick);

@@ -247,4 +247,24 @@ public class GlobalsTests : GameTest
 		StartLevel("Home");
 		Assert.Equal("Gus", globals.GetPlayer().characterName);
 	}
+
+	/// <summary>A stamped (important) item keeps its mod through a save and a load.</summary>
+	[Fact]
+	public void AStampedItemKeepsItsModAfterALoad()
+	{
+		Globals globals = Globals.GetInstance();
+		StartLevel("Home");
+		BaseArmor bat = MakeItem<BaseArmor>("Bat");
+		bat.pooled = false;
+		bat.Register();
+		UnityEngine.Object.DontDestroyOnLoad(bat.gameObject);
+		((BaseEquipment)globals.GetPlayer().GetInventory().AddItem(bat)).AddMod(globals.importantMod);
+
+		globals.QuitGame();
+		EngineHost.RunFrames(2);
+		StartLevel("Home");
+		BaseEquipment loaded = (BaseEquipment)globals.GetPlayer().GetInventory().GetItemByPrefab(bat);
+		Assert.True(loaded.HasMod(globals.importantMod));
+		Assert.Equal("Important Bat", loaded.GetItemName());
+	}
 }

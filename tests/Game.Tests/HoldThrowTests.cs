@@ -12,10 +12,6 @@ public class HoldThrowTests : GameTest
 	public void AHeldBoxIsCarriedAndThrownAtTheThrowSpeed()
 	{
 		Player player = StartLevel();
-		CharacterAttribute throw_speed = new CharacterAttribute();
-		throw_speed.attributeName = "THROW";
-		throw_speed.currentValue = 12f;
-		player.attributes.Add(throw_speed);
 
 		GameObject box = new GameObject("Box");
 		box.transform.position = new Vector3(3, 0.5f, 3);
@@ -44,7 +40,7 @@ public class HoldThrowTests : GameTest
 		Assert.False(body.isKinematic);
 		Assert.True(body.useGravity);
 		Assert.True(holdable.IsInteractable(player));
-		Assert.Equal(12f, body.velocity.magnitude, 3);
+		Assert.Equal(10f, body.velocity.magnitude, 3);
 		Assert.Equal(player.eyes.transform.forward, body.velocity.normalized);
 
 		// Interact while holding puts it down where it is, still.

@@ -108,6 +108,37 @@ public class HomeStationTests : GameTest
 		Assert.Equal("Compandroid has been dismissed.", LastCombatMessage());
 	}
 
+	/// <summary>With no robot saved, the lab builds one from its robot's prefab for a scrap.</summary>
+	[Fact]
+	public void RoboticsLabBuildsARobotFromItsPrefab()
+	{
+		RoboticsLabInteractor lab = null;
+		BaseItem scrap = null;
+		EngineHost.onSceneLoad = delegate(string level_name)
+		{
+			Program.OnSceneLoad(level_name);
+			scrap = MakeItem("Scrap Metal");
+			GameObject lab_object = new GameObject("Robotics Lab");
+			lab_object.SetActive(false);
+			lab = lab_object.AddComponent<RoboticsLabInteractor>();
+			lab.scrap = scrap;
+			lab.character = MakeRobot("Placed Robot", new Vector3(4, 0, 4));
+			lab.character.gameObject.SetActive(false);
+			lab_object.SetActive(true);
+		};
+		Player player = StartLevel("Home");
+		player.GetInventory().AddItem(scrap);
+
+		lab.OnInteract(player);
+		PressButton("Okay");
+		Assert.Equal("Compandroid", lab.character.characterName);
+		Assert.Equal(new Vector3(4, 0, 4), lab.character.transform.position);
+		Assert.Equal(0, player.GetInventory().GetItemCount(scrap));
+		EngineHost.RunFrame();
+		lab.OnInteract(player);
+		Assert.Equal("Activate Compandroid", ButtonLabels()[0]);
+	}
+
 	private HouseUpgradeInteractor MakeUpgrade(string upgrade_name, string key)
 	{
 		GameObject stand = new GameObject(upgrade_name + " Kit");

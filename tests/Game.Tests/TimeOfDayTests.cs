@@ -52,9 +52,7 @@ public class TimeOfDayTests : GameTest
 		StartLevel("Home");
 		Globals globals = Globals.GetInstance();
 		globals.worldTime = 8 * 3600;
-		GameObject display_object = new GameObject("Date");
-		Text date = display_object.AddComponent<Text>();
-		display_object.AddComponent<HUDDateDisplay>();
+		Text date = globals.GetDungeon().hud.transform.Find("Date").GetComponent<Text>();
 
 		GameObject cutscene = new GameObject("Afternoon");
 		cutscene.SetActive(false);
@@ -75,14 +73,15 @@ public class TimeOfDayTests : GameTest
 		PlayCutscene(cutscene);
 		Assert.Equal("Day 2, 12:00 AM", date.text);
 
-		// In an Infinite Cooler run the display shows the score instead.
+		// In an Infinite Cooler run the display shows the score instead, which currency picked up raises.
 		globals.StartInfiniteCooler(false);
-		EngineHost.RunFrames(10);
-		globals.score = 120;
-		date = new GameObject("Date").AddComponent<Text>();
-		date.gameObject.AddComponent<HUDDateDisplay>();
-		EngineHost.RunFrame();
-		Assert.Equal("120", date.text);
+		WaitForLevelStart();
+		EngineHost.RunFrames(2);
+		int score = globals.score;
+		globals.GetPlayer().GetInventory().AddItem(globals.currency);
+		EngineHost.RunFrames(2);
+		date = globals.GetDungeon().hud.transform.Find("Date").GetComponent<Text>();
+		Assert.Equal((score + 1).ToString(), date.text);
 		Assert.Equal(TextAnchor.UpperRight, date.alignment);
 	}
 
