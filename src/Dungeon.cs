@@ -312,6 +312,10 @@ public class Dungeon : MonoBehaviour
 		{
 			cameraContainingRoom = GetRoomAtPosition(Camera.main.transform.position);
 		}
+		foreach (Room room in _rooms)
+		{
+			room.UpdateVisibility();
+		}
 
 		// The in-game menu runs while the player's logic is paused by it.
 		if (ingameMenu != null)
@@ -1008,6 +1012,11 @@ public class Dungeon : MonoBehaviour
 				continue;
 			}
 			_RegisterRoom(room);
+		}
+		// Each room is a culling sector, set up once its place and bounds are final.
+		foreach (Room room in _rooms)
+		{
+			room.SetupSectors();
 		}
 	}
 

@@ -49,6 +49,10 @@ public class DungeonTests : GameTest
 		Assert.Same(entrance, dungeon.GetRoomAtPosition(player.transform.position));
 		Assert.Same(entrance, dungeon.currentRoom);
 
+		// The camera's room shows; a room beyond the ones next to it is culled.
+		Assert.True(entrance.GetVisibility());
+		Assert.Contains(rooms, r => !r.GetVisibility() && !entrance.adjacentRooms.Contains(r));
+
 		// Each room's walls take a material from the floor's wall set.
 		Assert.NotEmpty(Object.FindObjectsOfType<RoomWall>());
 		foreach (RoomWall wall in Object.FindObjectsOfType<RoomWall>())
@@ -104,6 +108,27 @@ public class DungeonTests : GameTest
 		// Late callbacks run at once.
 		dungeon.AddLevelStartCallback(() => started++);
 		Assert.Equal(2, started);
+	}
+
+	/// <summary>A room made invisible turns off what culls with it, and back on when it shows again.</summary>
+	[Fact]
+	public void AnInvisibleRoomCullsItsLamps()
+	{
+		Dungeon dungeon = NewLevel();
+		Room room = MakeRoom(dungeon.gameObject, "cellar", false, 2, 2);
+		room.transform.position = new Vector3(20f, 0f, 20f);
+		GameObject lamp = MakeChild(room.gameObject, "Lamp");
+		lamp.transform.localPosition = new Vector3(2f, 1f, 2f);
+		lamp.AddComponent<DisableOnCull>();
+		RunUntilStarted(dungeon);
+		Assert.True(lamp.activeSelf);
+
+		room.visible = false;
+		EngineHost.RunFrame();
+		Assert.False(lamp.activeSelf);
+		room.visible = true;
+		EngineHost.RunFrame();
+		Assert.True(lamp.activeSelf);
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
-// Stand-in for SECTR (sector culling), not the real library: a sector keeps the settings it is given; nothing culls, so it stays visible.
+// Stand-in for SECTR (sector culling), not the real library: a sector keeps the settings it is given, and its culling is plain:
+// it is visible while the main camera is inside its bounds (no portals; without a camera or bounds it stays visible).
 using UnityEngine;
 
 public class SECTR_Member : MonoBehaviour
@@ -18,8 +19,10 @@ public class SECTR_Member : MonoBehaviour
 	public bool OverrideBounds;
 	public Bounds BoundsOverride;
 
-	// Set by the culling camera in SECTR; there is none here.
-	public bool isVisible = true;
+	public bool isVisible
+	{
+		get { return Camera.main == null || !OverrideBounds || BoundsOverride.Contains(Camera.main.transform.position); }
+	}
 
 	// Bounds are not computed: the game always gives them through BoundsOverride.
 	public void ForceUpdate(bool updateChildren)

@@ -36,6 +36,13 @@ namespace UnityEngine
 			center = newMin + extents;
 		}
 
+		public bool Contains(Vector3 point)
+		{
+			Vector3 a = min;
+			Vector3 b = max;
+			return point.x >= a.x && point.x <= b.x && point.y >= a.y && point.y <= b.y && point.z >= a.z && point.z <= b.z;
+		}
+
 		public void Encapsulate(Vector3 point)
 		{
 			Vector3 a = min;
