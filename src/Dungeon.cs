@@ -804,6 +804,13 @@ public class Dungeon : MonoBehaviour
 		}
 
 		JournalUpdateEntry entry = entries[0];
+		// The quest of an entry queued on the last level may have gone with it: nothing shows, and
+		// the next entry takes its turn.
+		if (entry.questState.GetQuest() == null)
+		{
+			_OnJournalUpdateEntryShown();
+			return;
+		}
 		if (entry.entryType <= JournalUpdateEntry.JournalUpdateEntryType.QuestFailed)
 		{
 			string heading = "New Request";

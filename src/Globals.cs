@@ -1880,7 +1880,11 @@ public class Globals : MonoBehaviour
 		{
 			foreach (BaseItem item in courierBox.GetItems(true))
 			{
-				courierRunBox.AddItem(item, false);
+				// AddItem moves one unit of a stack at a time.
+				for (int count = item.GetCount(); count > 0; count--)
+				{
+					courierRunBox.AddItem(item, false);
+				}
 			}
 		}
 		_infiniteCooler = false;

@@ -145,6 +145,7 @@ public class Jukebox : Saveable, Interactable {
 			// load.
 			if (trackTime > source.clip.length) {
 				source.clip = null;
+				trackTime = 0f;
 				_currentPlaylist.RemoveAt(0);
 				_advancedTracks++;
 			}

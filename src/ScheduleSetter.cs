@@ -12,8 +12,7 @@ public class ScheduleSetter : MonoBehaviour
     {
         foreach (BaseQuestCondition condition in this.GetComponents<BaseQuestCondition>())
         {
-            QuestManager.QuestConditionState state = new QuestManager.QuestConditionState(null, condition);
-            int current = condition.GetCurrentProgress(state);
+            int current = condition.GetCurrentProgress(null);
             if (current < condition.requiredProgress)
             {
                 return false;

@@ -27,6 +27,37 @@ public class AudioPlaybackTests : GameTest
 		Assert.True(source.isPlaying);
 	}
 
+	/// <summary>The jukebox plays its cassettes' tracks in order, each to its end.</summary>
+	[Fact]
+	public void JukeboxPlaysEachTrackInTurn()
+	{
+		StartLevel();
+		GameObject box = new GameObject("Jukebox");
+		box.SetActive(false);
+		Jukebox jukebox = box.AddComponent<Jukebox>();
+		jukebox.source = box.AddComponent<AudioSource>();
+		jukebox.playlistContainer = box.AddComponent<Container>();
+		box.SetActive(true);
+		foreach (string side in new[] { "A", "B" })
+		{
+			CassetteItem cassette = MakeItem<CassetteItem>("Cassette " + side);
+			cassette.pooled = false;
+			cassette.contents = new List<VoiceClip> { MakeVoiceLine("", 1f, side + "1"), MakeVoiceLine("", 1f, side + "2") };
+			jukebox.playlistContainer.AddItem(cassette);
+		}
+
+		List<string> played = new List<string>();
+		for (int i = 0; i < 300; i++)
+		{
+			EngineHost.RunFrame();
+			if (jukebox.source.clip != null && (played.Count == 0 || played[played.Count - 1] != jukebox.source.clip.name))
+			{
+				played.Add(jukebox.source.clip.name);
+			}
+		}
+		Assert.Equal(new List<string> { "A1", "A2", "B1", "B2", "A1" }, played);
+	}
+
 	[Fact]
 	public void WorldSoundsHoldThroughAPauseWhileGlobalSoundsPlayOn()
 	{

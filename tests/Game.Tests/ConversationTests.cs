@@ -408,6 +408,25 @@ public class ConversationTests : GameTest
 	}
 
 	/// <summary>
+	/// News of a quest that went with the level it was queued on makes way for the news that
+	/// follows: a request started on the next level shows its banner.
+	/// </summary>
+	[Fact]
+	public void JournalNewsOfAQuestLeftBehindMakesWayForNewNews()
+	{
+		StartLevel();
+		QuestManager.GetInstance().StartQuest(MakeQuest());
+		Globals.GetInstance().AddKey("found_box");
+
+		StartLevel("Home");
+		Assert.Empty(QuestManager.GetInstance().journalUpdateEntries);
+		QuestManager.GetInstance().StartQuest(MakeQuest());
+		HUD hud = Globals.GetInstance().GetDungeon().hud;
+		Assert.True(hud.journalUpdate.gameObject.activeSelf);
+		Assert.Equal("New Request", hud.journalUpdate.heading.text);
+	}
+
+	/// <summary>
 	/// An NPC of the player's race and faction with eyes, health, an inventory and an
 	/// NPCInteractor; setup runs before it wakes.
 	/// </summary>

@@ -108,6 +108,22 @@ public class GlobalsTests : GameTest
 		Assert.False(globals.IsInfiniteCooler());
 	}
 
+	/// <summary>What was shipped in the courier box during a courier run arrives whole in the delivery at home.</summary>
+	[Fact]
+	public void ACourierRunDeliversWholeStacks()
+	{
+		Globals globals = Globals.GetInstance();
+		globals.StartCourierRun(null, null, false);
+		globals.courierBox.AddItem(globals.currency);
+		globals.courierBox.AddItem(globals.currency);
+		globals.courierBox.AddItem(globals.lockpickItem);
+
+		globals.GoHome();
+		Assert.Equal(2, globals.courierRunBox.GetItemCount(globals.currency));
+		Assert.Equal(1, globals.courierRunBox.GetItemCount(globals.lockpickItem));
+		Assert.Empty(globals.courierBox.GetItems(true));
+	}
+
 	[Fact]
 	public void InfiniteCoolerSeedsEachFloorIsNotSavedAndEndsAtHome()
 	{

@@ -34,4 +34,24 @@ public class ScheduleNodeTests : GameTest
 		Assert.Same(noon, schedule.GetCurrentScheduleNode(86400 + 13 * 3600));
 		Assert.Equal(12f * 3600f, schedule.GetTimeUntil(evening, morning));
 	}
+
+	/// <summary>An NPC wakes with the first schedule whose setter's quest condition is met.</summary>
+	[Fact]
+	public void TheFirstSetterWhoseConditionIsMetGivesTheSchedule()
+	{
+		StartLevel();
+		NPCSchedule moved = new GameObject("Moved Out").AddComponent<NPCSchedule>();
+		NPCSchedule home = new GameObject("At Home").AddComponent<NPCSchedule>();
+		System.Action<NPC> setters = delegate(NPC npc)
+		{
+			ScheduleSetter after_move = MakeChild(npc.gameObject, "After Move").AddComponent<ScheduleSetter>();
+			after_move.schedule = moved;
+			after_move.gameObject.AddComponent<FlagQuestCondition>().requiredKey = "moved_out";
+			MakeChild(npc.gameObject, "Otherwise").AddComponent<ScheduleSetter>().schedule = home;
+		};
+
+		Assert.Same(home, MakeCharacter<NPC>("Tenant", Vector3.zero, setters).schedule);
+		Globals.GetInstance().AddKey("moved_out");
+		Assert.Same(moved, MakeCharacter<NPC>("Mover", Vector3.zero, setters).schedule);
+	}
 }
