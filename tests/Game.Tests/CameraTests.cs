@@ -11,10 +11,7 @@ public class CameraTests : GameTest
 		MainCamera mainCamera = globals.GetMainCamera();
 		HUD hud = globals.GetDungeon().hud;
 
-		// Handed to the player as a cutscene's end does (the level start does not hand it over).
-		mainCamera.transform.parent = player.transform;
-		mainCamera.CheckParentChange();
-		// The player holds the camera: it was told so and listens through its eyes.
+		// The level start hands the camera to the player: it was told so and listens through its eyes.
 		Assert.True(player.IsControllingCamera());
 		Assert.Same(player.eyes, globals.listenerTarget);
 

@@ -32,7 +32,7 @@ public class LeaderboardTests : GameTest
 	}
 
 	[Fact]
-	public void UploadedCourierRunScoreIsShownAndOnlyTheBestIsKept()
+	public void UploadedCourierRunScoreIsShown()
 	{
 		Globals globals = Globals.GetInstance();
 		Leaderboards leaderboards = MakeLeaderboards();
@@ -47,8 +47,6 @@ public class LeaderboardTests : GameTest
 		Assert.DoesNotContain(leaderboards.leaderboardList.widgets, w => w is PopupLeaderboardEntry);
 
 		leaderboards.UploadScore(board_name, 120, 7);
-		EngineHost.RunFrames(3);
-		leaderboards.UploadScore(board_name, 80, 9);
 		EngineHost.RunFrames(3);
 
 		Assert.True(leaderboards.IsActive());

@@ -33,7 +33,6 @@ namespace HutongGames.PlayMaker
 
 		protected FsmState _activeState;
 		protected bool _initialized;
-		protected string _lastEventName;
 
 		public Fsm()
 		{
@@ -79,14 +78,6 @@ namespace HutongGames.PlayMaker
 			}
 		}
 
-		public string LastEventName
-		{
-			get
-			{
-				return _lastEventName;
-			}
-		}
-
 		internal void Start()
 		{
 			_initialized = true;
@@ -96,7 +87,6 @@ namespace HutongGames.PlayMaker
 		// Moves to the next state when the active state has a transition for the event.
 		internal void Event(string eventName)
 		{
-			_lastEventName = eventName;
 			if (_activeState == null)
 			{
 				return;

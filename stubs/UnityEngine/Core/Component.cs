@@ -30,11 +30,6 @@ namespace UnityEngine
 			set { _gameObject.tag = value; }
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return _gameObject.CompareTag(tag);
-		}
-
 		public T GetComponent<T>()
 		{
 			return _gameObject.GetComponent<T>();

@@ -59,11 +59,6 @@ namespace UnityEngine
 			set { _tag = value; }
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return _tag == tag;
-		}
-
 		public Scene scene
 		{
 			get { return new Scene(_isAsset ? null : (_dontDestroyOnLoad ? "DontDestroyOnLoad" : Application.SceneName())); }
@@ -113,12 +108,9 @@ namespace UnityEngine
 		{
 			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type required in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+				if (GetComponent(require.m_Type0) == null)
 				{
-					if (required != null && GetComponent(required) == null)
-					{
-						AddComponent(required);
-					}
+					AddComponent(require.m_Type0);
 				}
 			}
 			Component component = (Component)Activator.CreateInstance(componentType, true);

@@ -72,16 +72,6 @@ namespace UnityEngine
 			return values.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			values.Remove(key);
-		}
-
-		public static void DeleteAll()
-		{
-			values.Clear();
-		}
-
 		public static void Save()
 		{
 			if (_values != null)

@@ -14,10 +14,5 @@ namespace UnityEngine
 		{
 			Input._axes[axisName] = value;
 		}
-
-		public static void SetMousePosition(Vector3 position)
-		{
-			Input._mousePosition = position;
-		}
 	}
 }
