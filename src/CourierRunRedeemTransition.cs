@@ -24,7 +24,10 @@ public class CourierRunRedeemTransition : TopicTransition
 			List<BaseItem> remove = new List<BaseItem>(Globals.GetInstance().courierRunBox.GetItems(false));
 			foreach(BaseItem item in remove)
 			{
-				Globals.GetInstance().globalContainer.AddItem(item, true);
+				for (int count = item.GetCount(); count > 0; count--)
+				{
+					Globals.GetInstance().globalContainer.AddItem(item, true);
+				}
 				Globals.GetInstance().GetDungeon().hud.AddCombatMessage(item.GetItemName() + " was added to your Stash.");
 			}
 			
@@ -36,7 +39,10 @@ public class CourierRunRedeemTransition : TopicTransition
 			List<BaseItem> remove = new List<BaseItem>(Globals.GetInstance().courierRunBox.GetItems(false));
 			foreach(BaseItem item in remove)
 			{
-				Globals.GetInstance().GetPlayer().GetInventory().AddItem(item, true);
+				for (int count = item.GetCount(); count > 0; count--)
+				{
+					Globals.GetInstance().GetPlayer().GetInventory().AddItem(item, true);
+				}
 				Globals.GetInstance().GetDungeon().hud.AddCombatMessage(item.GetItemName() + " was added to your inventory.");
 			}
 		}

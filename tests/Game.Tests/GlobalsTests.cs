@@ -124,6 +124,30 @@ public class GlobalsTests : GameTest
 		Assert.Empty(globals.courierBox.GetItems(true));
 	}
 
+	/// <summary>Redeeming the delivery at home moves whole stacks: to the inventory, or to the Stash when they don't fit.</summary>
+	[Fact]
+	public void RedeemingACourierDeliveryMovesWholeStacks()
+	{
+		Globals globals = Globals.GetInstance();
+		Container inventory = StartLevel("Home").GetInventory();
+		int slot_limit = inventory.slotLimit;
+		// The inventory is full for the first delivery.
+		inventory.slotLimit = inventory.GetItems().Count;
+		for (int redeem = 0; redeem < 2; redeem++)
+		{
+			globals.courierRunBox.AddItem(globals.currency);
+			globals.courierRunBox.AddItem(globals.currency);
+			globals.courierRunBox.AddItem(globals.lockpickItem);
+			Container destination = redeem == 0 ? globals.globalContainer : inventory;
+			int dollars = destination.GetItemCount(globals.currency);
+			Assert.Equal(redeem == 1, new GameObject().AddComponent<CourierRunRedeemTransition>().IsValid(null));
+			Assert.Equal(dollars + 2, destination.GetItemCount(globals.currency));
+			Assert.Equal(1, destination.GetItemCount(globals.lockpickItem));
+			Assert.Empty(globals.courierRunBox.GetItems(true));
+			inventory.slotLimit = slot_limit;
+		}
+	}
+
 	[Fact]
 	public void InfiniteCoolerSeedsEachFloorIsNotSavedAndEndsAtHome()
 	{
