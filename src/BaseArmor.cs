@@ -128,6 +128,10 @@ public class BaseArmor : BaseEquipment
         if (texture == null && path != string.Empty)
         {
             WWW loader = new WWW("file://" + path);
+            while (!loader.isDone)
+            {
+                // Local file loads finish quickly; the texture is only valid once done.
+            }
             if (string.IsNullOrEmpty(loader.error))
             {
                 texture = loader.texture;
