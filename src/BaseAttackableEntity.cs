@@ -53,8 +53,8 @@ public class BaseAttackableEntity : BaseEntity
 	}
 	public virtual void AddContextTag(string context_tag)
 	{
-		// Keys are trimmed here but RemoveContextTag does not trim, so a padded name passed there
-		// will miss the stored key.
+		// Keys are trimmed here, and RemoveContextTag trims its argument the same way before
+		// looking up the stored key.
 		context_tag = context_tag.Trim();
 		// A leading '!' makes HasContextTag report the inverse, so adding a "!x" tag whose key
 		// already exists resets its count to 0 before the increment.
@@ -74,6 +74,7 @@ public class BaseAttackableEntity : BaseEntity
 
 	public virtual void RemoveContextTag(string context_tag)
 	{
+		context_tag = context_tag.Trim();
 		if (!HasContextTag(context_tag))
 		{
 			return;
