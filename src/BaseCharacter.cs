@@ -315,9 +315,9 @@ public class BaseCharacter : ArmedEntity
 	[MoonSharpHidden]
 	protected void _RotateTowardsDesiredRotation()
 	{
-		// The slerp factor is degrees per second times dt used as a fraction, so a rotationSpeed
-		// of 180 at dt 0.02 closes 3.6 of the remaining gap each call.
-		_lookDirection = Quaternion.Slerp (_lookDirection, _desiredDirection, rotationSpeed * GetDeltaTime ());
+		// rotationSpeed is in degrees per second, so a rotationSpeed of 180 at dt 0.02 turns
+		// at most 3.6 degrees each call.
+		_lookDirection = Quaternion.RotateTowards (_lookDirection, _desiredDirection, rotationSpeed * GetDeltaTime ());
 	}
 
 	//This method calculates the desired direction based on the current direction mode
@@ -5773,14 +5773,11 @@ public class BaseCharacter : ArmedEntity
 		if (anim.GetClip (animation_name) == null)
 		{
 			//Load and cache it
-			GameObject animation = Resources.Load ("Animations/" + animation_name) as GameObject;
-			if (animation != null)
+			AnimationClip animationClip = Resources.Load<AnimationClip> ("Animations/" + animation_name);
+			if (animationClip != null)
 			{
-				AnimationClip animationClip = animation.GetComponent<AnimationClip> ();
-				if (animationClip != null)
-				{
-					PlayScriptedAnimation (animationClip, crossfade_duration);
-				}
+				PlayScriptedAnimation (animationClip, crossfade_duration);
+				return;
 			}
 		}
 		PlayScriptedAnimation (anim.GetClip (animation_name));

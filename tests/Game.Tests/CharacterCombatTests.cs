@@ -47,7 +47,8 @@ public class CharacterCombatTests : GameTest
 		SA_Move charge = enemy.specialAttacks[0].GetComponentInChildren<SA_Move>();
 		charge.stopCondition = SA_Move.StopCondition.World;
 		charge.duration = 3f;
-		EngineHost.RunFrames(2);
+		// The enemy turns at 180 degrees a second, so a second lets it finish any turn before the charge.
+		EngineHost.RunFrames(60);
 		Vector3 start = enemy.transform.position;
 		Vector3 ahead = enemy.GetLookDirection() * Vector3.forward;
 		ahead.y = 0f;
