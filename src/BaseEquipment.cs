@@ -45,7 +45,7 @@ public class BaseEquipment : BaseItem
     }
 
     // A leading '!' inverts the test: "!cursed" is true only when "cursed" is absent.
-    tag = tag.Trim();
+    tag = tag.Trim().ToLower();
     bool needs_presence = true;
 
     if ( tag.Length > 0 && tag[0] == '!' )
@@ -54,7 +54,7 @@ public class BaseEquipment : BaseItem
       tag = tag.Remove( 0, 1 );
     }
 
-    // Stored tags are lowercased, so a tag with capitals never matches here. Splitting an empty
+    // Stored tags are lowercased, and so is the query tag before matching. Splitting an empty
     // tag string stores "", so an empty query tag counts as present.
     return ( _contextTags.Contains( tag ) == needs_presence );
   }
