@@ -98,9 +98,10 @@ public class BaseList<TItem> : GameInputReceiver {
 			return;
 		}
 		List<TItem> items = GetItems();
-		// With no itemSortFunction the comparer always returns -1, which is not a consistent
-		// ordering, so the resulting order is not defined.
-		items.Sort(SortItems);
+		// With no itemSortFunction the items keep the order GetItems returned.
+		if (itemSortFunction != null) {
+			items.Sort(SortItems);
+		}
 		foreach (TItem item in items) {
 			AddItem(item);
 		}
@@ -109,7 +110,9 @@ public class BaseList<TItem> : GameInputReceiver {
 	}
 
 	public void ResortItems() {
-		_items.Sort(SortListItems);
+		if (itemSortFunction != null) {
+			_items.Sort(SortListItems);
+		}
 	}
 
 	public void UpdateTitle() {
@@ -122,14 +125,14 @@ public class BaseList<TItem> : GameInputReceiver {
 		if (itemSortFunction != null)
 			return itemSortFunction(a, b);
 		else
-			return -1;
+			return 0;
 	}
 
 	public int SortListItems(BaseListItem<TItem> a, BaseListItem<TItem> b) {
 		if (itemSortFunction != null)
 			return itemSortFunction(a.GetItem(), b.GetItem());
 		else
-			return -1;
+			return 0;
 	}
 
 	/// <summary>
