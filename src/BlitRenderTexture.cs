@@ -34,9 +34,9 @@ public class BlitRenderTexture : MonoBehaviour
 			renderTexture = null;
 		}
 
-		// When the object is inactive the texture stays null, so the main camera renders to the
-		// screen again.
-		if (gameObject.activeInHierarchy)
+		// When the object or this component is inactive the texture stays null, so the main camera
+		// renders to the screen again.
+		if (gameObject.activeInHierarchy && enabled)
 		{
             // Depth 0 gives this texture no depth buffer.
             renderTexture = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.ARGB32);
