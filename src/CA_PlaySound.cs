@@ -27,18 +27,25 @@ public class CA_PlaySound : CutsceneAction
 			else
 			{
 				_gameSound = GameSound.PlaySound(sound);
-				_gameSound.transform.parent = soundEmitter.transform;
-				// Resets the pooled sound's local transform so it sits on the emitter.
-				Util.InitializeTransform(_gameSound.gameObject);
+				// PlaySound returns null when there is no clip.
+				if (_gameSound != null)
+				{
+					_gameSound.transform.parent = soundEmitter.transform;
+					// Resets the pooled sound's local transform so it sits on the emitter.
+					Util.InitializeTransform(_gameSound.gameObject);
+				}
 			}
 		}
 		else
 		{
 			_gameSound = GameSound.PlaySound(sound);
-            // Without an emitter the sound is made non-spatial.
-            _gameSound.GetComponent<AudioSource>().spatialBlend = 0;
+			if (_gameSound != null)
+			{
+				// Without an emitter the sound is made non-spatial.
+				_gameSound.GetComponent<AudioSource>().spatialBlend = 0;
+			}
 		}
-		if (captions != string.Empty)
+		if (captions != string.Empty && sound != null)
 		{
 			Globals.GetInstance().captions.ShowCaptions(captions, sound.length);
 		}

@@ -210,6 +210,29 @@ public class CutsceneTests : GameTest
 		Assert.Empty(player.characterCutsceneActions);
 	}
 
+	/// <summary>
+	/// A sound step with captions but no clip, flat or on an emitter without its own source,
+	/// finishes at once and the cutscene goes on.
+	/// </summary>
+	[Fact]
+	public void SoundStepsWithoutAClipFinishAtOnce()
+	{
+		StartLevel();
+		Globals globals = Globals.GetInstance();
+		GameObject root = new GameObject("Silence");
+		root.SetActive(false);
+		AddAction<CA_PlaySound>(root).captions = "(Silence.)";
+		CA_PlaySound on_emitter = AddAction<CA_PlaySound>(root);
+		on_emitter.captions = "(Wind.)";
+		on_emitter.soundEmitter = new GameObject("Emitter");
+		AddAction<CA_Flag>(root).flag = "heard";
+		globals.cutscene.LoadCutscene(MakeCutscene(root));
+		globals.cutscene.Play();
+		EngineHost.RunFrames(2);
+		Assert.True(globals.HasKey("heard"));
+		Assert.False(globals.cutscene.IsActive());
+	}
+
 	// A ten-second line from the player, then a flag.
 	private Cutscene Speech(Player player, string flag)
 	{
@@ -222,4 +245,5 @@ public class CutsceneTests : GameTest
 		AddAction<CA_Flag>(root).flag = flag;
 		return MakeCutscene(root);
 	}
+
 }
