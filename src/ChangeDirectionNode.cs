@@ -24,7 +24,7 @@ public class ChangeDirectionNode : BaseTopicNode
 				}
 				else
 				{
-					enemy.SetDesiredDirection(Quaternion.LookRotation(target.transform.position - enemy.transform.position, Vector3.up));
+					enemy.SetDesiredDirection(Quaternion.LookRotation(targetObject.transform.position - enemy.transform.position, Vector3.up));
 				}
 			}
 		}
