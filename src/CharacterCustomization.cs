@@ -77,6 +77,7 @@ public class CharacterCustomization
         if (texture == null && texturePath != string.Empty)
         {
             WWW www = new WWW("file://" + texturePath);
+            while (!www.isDone) { }
             if (string.IsNullOrEmpty(www.error))
             {
                 texture = www.texture;
