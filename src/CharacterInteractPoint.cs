@@ -83,6 +83,7 @@ public class CharacterInteractPoint
 		Reserve (character);
 
 		_index = -1;
+		_startPosition = _user.transform.position;
 
 		_user.SetGravity (0.0f);
 		// Solid colliders stop colliding with the user and move to layer 4 while the seat is in
@@ -317,6 +318,8 @@ public class CharacterInteractPoint
 		}
 		else
 		{
+			StopAllCoroutines ();
+			_currentSequence = null;
 			_StopUsing ();
 		}
 	}

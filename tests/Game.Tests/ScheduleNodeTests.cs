@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -53,5 +54,28 @@ public class ScheduleNodeTests : GameTest
 		Assert.Same(home, MakeCharacter<NPC>("Tenant", Vector3.zero, setters).schedule);
 		Globals.GetInstance().AddKey("moved_out");
 		Assert.Same(moved, MakeCharacter<NPC>("Mover", Vector3.zero, setters).schedule);
+	}
+
+	[Fact]
+	public void DroppingTheUserWhileSittingDownFreesThePoint()
+	{
+		StartLevel();
+		BaseCharacter user = MakeCharacter<Enemy>("Sitter", Vector3.zero);
+		CharacterInteractPoint point = new GameObject("Bench").AddComponent<CharacterInteractPoint>();
+		point.addedParts = new List<GameObject>();
+		point.startSequence = new List<CharacterInteractPoint.InteractionSequenceNode>();
+		for (int i = 0; i < 2; i++)
+		{
+			CharacterInteractPoint.InteractionSequenceNode node = new CharacterInteractPoint.InteractionSequenceNode();
+			node.targetTransform = MakeChild(point.gameObject, "Seat " + i);
+			node.durationOverride = 1f;
+			point.startSequence.Add(node);
+		}
+		point.Use(user);
+		EngineHost.RunFrames(5);
+		point.StopUsing(false);
+		EngineHost.RunFrames(200);
+		Assert.True(point.IsAvailable());
+		Assert.True(point.IsInteractable(null));
 	}
 }
