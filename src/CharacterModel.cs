@@ -955,6 +955,8 @@ public class CharacterModel : MonoBehaviour
 
         // Only colliders on the model's own layer are collected, so UpdateIgnore can move them to
         // "Ignore Raycast" and back without touching colliders on other layers.
+        bool ignore_rays = _ignoreRays;
+        IgnoreRays(false);
         _colliders = new List<Collider>(GetComponentsInChildren<Collider>());
         for(int i = 0; i < _colliders.Count; i++)
         {
@@ -964,7 +966,7 @@ public class CharacterModel : MonoBehaviour
                 i--;
             }
         }
-        UpdateIgnore();
+        IgnoreRays(ignore_rays);
 
         modelRenderers = new List<Renderer>(GetComponentsInChildren<Renderer>());
 
