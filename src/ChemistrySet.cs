@@ -217,9 +217,9 @@ public class ChemistrySet : Saveable, Interactable{
 		dungeon.ingameMenu.itemSelect.SetItemCheck( CheckItem );
 
 		dungeon.ingameMenu.itemSelect.heading.text = "Weird Science Chemistry Set";
-		// Hooks the item click to this bench; the handler stays attached after the menu closes and
-		// is never removed here.
+		// Hooks the item click to this bench; ItemSelect.Deactivate drops it when the menu closes.
 		dungeon.ingameMenu.itemSelect.onItemClick += OnItemClicked;
+		dungeon.ingameMenu.itemSelect.onClose += OnItemSelectMenuClosed;
 
 		_player = player;
 	}
