@@ -53,7 +53,9 @@ public class CombatStateLight : MonoBehaviour {
 			}else{
 				_light.color = combatLight;
 				UpdateOtherColors();
-				combatExpireTime = 1f;
+				if( (character as Enemy).GetSightTarget() != null ){
+					combatExpireTime = 1f;
+				}
 			}
 		}else{
 			_light.color = normalLight;
