@@ -15,6 +15,7 @@ public class CustomizeCharacterNode : BaseTopicNode
 	
 	public void OnDeactivated()
 	{
+		Globals.GetInstance().GetDungeon().characterCreator.onDeactivated -= OnDeactivated;
 		Complete();
 	}
 }
