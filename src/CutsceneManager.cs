@@ -149,6 +149,7 @@ public class CutsceneManager : MonoBehaviour
         _cutscenePlayTime = 0.0f;
 
         skip = false;
+        Globals.GetInstance().skipCutsceneText.alpha = 0.0f;
         
         _isPlaying = false;
 

@@ -246,4 +246,22 @@ public class CutsceneTests : GameTest
 		return MakeCutscene(root);
 	}
 
+	/// <summary>
+	/// Holding a key shows the skip prompt; it is hidden again once the cutscene ends by itself.
+	/// </summary>
+	[Fact]
+	public void SkipPromptIsHiddenWhenTheCutsceneEndsUnskipped()
+	{
+		Player player = StartLevel();
+		Globals globals = Globals.GetInstance();
+		globals.cutscene.LoadCutscene(Speech(player, "speech_done"));
+		globals.cutscene.Play();
+		EngineHost.SetKey(KeyCode.X, true);
+		EngineHost.RunFrames(60);
+		Assert.Equal(1f, globals.skipCutsceneText.alpha);
+		EngineHost.SetKey(KeyCode.X, false);
+		EngineHost.RunFrames(600);
+		Assert.True(globals.HasKey("speech_done"));
+		Assert.Equal(0f, globals.skipCutsceneText.alpha);
+	}
 }
