@@ -60,6 +60,14 @@ public class DamageTrigger : MonoBehaviour, IKillSource
         gameObject.SetActive(false);
     }
 
+    public void OnDestroy()
+    {
+        if (owner != null)
+        {
+            owner.onDeath -= OnOwnerDeath;
+        }
+    }
+
     public void OnTriggerEnter(Collider other)
     {
         // Enter shares Stay's logic; hitCharacters keeps the two from hitting twice.
