@@ -32,6 +32,7 @@ public class DirectionalSign : MonoBehaviour
         /// </summary>
         protected HashSet<Room> _traversedRooms;
         protected RoomExit _source;
+        private Dictionary<Room, int> _reachedDepths;
 
         public Dictionary<Room, RoomExit> roomLookup;
         public Dictionary<Room, int> depthLookup;
@@ -53,6 +54,7 @@ public class DirectionalSign : MonoBehaviour
             _lowestWeight = -1.0f;
             _source = exit;
             _traversedRooms = new HashSet<Room>();
+            _reachedDepths = new Dictionary<Room, int>();
             // Marking the sign's own room as visited keeps the search from walking back through
             // it.
             _traversedRooms.Add(exit.room);
@@ -96,7 +98,7 @@ public class DirectionalSign : MonoBehaviour
         }
 
         /// <summary>
-        /// Recursion depth follows the longest unvisited chain of rooms.
+        /// A room is searched again only when a shorter route reaches it, so each keeps its least depth.
         /// </summary>
         public void TraverseRoom(Room room, int depth)
         {
@@ -110,7 +112,13 @@ public class DirectionalSign : MonoBehaviour
                 return;
             }
 
-            _traversedRooms.Add(room);
+            int reached_depth;
+            if (_reachedDepths.TryGetValue(room, out reached_depth) && reached_depth <= depth)
+            {
+                return;
+            }
+
+            _reachedDepths[room] = depth;
 
             // Check to see if we should add this room as a destination
             if(!String.IsNullOrEmpty(room.roomName))
@@ -119,7 +127,7 @@ public class DirectionalSign : MonoBehaviour
                 if (room.roomNameWeight >= 1.0f || depth <= Mathf.CeilToInt(10.0f*room.roomNameWeight))
                 {
                     // Always add this room if we don't have enough destinations
-                    if (destinations.Count < 3)
+                    if (destinations.Count < 3 || destinations.Contains(room))
                     {
                         AddDestination(room, depth);
                     }
