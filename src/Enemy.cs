@@ -1873,10 +1873,8 @@ public class Enemy : BaseCharacter, IWeightedItem
 
                         var random_value = Random.Range(0f, total_weights);
 
-                        // This loop does not break, so every shot from the crossing point onward
-                        // also satisfies random_value <= 0 and overwrites charge_shot. The last
-                        // shot in the list ends up as the result whenever the roll falls on or
-                        // before it.
+                        // This loop breaks at the first shot where random_value reaches zero or
+                        // below, so each shot is chosen in proportion to its weight.
                         foreach (var shot in _equippedWeapon.chargeShots)
                         {
                             var weight = shot.weight;
@@ -1885,6 +1883,7 @@ public class Enemy : BaseCharacter, IWeightedItem
                             if (random_value <= 0f)
                             {
                                 charge_shot = shot;
+                                break;
                             }
                         }
                     }
@@ -1977,8 +1976,11 @@ public class Enemy : BaseCharacter, IWeightedItem
             // back to Disabled so this block runs only once.
             _aimTime = 0f;
             _nextAimTime = 0f;
-            _equippedWeapon.OnSecondaryUp();
-            _equippedWeapon.StopShots();
+            if (_equippedWeapon != null)
+            {
+                _equippedWeapon.OnSecondaryUp();
+                _equippedWeapon.StopShots();
+            }
             fireMode = AIFireMode.Disabled;
         }
         
@@ -2052,14 +2054,14 @@ public class Enemy : BaseCharacter, IWeightedItem
             {
                 if (_sightTarget != null)
                 {
-                    _sightTarget.onMorph -= UpdateTarget;
+                    _sightTarget.onMorph -= UpdateSightTarget;
                 }
                 
                 _sightTarget = new_target;
 
                 if (_sightTarget != null)
                 {
-                    _sightTarget.onMorph += UpdateTarget;
+                    _sightTarget.onMorph += UpdateSightTarget;
                 }
 
                 if (_sightTarget != null)
