@@ -58,6 +58,7 @@ public class Expression
                             break;
                         }
                     }
+                    left = false;
                 }
                 else if(char.IsDigit(c) || c == '.')
                 {

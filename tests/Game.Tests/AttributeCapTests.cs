@@ -18,6 +18,8 @@ public class AttributeCapTests : GameTest
 		Assert.Equal(20f, BaseEntity.EvaluateParam("5 * (1 + [TINKER])", player), 3);
 		Assert.Equal(0f, BaseEntity.EvaluateParam("[SNEAK]", player), 3);
 		Assert.Equal(7f, BaseEntity.EvaluateParam("[HIT]", player), 3);
+		// A second function argument may start with a minus: the larger is SNEAK at its floor of 0.
+		Assert.Equal(0f, BaseEntity.EvaluateParam("Max([SNEAK], -2)", player), 3);
 	}
 
 	static void SetAttribute(BaseCharacter character, string name, float value)
