@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using UnityEngine.SceneManagement;
 
 public class FakeGrass : MonoBehaviour {
 	/// <summary>
@@ -7,6 +8,7 @@ public class FakeGrass : MonoBehaviour {
 	/// </summary>
 	public static Dictionary<Material, Material> _materialDictionary;
 	protected static float _swayAmount;
+	private static Scene _cacheScene;
 
 	public FakeGrass()
 	{
@@ -21,9 +23,10 @@ public class FakeGrass : MonoBehaviour {
 		}
 		// The sway amount is read only when the cache is created, from the level's terrain or a
 		// default of 0.5.
-		if(_materialDictionary == null)
+		if(_materialDictionary == null || _cacheScene != gameObject.scene)
 		{
 			_materialDictionary = new Dictionary<Material, Material>();
+			_cacheScene = gameObject.scene;
 			Terrain terrain = GameObject.FindObjectOfType<Terrain>();
 			if(terrain != null)
 			{

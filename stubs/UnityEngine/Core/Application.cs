@@ -71,10 +71,23 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		private string _name;
+		private int _load;
 
 		internal Scene(string name)
 		{
 			_name = name;
+			_load = EngineHost._sceneLoads;
+		}
+
+		// As in Unity, scenes compare by handle: each load of a level is a new scene.
+		public static bool operator ==(Scene a, Scene b)
+		{
+			return a._name == b._name && (a._name == "DontDestroyOnLoad" || a._load == b._load);
+		}
+
+		public static bool operator !=(Scene a, Scene b)
+		{
+			return !(a == b);
 		}
 
 		public string name

@@ -22,6 +22,8 @@ namespace UnityEngine
 		internal static List<PendingDestroy> _pendingDestroys = new List<PendingDestroy>();
 		internal static List<PendingInvoke> _invokes = new List<PendingInvoke>();
 		internal static string _pendingLevel;
+		// Counts level loads, so each load of a level is a new scene.
+		internal static int _sceneLoads;
 		private static Dictionary<Type, Dictionary<string, MethodInfo[]>> _messages = new Dictionary<Type, Dictionary<string, MethodInfo[]>>();
 
 		internal struct PendingDestroy
@@ -225,6 +227,7 @@ namespace UnityEngine
 			}
 			Application.loadedLevelName = name;
 			Application.loadedLevel = index;
+			_sceneLoads++;
 			if (onSceneLoad != null)
 			{
 				onSceneLoad(name);
