@@ -160,7 +160,9 @@ public class FirstPersonRig : MonoBehaviour {
 
 	public void UpdateVisibility() {
 		foreach (Renderer renderer in _renderers) {
-			renderer.enabled = _visible;
+			if (renderer != null) {
+				renderer.enabled = _visible;
+			}
 		}
 	}
 
@@ -290,6 +292,12 @@ public class FirstPersonRig : MonoBehaviour {
 		}
 
 		_owner.UpdateMuzzle ();
+
+		if (rig != null) {
+			_renderers.Clear ();
+			_renderers.AddRange (rig.GetComponentsInChildren<Renderer> ());
+		}
+		UpdateVisibility ();
 	}
 
 	public void AddArmorPieces(BaseEquipment equipment) {
