@@ -31,7 +31,7 @@ public class Flask : MonoBehaviour,Interactable {
 		buff = Globals.GetInstance().GetDungeon().GetLevelBuzz(player, _randomValue);
 		
 		// A flask whose buff is already at max stacks reports empty and opens no popup.
-		if (buff == null || player.GetBuffLevel(buff) >= buff.maxStacks) {
+		if (buff == null || (buff.maxStacks > 0 && player.GetBuffLevel(buff) >= buff.maxStacks)) {
 			Globals.GetInstance().PlayGlobalSound(Globals.GetInstance().errorSound, "notification");
 			Globals.GetInstance().GetDungeon().hud.AddCombatMessage("Flask is empty.");
 			return;

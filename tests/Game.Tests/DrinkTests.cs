@@ -82,6 +82,12 @@ public class DrinkTests : GameTest
 		second.OnInteract(player);
 		Assert.False(Globals.GetInstance().popup.IsActive());
 		Assert.Equal("Flask is empty.", LastCombatMessage());
+
+		// A buzz without a cap (max stacks 0) is always offered.
+		buzz.maxStacks = 0;
+		second.OnInteract(player);
+		Assert.True(Globals.GetInstance().popup.IsActive());
+		Assert.Equal("Drink?", Globals.GetInstance().popup.popupTitle.text);
 	}
 
 	[Fact]
