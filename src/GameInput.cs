@@ -255,7 +255,8 @@ public class GameInput : MonoBehaviour
     }
 
     /// <summary>
-    /// Vibration is only sent while the gamepad is the active device. The connection flag drops
+    /// Vibration is only sent while the gamepad is the active device; otherwise the motors are set
+    /// to zero. The connection flag drops
     /// when the pad disappears, which lets CheckXInput search again.
     /// </summary>
     public void UpdateXInput()
@@ -269,6 +270,8 @@ public class GameInput : MonoBehaviour
 
             if (IsJoystick())
                 XInputDotNetPure.GamePad.SetVibration(playerIndex, lowFrequencyVibration, highFrequencyVibration);
+            else
+                XInputDotNetPure.GamePad.SetVibration(playerIndex, 0f, 0f);
 
             if (inputState.IsConnected == false)
                 connectedXInput = false;
