@@ -66,15 +66,11 @@ public class GameInputReceiver : MonoBehaviour
     // Callback to something who has given this object input focus
     public virtual void OnReceiveFocus()
     {
-        if (_focusedInputReceiver != null)
-            _focusedInputReceiver.OnReceiveFocus();
     }
 
     // Callback to something who has given this object input focus
     public virtual void OnLoseFocus()
     {
-        if (_focusedInputReceiver != null)
-            _focusedInputReceiver.OnLoseFocus();
     }
 
     public bool HasFocus()
