@@ -254,6 +254,7 @@ public class GardenPlot : Saveable, Interactable
 			dungeon.ingameMenu.itemSelect.SetItemCheck(CheckItem);
 			dungeon.ingameMenu.itemSelect.heading.text = "Garden Plot";
 			dungeon.ingameMenu.itemSelect.onItemClick += OnItemClicked;
+			dungeon.ingameMenu.itemSelect.onClose += OnItemSelectMenuClosed;
 			
 			_player = player;
 		}
