@@ -625,7 +625,14 @@ public class HUD : MonoBehaviour
             foreach (HUDConditionDisplay display in conditionDisplays)
             {
                 display.GetCondition().onRemoved -= OnConditionRemoved;
+                Destroy(display.gameObject);
             }
+            conditionDisplays.Clear();
+            foreach (HUDBuffDisplay buff_display in buffDisplays)
+            {
+                Destroy(buff_display.gameObject);
+            }
+            buffDisplays.Clear();
         }
 
         _player = player;
