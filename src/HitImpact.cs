@@ -70,7 +70,7 @@ public class HitImpact : MonoBehaviour, IPoolable {
                 return;
             }
             ParticleSystem.EmissionModule emission = system.emission;
-            if (emission.enabled && (system.IsAlive() || (emission.burstCount == 0))) {
+            if (emission.enabled && system.IsAlive() && (emission.burstCount > 0)) {
                 return;
             }
         }
