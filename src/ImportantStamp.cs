@@ -228,6 +228,7 @@ public class ImportantStamp : Saveable, Interactable
 		dungeon.ingameMenu.itemSelect.SetItemCheck(CheckGutsItem);
 		dungeon.ingameMenu.itemSelect.heading.text = "Select Guts";
 		dungeon.ingameMenu.itemSelect.onItemClick += OnGutsItemClicked;
+		dungeon.ingameMenu.itemSelect.onClose += OnItemSelectMenuClosed;
 		_player = player;
 	}
 
@@ -266,6 +267,7 @@ public class ImportantStamp : Saveable, Interactable
 				dungeon.ingameMenu.itemSelect.SetItemCheck(CheckItem);
 				dungeon.ingameMenu.itemSelect.heading.text = "Important Looking Stamp";
 				dungeon.ingameMenu.itemSelect.onItemClick += OnItemClicked;
+				dungeon.ingameMenu.itemSelect.onClose += OnItemSelectMenuClosed;
 			}
 			// The player is kept in both branches, even when the stamp is not ready and no menu
 			// opens.
