@@ -169,10 +169,14 @@ public class InfiniteLevelType : LevelType
 								ModItem modItem = item as ModItem;
 								if (modItem != null && !(modItem.GetWeight(false) <= 0f) && modItem.mod.CanModEquipment(equipment))
 								{
-									equipment.AddMod(modItem.mod);
-									modCount++;
-									break;
+									candidates.Add(modItem);
 								}
+							}
+							ModItem chosenMod = candidates.GetRandom(Globals.GetInstance().GetDungeonRandom()) as ModItem;
+							if (chosenMod != null)
+							{
+								equipment.AddMod(chosenMod.mod);
+								modCount++;
 							}
 						}
 					}

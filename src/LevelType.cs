@@ -561,6 +561,7 @@ public class LevelType : MonoBehaviour
 					{
 						if (equip != null)
 						{
+							List<ModItem> candidates = new List<ModItem>();
 							foreach (BaseItem item in Globals.GetInstance().GetItems())
 							{
 								if ((item is ModItem) && item.GetWeight(false) > 0)
@@ -568,11 +569,15 @@ public class LevelType : MonoBehaviour
 									ModItem modItem = item as ModItem;
 									if (modItem.mod.CanModEquipment(equip))
 									{
-										equip.AddMod(modItem.mod);
-										++modded;
-										break;
+										candidates.Add(modItem);
 									}
 								}
+							}
+							ModItem chosenMod = Util.GetRandom<ModItem>(candidates, Globals.GetInstance().GetDungeonRandom());
+							if (chosenMod != null)
+							{
+								equip.AddMod(chosenMod.mod);
+								++modded;
 							}
 						}
 					}
