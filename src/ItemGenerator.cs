@@ -95,6 +95,7 @@ public class ItemGenerator : MonoBehaviour, Interactable
             dungeon.ingameMenu.itemSelect.heading.text = "Garden Plot";
 
             dungeon.ingameMenu.itemSelect.onItemClick += OnItemClicked;
+            dungeon.ingameMenu.itemSelect.onClose += OnItemSelectMenuClosed;
 
             _player = player;
         }
