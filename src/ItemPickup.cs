@@ -63,7 +63,7 @@ public class ItemPickup : Saveable, Interactable
             if (_item != null)
             {
                 _item.UnregisterDependency();
-                Destroy(_body);
+                DestroyImmediate(_body);
 
                 Destroy(_model.gameObject);
 

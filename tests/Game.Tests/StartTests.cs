@@ -8,7 +8,8 @@ public class StartTests : GameTest
 	/// <summary>
 	/// The start as the example makes it: the title scene loads the mods of the working folder
 	/// (the example mod adds the Lucky Coin), the console's commands answer by their help names,
-	/// and the coin that SPAWNITEM drops goes into the player's inventory when picked up.
+	/// and the coin that SPAWNITEM drops keeps its physics body and goes into the player's inventory
+	/// when picked up.
 	/// </summary>
 	[Fact]
 	public void TheExampleModsItemIsSpawnedFromTheConsoleAndPickedUp()
@@ -35,8 +36,10 @@ public class StartTests : GameTest
 		Player player = Globals.GetInstance().GetPlayer();
 
 		Assert.Equal("Spawned Lucky Coin", Wenzil.Console.Console.ExecuteCommand("spawnitem", "lucky", "coin"));
-		EngineHost.RunFrame();
-		UnityEngine.Object.FindObjectOfType<ItemPickup>().OnInteract(player);
+		EngineHost.RunFrames(3);
+		ItemPickup pickup = UnityEngine.Object.FindObjectOfType<ItemPickup>();
+		Assert.NotNull(pickup.GetComponent<Rigidbody>());
+		pickup.OnInteract(player);
 		Assert.Contains(player.GetInventory().GetItems(), item => item.GetItemName() == "Lucky Coin");
 	}
 }
