@@ -453,6 +453,7 @@ public class Leaderboards : GameInputReceiver {
 			yield return Globals.GetInstance().GetTimeFromServer(null);
 
 			if(!Globals.GetInstance().IsOnlineMode()) {
+				Deactivate();
 				yield break;
 			}
 		}
