@@ -127,13 +127,13 @@ public class LootMenu : MenuScreen
             return false;
         }
 
-        // The guard tests onLootingStarted while onLootingFinished is the one invoked.
-        if( containerList.GetContainer() != null && containerList.GetContainer().onLootingStarted != null)
+        // The guard tests onLootingFinished, the handler that is invoked.
+        if( containerList.GetContainer() != null && containerList.GetContainer().onLootingFinished != null)
         {
             containerList.GetContainer().onLootingFinished.Invoke( playerList.GetContainer() );
         }
 
-        if( playerList.GetContainer() != null && playerList.GetContainer().onLootingStarted != null)
+        if( playerList.GetContainer() != null && playerList.GetContainer().onLootingFinished != null)
         {
             playerList.GetContainer().onLootingFinished.Invoke( containerList.GetContainer() );
         }
