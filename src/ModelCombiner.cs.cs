@@ -119,7 +119,7 @@ public class ModelCombiner : MonoBehaviour
 
 		// Each use of a bone lowers its count by one. A bone added by parts reaches 0 and is
 		// destroyed only when its last user is gone. Base bones, at -1, are skipped.
-		for (int i = 0; i < _addedBones[model_prefab].Count; i++)
+		for (int i = 0; _addedBones.ContainsKey(model_prefab) && i < _addedBones[model_prefab].Count; i++)
 		{
 			GameObject bone = _addedBones[model_prefab][i];
 			if (_partDependencies[bone] > 0)
@@ -127,9 +127,13 @@ public class ModelCombiner : MonoBehaviour
 				_partDependencies[bone]--;
 				if (_partDependencies[bone] <= 0)
 				{
+					while (bone.transform.childCount > 0)
+					{
+						bone.transform.GetChild(0).parent = bone.transform.parent;
+					}
 					bone.transform.parent = null;
 					_partDependencies.Remove(bone);
-					Destroy(bone);
+					DestroyObject(bone);
 				}
 			}
 		}
@@ -138,10 +142,23 @@ public class ModelCombiner : MonoBehaviour
 		foreach (SkinnedMeshRenderer part in _addedParts[model_prefab])
 		{
 			part.transform.parent = null;
-			Destroy(part.gameObject);
+			DestroyObject(part.gameObject);
 		}
 		_addedParts[model_prefab].Clear();
 		_addedParts.Remove(model_prefab);
+	}
+
+	// Destroy is not allowed in edit mode, so DestroyImmediate is used there.
+	private void DestroyObject(GameObject obj)
+	{
+		if (Application.isPlaying)
+		{
+			Destroy(obj);
+		}
+		else
+		{
+			DestroyImmediate(obj);
+		}
 	}
 
 	/// <summary>
@@ -253,6 +270,10 @@ public class ModelCombiner : MonoBehaviour
 	/// </summary>
 	public void CopyBones(GameObject model_prefab, GameObject target, GameObject root = null, bool copy_child_positions = false)
 	{
+		if (root == null)
+		{
+			root = baseModel;
+		}
 		if (target.transform.childCount == 0)
 		{
 			if(target.GetComponent<Renderer>() == null)
