@@ -74,7 +74,6 @@ public class NPC : Enemy, TopicActor {
 
 	public override void Start() {
 		base.Start();
-		_scheduleInitialized = false;
 		if(this._dungeon != null) {
 			this._dungeon.AddLevelInitializeCallback(this.HandleElapsedTime);
 		}
@@ -217,6 +216,9 @@ public class NPC : Enemy, TopicActor {
                 this._interpolationPath = path;
                 AstarPath.StartPath(this._interpolationPath);
                 AstarPath.WaitForPath(this._interpolationPath);
+            } else {
+                this._scheduleInitialized = true;
+                this._interpolationComplete = true;
             }
         }
 	}
@@ -234,6 +236,8 @@ public class NPC : Enemy, TopicActor {
         if(this._interpolationPath != null) {
             if(_interpolationPath.CompleteState == PathCompleteState.Complete || _interpolationPath.CompleteState == PathCompleteState.Partial) {
                 this.ProcessInterpolation();
+            } else if(_interpolationPath.CompleteState == PathCompleteState.Error) {
+                this.PostInterpolation();
             }
             if(_interpolationPath.CompleteState != PathCompleteState.NotCalculated) {
                 this._interpolationComplete = true;
@@ -344,6 +348,7 @@ public class NPC : Enemy, TopicActor {
 				PlayScriptedAnimation(null, 0.25f);
 			}
 
+			if(_currentNode == null) return;
 			if(_currentNode.interactPoint != null) {
 				if(_currentNode.interactPoint.IsBeingUsed() && _currentNode.interactPoint.GetUser() != this) {
 					_currentNode.interactPoint.StopUsing(true);

@@ -57,6 +57,18 @@ public class ScheduleNodeTests : GameTest
 	}
 
 	[Fact]
+	public void AnNpcWithAnEmptyScheduleFollowsTheNextOneItIsGiven()
+	{
+		StartLevel();
+		NPC npc = MakeCharacter<NPC>("Idler", Vector3.zero, delegate(NPC n) { n.schedule = new GameObject("Empty").AddComponent<NPCSchedule>(); });
+		EngineHost.RunFrames(5);
+		GameObject go = new GameObject("Working");
+		NPC_MoveNode work = Node(go, 0f);
+		npc.SetSchedule(go.AddComponent<NPCSchedule>());
+		Assert.Same(work, npc.GetCurrentNode());
+	}
+
+	[Fact]
 	public void DroppingTheUserWhileSittingDownFreesThePoint()
 	{
 		StartLevel();

@@ -7,6 +7,7 @@ namespace Pathfinding
 	public enum PathCompleteState
 	{
 		NotCalculated,
+		Error,
 		Complete,
 		Partial
 	}
