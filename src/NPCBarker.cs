@@ -48,6 +48,9 @@ public class NPCBarker : TopicHandler {
             return;
         }
         if(this._npc.IsInCombat()) {
+            if(IsActive()) {
+                Deactivate();
+            }
             return;
         }
         if(this._npc.IsInCombat()) {

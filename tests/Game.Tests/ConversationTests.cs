@@ -136,6 +136,25 @@ public class ConversationTests : GameTest
 	}
 
 	[Fact]
+	public void BarkerFallsSilentWhenItsNPCEntersCombat()
+	{
+		StartLevel();
+		NPC vendor = MakeNPC("Vendor", new Vector3(0f, 1f, 3f), npc =>
+		{
+			NPCBarker barker = npc.gameObject.AddComponent<NPCBarker>();
+			barker.topic = MakeTopic("Bark");
+			AddLine(barker.topic, "Fresh fish!", 5f);
+		});
+		NPCBarker vendor_barker = vendor.GetComponent<NPCBarker>();
+		EngineHost.RunFrame();
+		Assert.True(vendor_barker.IsActive());
+
+		vendor.SetInCombat(true);
+		EngineHost.RunFrame();
+		Assert.False(vendor_barker.IsActive());
+	}
+
+	[Fact]
 	public void ComputerShowsTheProceduralPagesOfItsTextAssets()
 	{
 		Player player = StartLevel();
