@@ -14,6 +14,7 @@ public class ParticleDebris : DestroyingPoolable  {
 	public float bounceAmount = 1;
 	protected float _maxTime;
 	private ParticleSystem[] _particleSystems;
+	private bool[] _emissionEnabled;
 	public bool destroyed = false;
 	public bool forceUpwardsVelocity = false;
 
@@ -32,14 +33,22 @@ public class ParticleDebris : DestroyingPoolable  {
 		if(forceUpwardsVelocity) {
 			_velocity.y = Mathf.Abs(_velocity.y);
 		}
-		foreach(ParticleSystem part in _particleSystems) {
+		// Emission is put back as it was at Start, since Update turns it off when the debris ends.
+		for(int i = 0; i < _particleSystems.Length; i++) {
+			ParticleSystem part = _particleSystems[i];
 			part.Clear();
 			part.time = 0;
+			ParticleSystem.EmissionModule em = part.emission;
+			em.enabled = _emissionEnabled[i];
 		}
 	}
 	
 	public void Start() {
 		_particleSystems = GetComponentsInChildren<ParticleSystem>();
+		_emissionEnabled = new bool[_particleSystems.Length];
+		for(int i = 0; i < _particleSystems.Length; i++) {
+			_emissionEnabled[i] = _particleSystems[i].emission.enabled;
+		}
 		Initialize();
 	}
 	
