@@ -1109,7 +1109,7 @@ public class PauseMenu : MonoBehaviour {
                 SetLabel(binding.axisName + "-").
 				AddCallback(delegate(PopupKeyBinding button)
 				{
-					GameInput.GetInstance().PromptRebindAxis(current_binding, true,
+					GameInput.GetInstance().PromptRebindAxis(current_binding, false,
 						delegate(KeyCode new_key)
 					{
 						button.SetKey(new_key);

@@ -91,4 +91,30 @@ public class InputTests : GameTest
 		Press(KeyCode.Escape);
 		Assert.False(pauseMenu.subMenu.IsActive());
 	}
+
+	/// <summary>The "-" row of an axis in Key Bindings asks for the axis's negative key and rebinds only that one.</summary>
+	[Fact]
+	public void TheNegativeRowOfAnAxisRebindsItsNegativeKey()
+	{
+		StartLevel();
+		PauseMenu pauseMenu = Globals.GetInstance().pauseMenu;
+		pauseMenu.ShowPauseMenu();
+		pauseMenu.ShowKeyBindingMenu();
+		EngineHost.RunFrame();
+		foreach (PopupWidget widget in pauseMenu.subMenu.widgets)
+		{
+			if (widget is PopupKeyBinding && ((PopupKeyBinding)widget).label.text == "Vertical-")
+			{
+				Click((PopupKeyBinding)widget);
+			}
+		}
+		EngineHost.RunFrame();
+		Assert.Equal("Vertical-", PopupWidgets<PopupLabel>()[1].label.text);
+		Assert.Equal("(Currently bound to: S)", PopupWidgets<PopupLabel>()[2].label.text);
+		Press(KeyCode.K);
+		pauseMenu.ApplySettings();
+
+		Assert.Equal(KeyCode.K, GameInput.GetInstance().GetAxisBinding("Vertical").negativeKey);
+		Assert.Equal(KeyCode.W, GameInput.GetInstance().GetAxisBinding("Vertical").positiveKey);
+	}
 }
