@@ -31,6 +31,7 @@ public class Radio : MonoBehaviour
 
 	public AudioClip clip = null;
 	public WWW www;
+	protected AudioClip _loadedClip = null;
 
 
 	public void RegisterSource( RadioSource source ) {
@@ -72,11 +73,16 @@ public class Radio : MonoBehaviour
 			// On a load error the file is skipped and the next one is requested.
 			if ( www.isDone ) {
 				if ( !string.IsNullOrEmpty( www.error ) ) {
+					www.Dispose();
 					www = null;
 					NextSong();
 					return;
 				}
+				if ( _loadedClip != null ) {
+					Destroy( _loadedClip );
+				}
 				clip = www.GetAudioClip( true, false, AudioType.OGGVORBIS );
+				_loadedClip = clip;
 				_audiosource.clip = clip;
 				_audiosource.timeSamples = 0;
 				_audiosource.spatialBlend = 0;
@@ -86,6 +92,7 @@ public class Radio : MonoBehaviour
 				foreach ( RadioSource source in registeredSources ) {
 					source.UpdateMusic();
 				}
+				www.Dispose();
 				www = null;
 			}
 			// Nothing else runs while a file is loading or in the frame it starts playing.
