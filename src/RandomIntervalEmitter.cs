@@ -28,7 +28,7 @@ public class RandomIntervalEmitter : MonoBehaviour
 	{
 		while (true)
 		{
-			yield return new WaitForSeconds(_nextEmission);
+			yield return null;
 			_nextEmission -= Time.deltaTime;
 			
 			if (_nextEmission <= 0)
