@@ -130,7 +130,7 @@ namespace SagTension {
         /// unchanged.
         /// </summary>
         private double EstimatedCatenaryLength(double cSpanLength, double pMidspanDeflection) {
-            var estimatedCatenaryLength = 10.0;
+            var estimatedCatenaryLength = 0.0;
             if (cSpanLength <= 0) {
                 return cSpanLength;
             }
