@@ -246,6 +246,7 @@ public class Saveable : MonoBehaviour
 
             if (dungeon.loadedSaveData.Contains(this.data))
             {
+                this._globals = null;
                 GameObject.Destroy(this.gameObject);
                 return;
             }

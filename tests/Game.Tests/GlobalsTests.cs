@@ -307,4 +307,21 @@ public class GlobalsTests : GameTest
 		Assert.True(loaded.HasMod(globals.importantMod));
 		Assert.Equal("Important Bat", loaded.GetItemName());
 	}
+
+	/// <summary>A copy of an object already loaded is removed without marking the original's save as destroyed.</summary>
+	[Fact]
+	public void ADuplicateSaveableIsRemovedAndTheOriginalStaysSaved()
+	{
+		StartLevel();
+		SaveableRigidbody original = new GameObject("Crate").AddComponent<SaveableRigidbody>();
+		original.identifierName = "crate_1";
+		EngineHost.RunFrames(2);
+		SaveableRigidbody copy = new GameObject("Crate").AddComponent<SaveableRigidbody>();
+		copy.identifierName = "crate_1";
+		EngineHost.RunFrames(3);
+
+		Assert.True(copy == null);
+		Assert.True(original != null);
+		Assert.False(Globals.GetInstance().saveData["crate_1"].destroyed);
+	}
 }
