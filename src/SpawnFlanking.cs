@@ -30,14 +30,14 @@ public class SpawnFlanking : MonoBehaviour
 				}
 				else
 				{
-					transform.Translate(-transform.forward*hit_info.distance);
+					transform.Translate(-transform.forward*hit_info.distance, Space.World);
 				}
 			}
 			
 			// just shift over
 			else
 			{
-				transform.Translate(-transform.forward*end_distance);
+				transform.Translate(-transform.forward*end_distance, Space.World);
 			}
 		}
 	}
