@@ -10,6 +10,9 @@ public class WeatherSystem : MonoBehaviour {
 
 	protected SkyLight _skyLight;
 
+	protected float _baseAmbientIntensity;
+	protected float _appliedAmbientIntensity = -1.0f;
+
 
 	protected float _strength;
 	public float strength = 1.0f;
@@ -69,8 +72,12 @@ public class WeatherSystem : MonoBehaviour {
 			}
 			if (_skyLight.affectAmbientLight) {
 				RenderSettings.ambientSkyColor = Color.Lerp(RenderSettings.ambientSkyColor, weatherColor, strength*weatherColor.a);
-				// Multiplied every frame while ambient is affected.
-				RenderSettings.ambientIntensity *= weatherColor.a;
+				// Scaled from the unweathered intensity each frame while ambient is affected.
+				if (RenderSettings.ambientIntensity != _appliedAmbientIntensity) {
+					_baseAmbientIntensity = RenderSettings.ambientIntensity;
+				}
+				_appliedAmbientIntensity = _baseAmbientIntensity*Mathf.Lerp(1.0f, weatherColor.a, strength);
+				RenderSettings.ambientIntensity = _appliedAmbientIntensity;
 			}
 			if (_skyLight.affectFog) {
 				RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor, weatherColor, strength*weatherColor.a);

@@ -119,6 +119,27 @@ public class TimeOfDayTests : GameTest
 		Assert.False(sound.gameObject.activeSelf);
 	}
 
+	[Fact]
+	public void WeatherDimsTheAmbientLightOnlyWhileItsSpellLasts()
+	{
+		Globals globals = Globals.GetInstance();
+		SkyLight sky = new GameObject("Sky").AddComponent<SkyLight>();
+		sky.dayColor = sky.nightColor = sky.ambientColor = sky.fogColor = sky.skyColor = new Gradient();
+		WeatherSystem rain = new GameObject("Rain").AddComponent<WeatherSystem>();
+		rain.weatherType = Globals.WeatherType.WEATHER_RAIN;
+		rain.weatherColor = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+		RenderSettings.ambientIntensity = 1f;
+		int rain_spell = FindSpell(Globals.WeatherType.WEATHER_RAIN);
+
+		globals.worldTime = FindSpell(Globals.WeatherType.WEATHER_CLEAR) * globals.weatherDuration + 7200.0;
+		EngineHost.RunFrames(30);
+		Assert.Equal(1f, RenderSettings.ambientIntensity, 3);
+
+		globals.worldTime = rain_spell * globals.weatherDuration + 7200.0;
+		EngineHost.RunFrames(30);
+		Assert.Equal(0.5f, RenderSettings.ambientIntensity, 3);
+	}
+
 	private int FindSpell(Globals.WeatherType weather_type)
 	{
 		Globals globals = Globals.GetInstance();
