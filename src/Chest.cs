@@ -23,8 +23,8 @@ public class Chest : InventoryInitializer{
 			if( !container.GetItemByPrefab( item ) || item.pooled ){
 				// Range upper bound is +1, so maxLootAmount itself can be rolled, assuming an
 				// exclusive upper bound.
-				int num = Globals.GetInstance().GetDungeonRandom().Range( item.minLootAmount, item.maxLootAmount+1 );
-				for( int j=0; j<num; j++ ){
+				int amount = Globals.GetInstance().GetDungeonRandom().Range( item.minLootAmount, item.maxLootAmount+1 );
+				for( int j=0; j<amount; j++ ){
 					container.AddItem( item, false );
 				}
 			}

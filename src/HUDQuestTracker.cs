@@ -74,7 +74,7 @@ public class HUDQuestTracker : MonoBehaviour {
         Quest quest = quest_state.GetQuest();
         if (quest != null) {
             this._completeCallback = complete_callback;
-            float num = 0f;
+            float totalHeight = 0f;
             // Shown for 3 seconds, or 0.5 seconds for a completed step.
             this._hideTime = 3f;
             if (entry_type == JournalUpdateEntry.JournalUpdateEntryType.QuestStepComplete) {
@@ -89,17 +89,17 @@ public class HUDQuestTracker : MonoBehaviour {
                 target.transform.localScale = this.itemTemplate.transform.localScale;
                 // Each line sits below the previous ones by their text heights: heights 20 and 30
                 // put the third line 50 below the template.
-                localPosition.y -= num;
+                localPosition.y -= totalHeight;
                 target.transform.localPosition = localPosition;
                 HUDQuestCondition item = target.GetComponent<HUDQuestCondition>();
                 item.SetState(state, entry_type);
-                num += item.conditionText.preferredHeight;
+                totalHeight += item.conditionText.preferredHeight;
                 BaseQuestCondition questCondition = state.GetQuestCondition();
                 this._conditions.Add(item);
                 target.gameObject.SetActive(true);
             }
             // The background height equals the summed line heights.
-            this.background.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, num);
+            this.background.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, totalHeight);
             this._animation.onAnimationEnd = null;
             this._animation.Rewind();
             this._animation.Play("Show Quest Tracker");
