@@ -54,7 +54,7 @@ public class AnimationEventHandler : MonoBehaviour
 
             // Visible when any camera's mask has this layer's bit, e.g. layer 8 needs bit value
             // 256.
-            if ((int)(camera.cullingMask & (1 << gameObject.layer)) != 0) // bitwise and with layermask
+            if ((camera.cullingMask & (1 << gameObject.layer)) != 0) // bitwise and with layermask
             {
                 return true;
             }

@@ -473,7 +473,7 @@ public class Weapon : BaseEquipment, IEvaluateable {
 					this._owner.SpendAmmo(this.ammo.GetPrefab(), fire_base.ammoSpendCount);
 	            }
 	            // onFire is only raised for subclasses of FireBase, not for the plain base type.
-	            if (((object)fire_base).GetType() != typeof(FireBase) && this._owner.onFire != null) {
+	            if (fire_base.GetType() != typeof(FireBase) && this._owner.onFire != null) {
 	                this._owner.onFire();
 	            }
 	            if (this.unaimAfterFire) {
