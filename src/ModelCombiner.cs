@@ -85,15 +85,7 @@ public class ModelCombiner : MonoBehaviour
 			
 			new_part.gameObject.SetActive(false);
 			new_part.transform.parent = null;
-			// Destroy is not allowed in edit mode, so DestroyImmediate is used there.
-			if (Application.isPlaying)
-			{
-				Destroy(new_part);
-			}
-			else
-			{
-				DestroyImmediate(new_part);
-			}
+			DestroyObject(new_part);
 
 			return added_parts;
 		}
