@@ -6,15 +6,26 @@ public class CourierRunRedeemTransition : TopicTransition
 	public override bool IsValid(TopicHandler handler)
 	{	
 		bool canAdd = true;
+		Container inventory = Globals.GetInstance().GetPlayer().GetInventory();
+		int newSlots = 0;
 		
 		// All-or-nothing: if any item fails to fit, the whole box goes to the stash.
 		foreach(BaseItem item in Globals.GetInstance().courierRunBox.GetItems(false))
 		{
-			if(!Globals.GetInstance().GetPlayer().GetInventory().CanAddItem(item, item.GetCount()))
+			if(!inventory.CanAddItem(item, item.GetCount()))
 			{
 				canAdd = false;
 				break;
 			}
+			// Each item that starts a stack of its own takes a slot, so together they must fit too.
+			if(!item.GetPrefab().pooled || inventory.GetItemByPrefab(item.GetPrefab()) == null)
+			{
+				newSlots++;
+			}
+		}
+		if(inventory.slotLimit >= 0 && inventory.GetItems().Count + newSlots > inventory.slotLimit)
+		{
+			canAdd = false;
 		}
 		
 		if(!canAdd)

@@ -130,21 +130,22 @@ public class GlobalsTests : GameTest
 	{
 		Globals globals = Globals.GetInstance();
 		Container inventory = StartLevel("Home").GetInventory();
-		int slot_limit = inventory.slotLimit;
-		// The inventory is full for the first delivery.
-		inventory.slotLimit = inventory.GetItems().Count;
-		for (int redeem = 0; redeem < 2; redeem++)
+		// The inventory is full for the first delivery; for the second it has one free slot, where
+		// the Dollars and the Lockpick each fit alone but not together.
+		int[] slot_limits = { inventory.GetItems().Count, inventory.GetItems().Count + 1, inventory.slotLimit };
+		for (int redeem = 0; redeem < 3; redeem++)
 		{
+			inventory.slotLimit = slot_limits[redeem];
 			globals.courierRunBox.AddItem(globals.currency);
 			globals.courierRunBox.AddItem(globals.currency);
 			globals.courierRunBox.AddItem(globals.lockpickItem);
-			Container destination = redeem == 0 ? globals.globalContainer : inventory;
+			Container destination = redeem < 2 ? globals.globalContainer : inventory;
 			int dollars = destination.GetItemCount(globals.currency);
-			Assert.Equal(redeem == 1, new GameObject().AddComponent<CourierRunRedeemTransition>().IsValid(null));
+			int lockpicks = destination.GetItemCount(globals.lockpickItem);
+			Assert.Equal(redeem == 2, new GameObject().AddComponent<CourierRunRedeemTransition>().IsValid(null));
 			Assert.Equal(dollars + 2, destination.GetItemCount(globals.currency));
-			Assert.Equal(1, destination.GetItemCount(globals.lockpickItem));
+			Assert.Equal(lockpicks + 1, destination.GetItemCount(globals.lockpickItem));
 			Assert.Empty(globals.courierRunBox.GetItems(true));
-			inventory.slotLimit = slot_limit;
 		}
 	}
 
