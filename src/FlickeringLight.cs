@@ -10,9 +10,6 @@ public class FlickeringLight : MonoBehaviour {
 	// Use this for initialization
 	public void Awake () {
 		_light = gameObject.GetComponent<Light> ();
-		// Forced true whatever the inspector holds, so the light goes on when a flicker pause ends
-		// and off while it lasts.
-		flipped = true;
 	}
 	
 	// Update is called once per frame

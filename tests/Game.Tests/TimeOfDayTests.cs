@@ -140,6 +140,24 @@ public class TimeOfDayTests : GameTest
 		Assert.Equal(0.5f, RenderSettings.ambientIntensity, 3);
 	}
 
+	/// <summary>A flickering light that isn't flipped in the inspector is lit but for its brief flickers.</summary>
+	[Fact]
+	public void AFlickeringLightIsMostlyLit()
+	{
+		GameObject lamp = new GameObject("Lamp");
+		lamp.SetActive(false);
+		Light light = lamp.AddComponent<Light>();
+		lamp.AddComponent<FlickeringLight>().flipped = false;
+		lamp.SetActive(true);
+		int lit = 0;
+		for (int frame = 0; frame < 600; frame++)
+		{
+			EngineHost.RunFrame();
+			lit += light.enabled ? 1 : 0;
+		}
+		Assert.InRange(lit, 480, 599);
+	}
+
 	private int FindSpell(Globals.WeatherType weather_type)
 	{
 		Globals globals = Globals.GetInstance();
