@@ -67,13 +67,14 @@ public class Jukebox : Saveable, Interactable {
 			}
 			jukebox.LoadCassettes();
 
-			// Replays the saved number of finished tracks by dropping them from the front,
-			// stopping early if the queue runs out.
+			// Replays the saved number of finished tracks by dropping them from the front, and counts
+			// them again so the next save holds them too, stopping early if the queue runs out.
 			for (int i = 0; i < advancedTracks; i++) {
 				if (jukebox._currentPlaylist.Count == 0) {
 					break;
 				}
 				jukebox._currentPlaylist.RemoveAt(0);
+				jukebox._advancedTracks++;
 			}
 
 			// Adds the time that passed while away, scaled back from world time, so playback

@@ -27,22 +27,18 @@ public class AudioPlaybackTests : GameTest
 		Assert.True(source.isPlaying);
 	}
 
-	/// <summary>The jukebox plays its cassettes' tracks in order, each to its end.</summary>
+	/// <summary>The jukebox plays its cassettes' tracks in order, each to its end, and a save holds its place.</summary>
 	[Fact]
 	public void JukeboxPlaysEachTrackInTurn()
 	{
 		StartLevel();
-		GameObject box = new GameObject("Jukebox");
-		box.SetActive(false);
-		Jukebox jukebox = box.AddComponent<Jukebox>();
-		jukebox.source = box.AddComponent<AudioSource>();
-		jukebox.playlistContainer = box.AddComponent<Container>();
-		box.SetActive(true);
+		Jukebox jukebox = MakeJukebox();
 		foreach (string side in new[] { "A", "B" })
 		{
 			CassetteItem cassette = MakeItem<CassetteItem>("Cassette " + side);
 			cassette.pooled = false;
 			cassette.contents = new List<VoiceClip> { MakeVoiceLine("", 1f, side + "1"), MakeVoiceLine("", 1f, side + "2") };
+			Globals.GetInstance().items.Add(cassette);
 			jukebox.playlistContainer.AddItem(cassette);
 		}
 
@@ -56,6 +52,30 @@ public class AudioPlaybackTests : GameTest
 			}
 		}
 		Assert.Equal(new List<string> { "A1", "A2", "B1", "B2", "A1" }, played);
+
+		// Saved during the second track and loaded, then saved and loaded again, it goes on with that track.
+		EngineHost.RunFrames(60);
+		Assert.Equal("A2", jukebox.source.clip.name);
+		for (int load = 0; load < 2; load++)
+		{
+			SaveableData data = jukebox.CreateSaveableData();
+			data.SerializeData(jukebox);
+			jukebox = MakeJukebox();
+			data.DeserializeData(jukebox);
+			EngineHost.RunFrame();
+		}
+		Assert.Equal("A2", jukebox.source.clip.name);
+	}
+
+	private static Jukebox MakeJukebox()
+	{
+		GameObject box = new GameObject("Jukebox");
+		box.SetActive(false);
+		Jukebox jukebox = box.AddComponent<Jukebox>();
+		jukebox.source = box.AddComponent<AudioSource>();
+		jukebox.playlistContainer = box.AddComponent<Container>();
+		box.SetActive(true);
+		return jukebox;
 	}
 
 	[Fact]
